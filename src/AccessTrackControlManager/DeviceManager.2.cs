@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using AccessLogic;
 using AccessLogic.AccessDevices;
 using AccessLogic.AccessEntities;
-using AccessLogic.AccessInia;
 using DeviceConnections;
 
 using AccessUtils;

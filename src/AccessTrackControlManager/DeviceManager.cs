@@ -17,13 +17,6 @@ namespace AccessTrackControlManager
 {
     public partial class DeviceManager
     {
-        private Hashtable _deviceList = null;
-        private Hashtable _deviceDoors = null;
-        private Hashtable _devicesKeyManagers = null;
-        private AccessTrack _acTrack = null;
-        private string _readedCardNumber = "";
-        private IN_OUT_SensorsSequence _in_Out_Sequence = null;
-        private Dictionary<string, Hashtable> _deviceDigitalInputs;
         private void _device_OnTagUHFReceived(object sender, TagUHFReceived e)
         {
             try
@@ -336,7 +329,7 @@ namespace AccessTrackControlManager
                 }
                 AccessUtils.AccessUtils.Log.Debug("_device_OnCardVerifyKimaldi: e.IdDevice: " + e.IdDevice + "  e.DoorType: " + (int)e.DoorType);
                 AccessUtils.AccessUtils.Log.Debug("aDoor:  " + aDoor.RelayNumber);
-                ProcessNewMoviment(0, userNumber, e.IdDevice, e.IpAddressDevice, DateTime.Now, AccessLogic.AccessDevices.Devices.GetDeviceName(_acTrack.Devs.DtDevices, e.IdDevice), (int)AccessUtils.AccessUtils.CheckDevice.Verify, aDoor, true, aCardRequisition, ((DeviceConnection)_acTrack.Devs.AllDevices[e.IdDevice]).DigitalInput, e.CommonIdDevice);
+                ProcessNewMoviment(0, userNumber, e.IdDevice, e.IpAddressDevice, DateTime.Now, AccessLogic.AccessDevices.Devices.GetDeviceName(_acTrack.Devs.DtDevices, e.IdDevice), (int)AccessUtils.AccessUtils.CheckDevice.Verify, aDoor, true, aCardRequisition, ((DeviceConnection)_acTrack.Devs.AllDevices[e.IdDevice]).DigitalInput, e.CommonIdDevice, -1, -1, -1, "-1");
             }
             else if (aAutenticationType == KimaldiKeyboardManager.KeyboardManager.AutenticationType.aKey)
             {

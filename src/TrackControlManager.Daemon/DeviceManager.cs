@@ -290,6 +290,72 @@ namespace AccessTrackControlManager
         }
 
         /// <summary>
+        /// Indica se o terminal da lista é um controlador InBio.
+        /// </summary>
+        public bool IsInBioDevice(string idDevice)
+        {
+            if (!_deviceList.ContainsKey(idDevice))
+            {
+                return false;
+            }
+            switch (((DeviceConnection)_deviceList[idDevice]).DeviceType)
+            {
+                case DeviceConnection.DevicesType.C3:
+                case DeviceConnection.DevicesType.Inbio:
+                case DeviceConnection.DevicesType.inBio:
+                case DeviceConnection.DevicesType.inBioEth:
+                case DeviceConnection.DevicesType.inBioLock:
+                case DeviceConnection.DevicesType.inBioC3:
+                case DeviceConnection.DevicesType.inBioC3T:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Indica se o terminal da lista é um terminal Suprema.
+        /// </summary>
+        public bool IsSupremaDevice(string idDevice)
+        {
+            if (!_deviceList.ContainsKey(idDevice))
+            {
+                return false;
+            }
+            switch (((DeviceConnection)_deviceList[idDevice]).DeviceType)
+            {
+                case DeviceConnection.DevicesType.SUPREMA:
+                case DeviceConnection.DevicesType.Suprema:
+                case DeviceConnection.DevicesType.XPASS:
+                case DeviceConnection.DevicesType.BIOENTRY:
+                case DeviceConnection.DevicesType.BIOSTATION:
+                case DeviceConnection.DevicesType.BIOLITE:
+                case DeviceConnection.DevicesType.BIOENTRY_W2:
+                case DeviceConnection.DevicesType.XSTATION:
+                case DeviceConnection.DevicesType.BIOSTATION_L2:
+                case DeviceConnection.DevicesType.BIOLITE_L1:
+                case DeviceConnection.DevicesType.BIOSTATION_2:
+                case DeviceConnection.DevicesType.BIOSTATION_A2:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Indica se o terminal da lista é um terminal Virdi.
+        /// </summary>
+        public bool IsVirdiDevice(string idDevice)
+        {
+            if (!_deviceList.ContainsKey(idDevice))
+            {
+                return false;
+            }
+            DeviceConnection.DevicesType deviceType = ((DeviceConnection)_deviceList[idDevice]).DeviceType;
+            return deviceType == DeviceConnection.DevicesType.VIRDI || deviceType == DeviceConnection.DevicesType.Virdi;
+        }
+
+        /// <summary>
         /// Atualisa a data e hora da última comunicação no banco de dados.        
         /// </summary>
         /// <param name="idDevices"></param>

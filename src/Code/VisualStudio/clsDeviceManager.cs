@@ -4,11 +4,7 @@ using System.Threading;
 using System.Collections;
 using AccessLogic;
 using DeviceConnections;
-using AccessLogic.AccessMachines;
 using AccessLogic.AccessDevices;
-using AccessLogic.AccessSecurity;
-using AccessLogic.AccessVisitors;
-using AccessLogic.AccessSchedules;
 using AccessLogic.AccessEntities;
 using AccessUtils;
 

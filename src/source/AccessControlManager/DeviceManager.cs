@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using AccessLogic;
 using AccessLogic.AccessDevices;
-using AccessLogic.AccessDevices.Devices;
 using System.Diagnostics;
 using AccessLogic.AccessEntities;
 using DeviceConnections;

@@ -1,0 +1,368 @@
+using System;
+using System.Collections;
+using System.Data;
+using AccessLogic.AccessEntities;
+using DataLayer;
+using DeviceConnections;
+using KimaldiKeyboardManager;
+
+namespace AccessLogic.AccessDevices
+{
+    public class Devices
+    {
+        public enum DeviceType
+        {
+            AC1,
+            AStarC3,
+            AStarC4,
+            AStarV3,
+            AnvizA350Duo,
+            AnvizA350DuoSL,
+            AnvizA500,
+            AnvizA535TD,
+            AshT990,
+            Barrier,
+            Bio5,
+            C3_GYJ,
+            CardReader3KeysOK,
+            ControlCardKimaldi,
+            DA320FRLive,
+            EM03,
+            EM05,
+            EM10,
+            EM10Brasil,
+            EM10Small,
+            EM10_2,
+            EM10_4,
+            EM200,
+            Eco1CQ,
+            Eco1µFPCQ,
+            Eco2EPCQ,
+            Eco2FPPµ,
+            Eco2FPµ,
+            Eco2FPµCV2,
+            Eco2QPPµ,
+            Eco2QPµCV2,
+            EcoFPCQ,
+            EcoPC,
+            EcoQPC,
+            EcoTPC,
+            Entry_GW03,
+            F5,
+            FM200,
+            HikVision,
+            HorusFMicro,
+            HorusFMicroPlus,
+            HorusFMini,
+            HorusFMiniPlus,
+            INBIOPRO10,
+            Inbio160,
+            Inbio160Plus,
+            Inbio260,
+            Inbio260Pro,
+            Inbio460,
+            Inbio460Plus,
+            Inbio460Pro,
+            Inbio5,
+            KDLMonoFace,
+            KimaldiKeyboard,
+            LprDahua,
+            LprHikVision,
+            M5,
+            ML01,
+            ML10,
+            ML10Small,
+            ML10_2,
+            ML10_3,
+            ML10_Idemia,
+            ML10a,
+            MR8iB,
+            Moon,
+            Mx8_Face,
+            NoDevices,
+            ProATouch,
+            Rfid7000,
+            SFA820Plus,
+            SIM,
+            SIMFacil,
+            SLK20R,
+            SUPREMA,
+            Sti_DH_T5,
+            SynergyJ99,
+            TCPR3,
+            TCPXA,
+            TD350,
+            TOPLines,
+            TopazD,
+            TopazR,
+            TopazT,
+            UrmetIn,
+            VirdiSmartLight
+        }
+
+        #region Properties
+
+        public Hashtable AllDevices { get; set; }
+
+        public DataTable DtDevices { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Devices(DataLayerAccess dataLayer)
+        {
+        }
+
+        #endregion
+
+        #region Methods
+
+        public static string GetDeviceName(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static Devices.DeviceType GetDeviceType(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static Devices.DeviceType GetDeviceType(DeviceConnection.DevicesType devicesType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static string GetDeviceTypeOids(DeviceConnection.DevicesType devicesType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static FingerPrints.FPrintType GetFingerPrintType(Devices.DeviceType deviceType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static bool IsParkingLotControler(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static bool MustDeviceProcessMoviments(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddAccessZonesCapacityLog(string idAccessZones, int isOpen, int registerCapacity, int maxCapacity)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddCountPeople(string idDevice, int numberEntries, int numberExits, int type)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddDevicesInbioTriggerEvents(string idDevice, DateTime date, int doorId, int eventType, int inOutState, int verifyMode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddUserToDevice(string idDevice, string idEmployee, int doorsInBio, int privilege, int hasPassword, int hasCard, int hasFingerPrint, int hasFace, int hasPalm, int hasAccess, int number)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddVisitorToDevice(string idVisitor, string idDevice, int doorsInBio, int privilege, int hasPassword, int hasCard, int hasFingerPrint, int hasFace, int hasPalm, int hasAccess, int number)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AssociateDeviceTimeZone(string idDevice, string idTimeZones)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void CleanPushServer()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DelUserInDevice(string idDevice, string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DelVisitorInDevice(string idVisitor, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteAllUsersInDevice(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DenyAccess(string idDevice, DeviceConnection device, int relayDenyNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllDevices()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllDevicesOpenTimeZones()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllEnableDevices()
+        {
+            throw new NotImplementedException();
+        }
+
+        public KeyboardManager.AutenticationType GetAutenticationType(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetCountPeople(string idDevice, DateTime start, DateTime end, string p4)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetCountPeopleType(string idDevice, DateTime start, DateTime end)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesById(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesByIdAnviz(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesByIp(string ip)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesByNumber(string number)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesBySerialNumber(string serialNumber)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesLedPanelMessages(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetFactoryRegisterVehicles()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetInbioDoorName(string idDevice, int doorID)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetLastCountPeopleRegisterByDevices(string idDevicesList)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskManagementByCode(string code)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetUsersInDevice(string idDevice, int p2)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetVisitorsInDevice(string idDevice, int p2)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GrantAccess(string idDevice, DeviceConnection device, int relayNumber, int p4)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void InsertDeviceAlert(string idDevice, string message, DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsGetFacesSet(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsGetFingerPrintsSet(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsGetPalmSet(DataTable dtDevices, string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsTimeZoneDevice(DeviceConnection device)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateCountPeopleCount(string idCountPeople, int numberEntries, int numberExits)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateDevicesLastCommunication(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdatePushServerLicence(int numberUsers, int numberUsersCloud)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string getDeviceName(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getDevicesInSameAccessZone(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getDevicesInbioConfigurations(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getDevicesTickets(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

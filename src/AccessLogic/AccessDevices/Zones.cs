@@ -1,0 +1,57 @@
+using System;
+using System.Data;
+
+namespace AccessLogic.AccessDevices
+{
+    public class Zones
+    {
+        #region Methods
+
+        public void AddDevicesInbioAuthorizations(string idDevice, string strData)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteDevicesInbioAuthorizations(string idDevicesInbioAuthorizations)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllAccessZonesDevices(string idAccessZones)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllAccessZonesEnabled()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDevicesInbioAuthorizations(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAccessZoneLastOpenCloseStatus(string idAccessZones, int status)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAccessZonesByCode(string code)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAccessZonesByDevice(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAccessZonesById(string idAccessZones)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections;
+using System.Data;
+
+namespace AccessLogic.AccessEntities
+{
+    public class Groups
+    {
+        #region Properties
+
+        public string IdGroups { get; set; }
+
+        public ArrayList ListVisitorsGroups { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        public DataTable GetAllGroupsEmployees(string idGroups)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllGroupsFromOneEmployee(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllGroupsFromOneVisitor(string idVisitor)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

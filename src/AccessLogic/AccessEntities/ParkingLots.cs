@@ -1,0 +1,50 @@
+using System;
+
+namespace AccessLogic.AccessEntities
+{
+    public class ParkingLots
+    {
+        #region Properties
+
+        public int ActualOcupation { get; set; }
+
+        public int FreeCount { get; set; }
+
+        public string IdParkingLots { get; set; }
+
+        public int MaxCapacity { get; set; }
+
+        public string Name { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        public void DecrementActualOcupation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void IncrementActualOcupation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool LoadParkingLotsData(string idParkingLots)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void LoadParkingLotsDataByDevice(string idDevice)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateActualOcupation()
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

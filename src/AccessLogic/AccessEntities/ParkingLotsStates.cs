@@ -1,0 +1,11 @@
+namespace AccessLogic.AccessEntities
+{
+    public class ParkingLotsStates
+    {
+        public enum State
+        {
+            FULL,
+            OK
+        }
+    }
+}

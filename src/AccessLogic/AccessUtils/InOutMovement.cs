@@ -1,0 +1,8 @@
+namespace AccessLogic.AccessUtils
+{
+    public enum InOutMovement
+    {
+        Entry,
+        Exit
+    }
+}
