@@ -37,7 +37,7 @@ ROOT="mariadb --socket=$SOCK -uroot"
 $ROOT -e "CREATE USER IF NOT EXISTS 'accesstrack'@'127.0.0.1' IDENTIFIED BY 'accesstrack';
           CREATE USER IF NOT EXISTS 'accesstrack'@'localhost' IDENTIFIED BY 'accesstrack';
           GRANT ALL ON *.* TO 'accesstrack'@'127.0.0.1'; GRANT ALL ON *.* TO 'accesstrack'@'localhost';
-          CREATE DATABASE IF NOT EXISTS \`$DB\`;"
+          CREATE DATABASE IF NOT EXISTS \`$DB\` CHARACTER SET utf8mb4;"
 CLIENT="mariadb --protocol=tcp -h127.0.0.1 -P3306 -uaccesstrack -paccesstrack"
 if [ -f src/AccessLogic/schema.sql ] && [ "$($CLIENT -N -e "SELECT COUNT(*) FROM information_schema.tables WHERE table_schema='$DB'")" = 0 ]; then
     $CLIENT "$DB" < src/AccessLogic/schema.sql

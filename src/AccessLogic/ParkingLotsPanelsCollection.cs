@@ -1,17 +1,22 @@
-using System;
+using System.Collections.Generic;
 using AccessLogic.AccessEntities;
 
 namespace AccessLogic
 {
     public class ParkingLotsPanelsCollection
     {
+        private List<ParkingLotsPanels> _panels = new List<ParkingLotsPanels>();
+
         #region Properties
 
-        public int Count { get; }
+        public int Count
+        {
+            get { return _panels.Count; }
+        }
 
         public ParkingLotsPanels this[int index]
         {
-            get { throw new NotImplementedException(); }
+            get { return _panels[index]; }
         }
 
         #endregion
@@ -20,6 +25,15 @@ namespace AccessLogic
 
         public ParkingLotsPanelsCollection()
         {
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void Add(ParkingLotsPanels panel)
+        {
+            _panels.Add(panel);
         }
 
         #endregion

@@ -68,7 +68,7 @@ namespace AccessTrackControlManager
 
                             DataRow[] drs = dtTemp.Select(string.Format("dwDate > '{0}'", lastDT.ToString("yyyy-MM-dd HH:mm:ss")));
 
-                            string query = "SET DATEFORMAT ymd ";
+                            string query = "";
                             int count = 0;
 
                             foreach (DataRow x in drs)
@@ -86,9 +86,9 @@ namespace AccessTrackControlManager
                                         x["eventType"].ToString()));
 
                                     query += string.Format(@"
-                                if not exists (select * from MovimentsFromDevice WHERE [idDevices] = '{0}' AND dwEnrollNumber = '{1}' AND dwVerifyMode = '{2}' AND dwInOUTMode = '{3}' AND dwWorkCode = '{4}' AND dwDate = '{5}' AND doorID = '{6}' AND tnaEvent = '{7}' AND eventType = '{8}')
-                                INSERT INTO [MovimentsFromDevice] (idDevices, dwEnrollNumber, dwVerifyMode, dwInOUTMode, dwWorkCode, dwDate, doorID, tnaEvent, eventType, imported, createdAt) 
-                                VALUES ('{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}');
+                                INSERT INTO MovimentsFromDevice (idDevices, dwEnrollNumber, dwVerifyMode, dwInOUTMode, dwWorkCode, dwDate, doorID, tnaEvent, eventType, imported, createdAt) 
+                                SELECT '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}' FROM DUAL
+                                WHERE NOT EXISTS (select * from MovimentsFromDevice WHERE idDevices = '{0}' AND dwEnrollNumber = '{1}' AND dwVerifyMode = '{2}' AND dwInOUTMode = '{3}' AND dwWorkCode = '{4}' AND dwDate = '{5}' AND doorID = '{6}' AND tnaEvent = '{7}' AND eventType = '{8}');
                                 ",
                                         EscapeSqlValue(dev.IdDevice),
                                         EscapeSqlValue(x["dwEnrollNumber"].ToString()),
@@ -107,7 +107,7 @@ namespace AccessTrackControlManager
                                     if (count == 100)
                                     {
                                         _acTrack.Moviments.ExecuteQueries(query);
-                                        query = "SET DATEFORMAT ymd ";
+                                        query = "";
                                         count = 0;
                                     }
                                 }

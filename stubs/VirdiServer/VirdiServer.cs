@@ -19,11 +19,31 @@ namespace VirdiServer
         #endregion
     }
 
+    /// <summary>
+    /// The event server of a Virdi terminal: it raises OnLogEvent for the terminal's VERIFY lines.
+    /// </summary>
     public class VirdiServer
     {
         #region Properties
 
         public event LogEventHandler OnLogEvent;
+
+        #endregion
+
+        #region Methods
+
+        internal void RaiseLogEvent(LogEventArgs e)
+        {
+            LogEventHandler handler = OnLogEvent;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+            else
+            {
+                AccessUtils.AccessUtils.Log.Warn("VirdiServer: no handler for the log of terminal " + e.TerminalID + ", user " + e.UserID);
+            }
+        }
 
         #endregion
     }

@@ -1,9 +1,21 @@
 using System;
+using DataLayer;
 
 namespace AccessLogic.AccessDevices
 {
     public class DeviceRestrictTimezone
     {
+        private DataLayerAccess _dataLayer;
+
+        #region Constructor
+
+        public DeviceRestrictTimezone(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public string GetFirstDeviceRestrictTimezone(string idDevice)

@@ -10,6 +10,10 @@ namespace AccessLogic.AccessDevices
 {
     public class Devices
     {
+        private DataLayerAccess _dataLayer;
+        private Hashtable _allDevices;
+        private DataTable _dtDevices;
+
         public enum DeviceType
         {
             AC1,
@@ -102,9 +106,34 @@ namespace AccessLogic.AccessDevices
 
         #region Properties
 
-        public Hashtable AllDevices { get; set; }
+        /// <summary>
+        /// Um DeviceConnection por equipamento da base de dados, pela chave idDevices, com as definições da sua linha.
+        /// </summary>
+        public Hashtable AllDevices
+        {
+            get
+            {
+                if (_allDevices == null)
+                {
+                    _allDevices = BuildAllDevices();
+                }
+                return _allDevices;
+            }
+            set { _allDevices = value; }
+        }
 
-        public DataTable DtDevices { get; set; }
+        public DataTable DtDevices
+        {
+            get
+            {
+                if (_dtDevices == null)
+                {
+                    _dtDevices = GetAllDevices();
+                }
+                return _dtDevices;
+            }
+            set { _dtDevices = value; }
+        }
 
         #endregion
 
@@ -112,6 +141,7 @@ namespace AccessLogic.AccessDevices
 
         public Devices(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion
@@ -208,9 +238,28 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
+        private Hashtable BuildAllDevices()
+        {
+            Hashtable devices = new Hashtable();
+            foreach (DataRow row in DtDevices.Rows)
+            {
+                DeviceConnection device = new DeviceConnection(row["idDevices"].ToString(), row["name"].ToString(), row["ip"].ToString(), Convert.ToInt32(row["port"]),
+                    (DeviceConnection.DevicesType)Enum.Parse(typeof(DeviceConnection.DevicesType), row["devicesType"].ToString()),
+                    row["timeTrackDevicesType"] == DBNull.Value ? DeviceConnection.TimeTrackDevicesType.None : (DeviceConnection.TimeTrackDevicesType)Enum.Parse(typeof(DeviceConnection.TimeTrackDevicesType), row["timeTrackDevicesType"].ToString()),
+                    Convert.ToBoolean(row["isAdms"]));
+                device.Enable = Convert.ToBoolean(row["enable"]);
+                device.MachineNumber = Convert.ToInt32(row["machineNumber"]);
+                device.DeviceTimeZone = row["deviceTimeZone"].ToString();
+                device.CommunicationLogin = row["communicationLogin"].ToString();
+                device.CommunicationPassword = row["communicationPassword"].ToString();
+                devices.Add(device.IdDevice, device);
+            }
+            return devices;
+        }
+
         public DataTable GetAllDevices()
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT * FROM Devices ORDER BY name");
         }
 
         public DataTable GetAllDevicesOpenTimeZones()
@@ -338,9 +387,13 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Guarda o número de utilizadores licenciados, que AccessTrack.HasReachedUsersLimit verifica.
+        /// </summary>
         public void UpdatePushServerLicence(int numberUsers, int numberUsersCloud)
         {
-            throw new NotImplementedException();
+            _dataLayer.ExecuteNonQuery("REPLACE INTO PushServerLicence (idPushServerLicence, numberUsers, numberUsersCloud, updatedAt) VALUES (1, @p0, @p1, NOW())",
+                numberUsers, numberUsersCloud);
         }
 
         public string getDeviceName(string idDevice)

@@ -1,9 +1,21 @@
 using System;
+using DataLayer;
 
 namespace AccessLogic.AccessDevices
 {
     public class DevicesSchedules
     {
+        private DataLayerAccess _dataLayer;
+
+        #region Constructor
+
+        public DevicesSchedules(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public static void GetTimePeriods(string command, ref DateTime start1, ref DateTime end1, ref DateTime start2, ref DateTime end2, ref DateTime start3, ref DateTime end3)

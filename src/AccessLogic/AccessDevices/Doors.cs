@@ -6,6 +6,8 @@ namespace AccessLogic.AccessDevices
 {
     public class Doors
     {
+        private DataLayerAccess _dataLayer;
+
         public enum DoorMovType
         {
             NotDef
@@ -33,6 +35,7 @@ namespace AccessLogic.AccessDevices
 
         public Doors(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion

@@ -1,10 +1,22 @@
 using System;
 using System.Data;
+using DataLayer;
 
 namespace AccessLogic.AccessDevices
 {
     public class Gates
     {
+        private DataLayerAccess _dataLayer;
+
+        #region Constructor
+
+        public Gates(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public DataTable GetGatesDetailsByDevice(string idDevice)

@@ -7,6 +7,8 @@ namespace AccessLogic.AccessDevices
 {
     public class ParkingLotSensors
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public string IdParkingLots { get; set; }
@@ -19,6 +21,7 @@ namespace AccessLogic.AccessDevices
 
         public ParkingLotSensors(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion

@@ -1,10 +1,22 @@
 using System;
 using System.Data;
+using DataLayer;
 
 namespace AccessLogic.AccessDevices
 {
     public class Zones
     {
+        private DataLayerAccess _dataLayer;
+
+        #region Constructor
+
+        public Zones(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public void AddDevicesInbioAuthorizations(string idDevice, string strData)

@@ -1,15 +1,27 @@
 using System;
 using System.Collections;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class AccessTimeZone
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public string IdTimeZones { get; set; }
 
         public int NumberTimeZones { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public AccessTimeZone(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

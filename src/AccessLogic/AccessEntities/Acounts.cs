@@ -1,14 +1,26 @@
 using System;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Acounts
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public double Credit { get; set; }
 
         public double Debit { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Acounts(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

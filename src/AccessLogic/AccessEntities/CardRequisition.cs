@@ -6,6 +6,8 @@ namespace AccessLogic.AccessEntities
 {
     public class CardRequisition
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public string CardNumber { get; set; }
@@ -18,6 +20,7 @@ namespace AccessLogic.AccessEntities
 
         public CardRequisition(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion

@@ -9,11 +9,15 @@ namespace AccessLogic.AccessEntities
     {
         #region Constructor
 
-        public EmployeeMoviments(DataLayerAccess dataLayer, string idEmployee, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, int doorID, bool isTimeDoor, bool isAccessDevice, int eventType, string workCode)
+        public EmployeeMoviments(DataLayerAccess dataLayer) : base(dataLayer)
         {
         }
 
-        public EmployeeMoviments(DataLayerAccess dataLayer, string idEmployee, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, int doorID, bool isTimeDoor, bool isAccessDevice, bool p17, int eventType, string workCode)
+        public EmployeeMoviments(DataLayerAccess dataLayer, string idEmployee, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, int doorID, bool isTimeDoor, bool isAccessDevice, int eventType, string workCode) : base(dataLayer)
+        {
+        }
+
+        public EmployeeMoviments(DataLayerAccess dataLayer, string idEmployee, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, int doorID, bool isTimeDoor, bool isAccessDevice, bool p17, int eventType, string workCode) : base(dataLayer)
         {
         }
 

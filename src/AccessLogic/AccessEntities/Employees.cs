@@ -8,6 +8,8 @@ namespace AccessLogic.AccessEntities
 {
     public class Employees
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public EmployeeMoviments EmpMoviments { get; set; }
@@ -22,6 +24,7 @@ namespace AccessLogic.AccessEntities
 
         public Employees(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion

@@ -2,14 +2,26 @@ using System;
 using System.Collections;
 using System.Data;
 using AccessLogic.AccessDevices;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Faces
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public string TemplateStr { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Faces(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

@@ -3,11 +3,14 @@ using System.Collections;
 using System.Data;
 using AccessLogic.AccessDevices;
 using DeviceConnections;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class FingerPrints
     {
+        private DataLayerAccess _dataLayer;
+
         public enum FPrintType
         {
             Biokey,
@@ -24,6 +27,15 @@ namespace AccessLogic.AccessEntities
         public byte[] TemplateBytes { get; set; }
 
         public string TemplateStr { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public FingerPrints(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

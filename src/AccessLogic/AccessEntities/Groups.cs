@@ -1,16 +1,28 @@
 using System;
 using System.Collections;
 using System.Data;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Groups
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public string IdGroups { get; set; }
 
         public ArrayList ListVisitorsGroups { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Groups(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

@@ -1,13 +1,25 @@
 using System;
 using System.Collections;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Holidays
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public Hashtable AllHolidays { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Holidays(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

@@ -1,10 +1,13 @@
 using System;
 using System.Data;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Moviments
     {
+        protected DataLayerAccess _dataLayer;
+
         public enum MovDirectionType
         {
             Entry,
@@ -38,6 +41,15 @@ namespace AccessLogic.AccessEntities
 
         #endregion
 
+        #region Constructor
+
+        public Moviments(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public static string GetMovInfoString(Moviments.MovInfoString info)
@@ -45,9 +57,16 @@ namespace AccessLogic.AccessEntities
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Executa um lote de instruções; devolve as linhas afectadas (0 para um lote vazio).
+        /// </summary>
         public int ExecuteQueries(string query)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrWhiteSpace(query))
+            {
+                return 0;
+            }
+            return _dataLayer.ExecuteNonQuery(query);
         }
 
         public DataTable GetMoviment(string idMoviment)
@@ -55,9 +74,17 @@ namespace AccessLogic.AccessEntities
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromDevice(string idDevice, bool p2, bool p3, DateTime start, DateTime end, bool p6)
+        /// <summary>
+        /// Movimentos importados do equipamento por ordem de data; filterByDate limita-os aos dias de startDate a endDate,
+        /// onlyNotImported aos ainda não processados, descending inverte a ordem.
+        /// </summary>
+        public DataTable GetMovimentsFromDevice(string idDevice, bool filterByDate, bool onlyNotImported, DateTime startDate, DateTime endDate, bool descending)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT * FROM MovimentsFromDevice WHERE idDevices = @p0"
+                + (filterByDate ? " AND dwDate >= @p1 AND dwDate < @p2" : "")
+                + (onlyNotImported ? " AND imported = 0" : "")
+                + " ORDER BY dwDate" + (descending ? " DESC" : ""),
+                idDevice, startDate.Date, endDate.Date.AddDays(1));
         }
 
         #endregion

@@ -1,10 +1,14 @@
 using System;
+using System.Collections;
+using System.Data;
 using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Parameters
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public static bool isProccessingCommands;
@@ -35,6 +39,8 @@ namespace AccessLogic.AccessEntities
 
         public Parameters(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
+            AllAuxTab = new AuxTables(dataLayer);
         }
 
         #endregion
@@ -43,12 +49,29 @@ namespace AccessLogic.AccessEntities
 
         public bool ConvertStringToBoolean(string value)
         {
-            throw new NotImplementedException();
+            value = (value ?? "").Trim();
+            return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Carrega os parâmetros de acesso da tabela Parameters; um parâmetro que falta fica falso ou 0.
+        /// </summary>
         public void LoadAccessConfigurationParameters()
         {
-            throw new NotImplementedException();
+            Hashtable values = new Hashtable();
+            foreach (DataRow row in _dataLayer.GetDataTable("SELECT name, value FROM Parameters").Rows)
+            {
+                values[row["name"].ToString()] = row["value"].ToString();
+            }
+            TasksAreExportedAsEmployees = ConvertStringToBoolean((string)values["TasksAreExportedAsEmployees"]);
+            IsAntiPassback = ConvertStringToBoolean((string)values["IsAntiPassback"]);
+            AntiPassbackEmployees = ConvertStringToBoolean((string)values["AntiPassbackEmployees"]);
+            AllowAccessOnHolidays = ConvertStringToBoolean((string)values["AllowAccessOnHolidays"]);
+            AllowAccessOnVacations = ConvertStringToBoolean((string)values["AllowAccessOnVacations"]);
+            AllowAccessOnAbsences = ConvertStringToBoolean((string)values["AllowAccessOnAbsences"]);
+            ToleranceEntry = global::AccessUtils.AccessUtils.GetInt(values["ToleranceEntry"], 0);
+            ToleranceOut = global::AccessUtils.AccessUtils.GetInt(values["ToleranceOut"], 0);
+            timeBetweenMovs = global::AccessUtils.AccessUtils.GetInt(values["timeBetweenMovs"], 0);
         }
 
         #endregion

@@ -1,9 +1,12 @@
 using System;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class ParkingLots
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public int ActualOcupation { get; set; }
@@ -15,6 +18,15 @@ namespace AccessLogic.AccessEntities
         public int MaxCapacity { get; set; }
 
         public string Name { get; set; }
+
+        #endregion
+
+        #region Constructor
+
+        public ParkingLots(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
 
         #endregion
 

@@ -1,10 +1,22 @@
 using System;
 using System.Data;
+using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
     public class Schedules
     {
+        private DataLayerAccess _dataLayer;
+
+        #region Constructor
+
+        public Schedules(DataLayerAccess dataLayer)
+        {
+            _dataLayer = dataLayer;
+        }
+
+        #endregion
+
         #region Methods
 
         public DataTable GetTimeZonesEmployeesSchedulesFromEmployeeAndDevice(string idEmployee, string idDevice)

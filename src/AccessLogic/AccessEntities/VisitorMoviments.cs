@@ -9,7 +9,11 @@ namespace AccessLogic.AccessEntities
     {
         #region Constructor
 
-        public VisitorMoviments(DataLayerAccess dataLayer, string idVisitor, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, string cardNumber, int doorID)
+        public VisitorMoviments(DataLayerAccess dataLayer) : base(dataLayer)
+        {
+        }
+
+        public VisitorMoviments(DataLayerAccess dataLayer, string idVisitor, int day, int month, int year, DateTime date, string movimentType, string idDevice, string p9, bool p10, string movimentMotive, Doors door, string doorMovimentType, string cardNumber, int doorID) : base(dataLayer)
         {
         }
 

@@ -7,6 +7,8 @@ namespace AccessLogic.AccessEntities
 {
     public class Visitors
     {
+        private DataLayerAccess _dataLayer;
+
         #region Properties
 
         public bool AllowAcess { get; set; }
@@ -25,6 +27,7 @@ namespace AccessLogic.AccessEntities
 
         public Visitors(DataLayerAccess dataLayer)
         {
+            _dataLayer = dataLayer;
         }
 
         #endregion

@@ -1,0 +1,47 @@
+using System.Net;
+using System.Net.Sockets;
+using AccessLogic;
+using DataLayer;
+
+namespace AccessTrackControlManager.Tests
+{
+    /// <summary>
+    /// The test database (accesstrack_test, made from schema.sql by scripts/test.sh).
+    /// </summary>
+    public static class TestDb
+    {
+        static TestDb()
+        {
+            log4net.Config.BasicConfigurator.Configure();
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.Level = log4net.Core.Level.Error;
+        }
+
+        public static DataLayerAccess DataLayer()
+        {
+            return new DataLayerAccess("1");
+        }
+
+        public static void Clear(params string[] tables)
+        {
+            DataLayerAccess dataLayer = DataLayer();
+            foreach (string table in tables)
+            {
+                dataLayer.ExecuteNonQuery("DELETE FROM " + table);
+            }
+        }
+
+        public static AccessTrack NewAccessTrack()
+        {
+            return new AccessTrack(DataLayer());
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
