@@ -5,16 +5,11 @@ using DataLayer;
 
 namespace AccessLogic
 {
-    public static class Shared
+    public static partial class Shared
     {
         #region Methods
 
         public static void CheckEmployeeQRCode(string clientId, string idEmployee, DateTime movementDate, string qrCode, string idState, string idDevice, object arg6, object arg7, object arg8, object arg9, ref string idDeviceToOpen, ref int relayToOpen, int inOutStatus, object arg13)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static void ProccessPlate(string clientId, string idDevice, string fileName, string plate, Devices devs, Gates gates, object arg6, object arg7, Parameters param, object arg9, VisitorMoviments visitorMoviments, object arg11, out string idSentDevice, out int relayNumber, DataLayerAccess dataLayer)
         {
             throw new NotImplementedException();
         }

@@ -35,6 +35,17 @@ namespace AccessTrackControlManager.Tests
             return new AccessTrack(DataLayer());
         }
 
+        /// <summary>
+        /// Adds an enabled device on 127.0.0.1 and returns its id.
+        /// </summary>
+        public static string AddDevice(string name, int port, string devicesType)
+        {
+            string idDevice = System.Guid.NewGuid().ToString();
+            DataLayer().ExecuteNonQuery("INSERT INTO Devices (idDevices, name, ip, port, devicesType) VALUES (@p0, @p1, '127.0.0.1', @p2, @p3)",
+                idDevice, name, port, devicesType);
+            return idDevice;
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

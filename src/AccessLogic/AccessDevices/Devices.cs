@@ -8,7 +8,7 @@ using KimaldiKeyboardManager;
 
 namespace AccessLogic.AccessDevices
 {
-    public class Devices
+    public partial class Devices
     {
         private DataLayerAccess _dataLayer;
         private Hashtable _allDevices;
@@ -183,27 +183,7 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
-        public void AddAccessZonesCapacityLog(string idAccessZones, int isOpen, int registerCapacity, int maxCapacity)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddCountPeople(string idDevice, int numberEntries, int numberExits, int type)
-        {
-            throw new NotImplementedException();
-        }
-
         public void AddDevicesInbioTriggerEvents(string idDevice, DateTime date, int doorId, int eventType, int inOutState, int verifyMode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddUserToDevice(string idDevice, string idEmployee, int doorsInBio, int privilege, int hasPassword, int hasCard, int hasFingerPrint, int hasFace, int hasPalm, int hasAccess, int number)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddVisitorToDevice(string idVisitor, string idDevice, int doorsInBio, int privilege, int hasPassword, int hasCard, int hasFingerPrint, int hasFace, int hasPalm, int hasAccess, int number)
         {
             throw new NotImplementedException();
         }
@@ -214,21 +194,6 @@ namespace AccessLogic.AccessDevices
         }
 
         public void CleanPushServer()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DelUserInDevice(string idDevice, string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DelVisitorInDevice(string idVisitor, string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteAllUsersInDevice(string idDevice)
         {
             throw new NotImplementedException();
         }
@@ -262,27 +227,12 @@ namespace AccessLogic.AccessDevices
             return _dataLayer.GetDataTable("SELECT * FROM Devices ORDER BY name");
         }
 
-        public DataTable GetAllDevicesOpenTimeZones()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAllEnableDevices()
         {
             throw new NotImplementedException();
         }
 
         public KeyboardManager.AutenticationType GetAutenticationType(string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetCountPeople(string idDevice, DateTime start, DateTime end, string p4)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetCountPeopleType(string idDevice, DateTime start, DateTime end)
         {
             throw new NotImplementedException();
         }
@@ -312,37 +262,12 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
-        public DataTable GetDevicesLedPanelMessages(string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetFactoryRegisterVehicles()
         {
             throw new NotImplementedException();
         }
 
         public DataTable GetInbioDoorName(string idDevice, int doorID)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetLastCountPeopleRegisterByDevices(string idDevicesList)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskManagementByCode(string code)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetUsersInDevice(string idDevice, int p2)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetVisitorsInDevice(string idDevice, int p2)
         {
             throw new NotImplementedException();
         }
@@ -377,11 +302,6 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
-        public void UpdateCountPeopleCount(string idCountPeople, int numberEntries, int numberExits)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateDevicesLastCommunication(string idDevice)
         {
             throw new NotImplementedException();
@@ -397,11 +317,6 @@ namespace AccessLogic.AccessDevices
         }
 
         public string getDeviceName(string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getDevicesInSameAccessZone(string idDevice)
         {
             throw new NotImplementedException();
         }

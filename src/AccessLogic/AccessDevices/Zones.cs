@@ -4,7 +4,7 @@ using DataLayer;
 
 namespace AccessLogic.AccessDevices
 {
-    public class Zones
+    public partial class Zones
     {
         private DataLayerAccess _dataLayer;
 
@@ -29,11 +29,6 @@ namespace AccessLogic.AccessDevices
             throw new NotImplementedException();
         }
 
-        public DataTable GetAllAccessZonesDevices(string idAccessZones)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAllAccessZonesEnabled()
         {
             throw new NotImplementedException();
@@ -45,11 +40,6 @@ namespace AccessLogic.AccessDevices
         }
 
         public void UpdateAccessZoneLastOpenCloseStatus(string idAccessZones, int status)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAccessZonesByCode(string code)
         {
             throw new NotImplementedException();
         }

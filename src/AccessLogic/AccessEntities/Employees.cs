@@ -6,17 +6,11 @@ using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
-    public class Employees
+    public partial class Employees
     {
         private DataLayerAccess _dataLayer;
 
         #region Properties
-
-        public EmployeeMoviments EmpMoviments { get; set; }
-
-        public bool HasAccess { get; set; }
-
-        public string IdEmployees { get; set; }
 
         #endregion
 
@@ -142,16 +136,6 @@ namespace AccessLogic.AccessEntities
         }
 
         public DataTable GetUsersToProcess()
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool HasEmployeeAccess(int enrollNumber, string idDevice, DateTime movimentDate, int verifyMethod, Doors accessDoor, bool allowAccessOnHolidays, bool allowAccessOnVacations, bool allowAccessOnAbsences, bool accessDoneByDoor, int toleranceEntry, int toleranceOut, bool mustCheckAccessSchedules, bool checkParkingLotsAccess, int doorID, int tnaEvent, int eventType, int attState, string workCode, bool verifyQualeno, bool flag)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool LoadEmployeeData(int number)
         {
             throw new NotImplementedException();
         }

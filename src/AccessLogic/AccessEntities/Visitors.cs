@@ -5,21 +5,15 @@ using DataLayer;
 
 namespace AccessLogic.AccessEntities
 {
-    public class Visitors
+    public partial class Visitors
     {
         private DataLayerAccess _dataLayer;
 
         #region Properties
 
-        public bool AllowAcess { get; set; }
-
-        public CardRequisition CardReq { get; set; }
-
         public Groups Groups { get; set; }
 
         public string IdVisitors { get; set; }
-
-        public VisitorMoviments VisitorMovs { get; set; }
 
         #endregion
 
@@ -100,11 +94,6 @@ namespace AccessLogic.AccessEntities
         }
 
         public DataTable GetVisitorsTickets(string ticketNumber)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int HasVisitorAccess(int number, string idDevice, DateTime movimentDate, int verifyMethod, Doors accessDoor, bool allowAccessOnHolidays, bool accessDoneByDoor, bool flag, int toleranceEntry, int toleranceOut, bool mustCheckAccessSchedules, string cardNumber, bool isAntiPassback, int doorID, bool verifyQualeno, string deviceTypeOid, bool flag2, bool flag3)
         {
             throw new NotImplementedException();
         }
