@@ -42,3 +42,8 @@ CLIENT="mariadb --protocol=tcp -h127.0.0.1 -P3306 -uaccesstrack -paccesstrack"
 if [ -f src/AccessLogic/schema.sql ] && [ "$($CLIENT -N -e "SELECT COUNT(*) FROM information_schema.tables WHERE table_schema='$DB'")" = 0 ]; then
     $CLIENT "$DB" < src/AccessLogic/schema.sql
 fi
+POS="${2:-accesstrack_pos}"
+$ROOT -e "CREATE DATABASE IF NOT EXISTS \`$POS\` CHARACTER SET utf8mb4;"
+if [ -f src/AccessLogic/pos-schema.sql ] && [ "$($CLIENT -N -e "SELECT COUNT(*) FROM information_schema.tables WHERE table_schema='$POS'")" = 0 ]; then
+    $CLIENT "$POS" < src/AccessLogic/pos-schema.sql
+fi

@@ -805,7 +805,7 @@ namespace AccessTrackControlManager
                                 if (card != "")
                                 {
                                     string message = "";
-                                    bool result = _deviceManager.AddInbioData(idDevices, pin, card, name, userName, password, out message);
+                                    bool result = _deviceManager.AddInbioData(idDevices, 1, "user", string.Format("CardNo={0}\tPin={1}\tName={2}\tPassword={3}", card, pin, name, password), "", "", out message);
                                     AccessUtils.AccessUtils.Log.Debug("result of set " + card + "inbio data: " + message);
                                     if (result)
                                     {

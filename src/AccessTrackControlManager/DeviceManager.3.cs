@@ -402,7 +402,7 @@ namespace AccessTrackControlManager
                     {
                         arrTimezones.Clear();
                         string idFirstDeviceTimeZone = _acTrack.DeviceRestrictTimezone.GetFirstDeviceRestrictTimezone(dev.IdDevice);
-                        if (idFirstDeviceTimeZone != "00000000-0000-0000-0000-000000000000")
+                        if (idFirstDeviceTimeZone != "0" && idFirstDeviceTimeZone != "-1")
                         {
                             arrTimezones.Add(idFirstDeviceTimeZone);
                         }
@@ -410,6 +410,8 @@ namespace AccessTrackControlManager
                         {
                             arrTimezones.Add(idTimezone);
                         }
+                        _acTrack.AccessTimeZone.LoadAccessTimeZone((string)arrTimezones[0]);
+                        arrTimezones[0] = _acTrack.AccessTimeZone.NumberTimeZones;
 
                         if (!((dev.TimeTrackDeviceType != DeviceConnection.TimeTrackDevicesType.INNER_PRO) &&
                             (dev.TimeTrackDeviceType != DeviceConnection.TimeTrackDevicesType.INNER_LITE) &&

@@ -1,7 +1,10 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using AccessLogic;
 using DataLayer;
+using Xunit;
 
 namespace AccessTrackControlManager.Tests
 {
@@ -44,6 +47,19 @@ namespace AccessTrackControlManager.Tests
             DataLayer().ExecuteNonQuery("INSERT INTO Devices (idDevices, name, ip, port, devicesType) VALUES (@p0, @p1, '127.0.0.1', @p2, @p3)",
                 idDevice, name, port, devicesType);
             return idDevice;
+        }
+
+        /// <summary>
+        /// Waits for a device event's effect: fails when condition is still false after the given seconds.
+        /// </summary>
+        public static void Eventually(Func<bool> condition, string what, int seconds = 5)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "Timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
         }
 
         public static int FreePort()

@@ -18,9 +18,24 @@ namespace AccessLogic.AccessDevices
 
         #region Methods
 
+        /// <summary>
+        /// O primeiro horário a que o terminal está restrito (o que se envia a todos os utilizadores do terminal); "-1" sem restrição.
+        /// </summary>
         public string GetFirstDeviceRestrictTimezone(string idDevice)
         {
-            throw new NotImplementedException();
+            try
+            {
+                object idTimeZones = _dataLayer.ExecuteScalar("SELECT idTimeZones FROM DevicesRestrictTimezones WHERE idDevices = @p0 ORDER BY createdAt LIMIT 1", idDevice);
+                if (idTimeZones != null)
+                {
+                    return idTimeZones.ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("GetFirstDeviceRestrictTimezone " + idDevice, ex);
+            }
+            return "-1";
         }
 
         #endregion

@@ -148,65 +148,306 @@ namespace AccessLogic.AccessDevices
 
         #region Methods
 
+        #region Device types
+
+        /// <summary>
+        /// O nome do terminal na tabela de terminais; vazio se não está lá.
+        /// </summary>
         public static string GetDeviceName(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row == null ? string.Empty : row["name"].ToString();
         }
 
+        /// <summary>
+        /// O modelo do terminal na tabela de terminais, pelo tipo de ligação (devicesType) da sua linha.
+        /// </summary>
         public static Devices.DeviceType GetDeviceType(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            if (row == null)
+            {
+                return DeviceType.NoDevices;
+            }
+            return GetDeviceType((DeviceConnection.DevicesType)Enum.Parse(typeof(DeviceConnection.DevicesType), row["devicesType"].ToString()));
         }
 
+        /// <summary>
+        /// O modelo de terminal de um tipo de ligação; os tipos de ligação sem modelo próprio são NoDevices (terminal genérico).
+        /// </summary>
         public static Devices.DeviceType GetDeviceType(DeviceConnection.DevicesType devicesType)
         {
-            throw new NotImplementedException();
+            switch (devicesType)
+            {
+                case DeviceConnection.DevicesType.SERIES_500:
+                case DeviceConnection.DevicesType.SERIES_500_95:
+                    return DeviceType.Barrier;
+                case DeviceConnection.DevicesType.KIMALDI:
+                case DeviceConnection.DevicesType.ControlCardKimaldi:
+                    return DeviceType.ControlCardKimaldi;
+                case DeviceConnection.DevicesType.KIMALDI_KEYBOARD_T9:
+                case DeviceConnection.DevicesType.KimaldiKeyboard:
+                    return DeviceType.KimaldiKeyboard;
+                case DeviceConnection.DevicesType.OC_SERIES:
+                case DeviceConnection.DevicesType.W_SERIES:
+                case DeviceConnection.DevicesType.J_SERIES:
+                case DeviceConnection.DevicesType.SERIES_800C:
+                case DeviceConnection.DevicesType.WIEGAND:
+                case DeviceConnection.DevicesType.W100B:
+                case DeviceConnection.DevicesType.Inbio160:
+                    return DeviceType.Inbio160;
+                case DeviceConnection.DevicesType.Inbio460:
+                    return DeviceType.Inbio460;
+                case DeviceConnection.DevicesType.Inbio5:
+                    return DeviceType.Inbio5;
+                case DeviceConnection.DevicesType.C3:
+                case DeviceConnection.DevicesType.inBioC3:
+                case DeviceConnection.DevicesType.inBioC3T:
+                case DeviceConnection.DevicesType.Inbio260:
+                    return DeviceType.Inbio260;
+                case DeviceConnection.DevicesType.Inbio:
+                case DeviceConnection.DevicesType.inBio:
+                case DeviceConnection.DevicesType.inBioEth:
+                case DeviceConnection.DevicesType.inBioLock:
+                case DeviceConnection.DevicesType.InBioCard:
+                case DeviceConnection.DevicesType.InBioWithCard:
+                    return DeviceType.ProATouch;
+                case DeviceConnection.DevicesType.INNER_BIO260_PLAFORM:
+                case DeviceConnection.DevicesType.Inbio260Pro:
+                    return DeviceType.Inbio260Pro;
+                case DeviceConnection.DevicesType.INNER_UF:
+                    return DeviceType.Inbio460Pro;
+                case DeviceConnection.DevicesType.RONVIEW:
+                case DeviceConnection.DevicesType.UHFREADER200:
+                case DeviceConnection.DevicesType.UHFREADER292:
+                case DeviceConnection.DevicesType.UHFREADER300:
+                case DeviceConnection.DevicesType.UHFREADERONLY:
+                case DeviceConnection.DevicesType.UHFREADERONLY2:
+                    return DeviceType.Rfid7000;
+                case DeviceConnection.DevicesType.SUPREMA:
+                case DeviceConnection.DevicesType.Suprema:
+                case DeviceConnection.DevicesType.XPASS:
+                case DeviceConnection.DevicesType.BIOENTRY:
+                case DeviceConnection.DevicesType.BIOSTATION:
+                case DeviceConnection.DevicesType.BIOLITE:
+                case DeviceConnection.DevicesType.BIOENTRY_W2:
+                case DeviceConnection.DevicesType.XSTATION:
+                case DeviceConnection.DevicesType.BIOSTATION_L2:
+                case DeviceConnection.DevicesType.BIOLITE_L1:
+                case DeviceConnection.DevicesType.BIOSTATION_2:
+                case DeviceConnection.DevicesType.BIOSTATION_A2:
+                    return DeviceType.SUPREMA;
+                case DeviceConnection.DevicesType.HorusFMicro:
+                    return DeviceType.HorusFMicro;
+                case DeviceConnection.DevicesType.HorusFMicroPlus:
+                    return DeviceType.HorusFMicroPlus;
+                case DeviceConnection.DevicesType.HorusFMini:
+                    return DeviceType.HorusFMini;
+                case DeviceConnection.DevicesType.HorusFMiniPlus:
+                    return DeviceType.HorusFMiniPlus;
+                case DeviceConnection.DevicesType.TopazD:
+                    return DeviceType.TopazD;
+                case DeviceConnection.DevicesType.TopazR:
+                    return DeviceType.TopazR;
+                case DeviceConnection.DevicesType.TopazT:
+                    return DeviceType.TopazT;
+                case DeviceConnection.DevicesType.AnvizA350Duo:
+                    return DeviceType.AnvizA350Duo;
+                case DeviceConnection.DevicesType.AnvizA350DuoSL:
+                    return DeviceType.AnvizA350DuoSL;
+                case DeviceConnection.DevicesType.AnvizA535TD:
+                    return DeviceType.AnvizA535TD;
+                case DeviceConnection.DevicesType.X938:
+                    return DeviceType.UrmetIn;
+                case DeviceConnection.DevicesType.ANVIZ_M2:
+                    return DeviceType.AnvizA500;
+                case DeviceConnection.DevicesType.VIRDI:
+                case DeviceConnection.DevicesType.Virdi:
+                    return DeviceType.VirdiSmartLight;
+                case DeviceConnection.DevicesType.LPR:
+                case DeviceConnection.DevicesType.ANVIZ_CX2_PRO:
+                case DeviceConnection.DevicesType.ANVIZ_FACIAL_SQ1:
+                    return DeviceType.LprHikVision;
+                case DeviceConnection.DevicesType.LPR2:
+                    return DeviceType.LprDahua;
+                case DeviceConnection.DevicesType.PCBOX_TV:
+                    return DeviceType.Sti_DH_T5;
+                default:
+                    return DeviceType.NoDevices;
+            }
         }
 
+        /// <summary>
+        /// O id (Oid) do modelo do terminal de um tipo de ligação: o valor da coluna type dos terminais desse modelo
+        /// e o tipo dos cartões lidos nele; "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2" para um modelo desconhecido.
+        /// </summary>
         public static string GetDeviceTypeOids(DeviceConnection.DevicesType devicesType)
         {
-            throw new NotImplementedException();
+            switch (GetDeviceType(devicesType))
+            {
+                case DeviceType.EM05: return "f6af72fb-4bc6-4e94-a056-e1c89efebdfd";
+                case DeviceType.EM10: return "60124f46-0695-47be-a207-6082c344fb71";
+                case DeviceType.F5: return "a2c8850d-13e6-4d48-b0d0-8db90c63abdb";
+                case DeviceType.ML01: return "ff856601-7068-4aaf-b59e-fefa5654e9d3";
+                case DeviceType.ML10: return "724be287-1cc6-4454-b7c1-b5f9e64c391c";
+                case DeviceType.EM03: return "00df803b-453f-489a-a052-68c4a76d2991";
+                case DeviceType.ML10_Idemia: return "ff856601-7068-4aaf-b59e-fefa5654e9d4";
+                case DeviceType.ML10_2: return "ff856601-7068-4aaf-b59e-fefa5654e9d5";
+                case DeviceType.ML10_3: return "ff856601-7068-4aaf-b59e-fefa5654e9d6";
+                case DeviceType.EM10_4: return "ff856601-7068-4aaf-b59e-fefa5654e9d7";
+                case DeviceType.SUPREMA: return "424325e1-33d0-4f6c-b9fb-830f97f8743a";
+                case DeviceType.SynergyJ99: return "c071bd14-7f3f-44b8-b8ea-3a8d951cae14";
+                case DeviceType.AStarC3: return "0e0d5693-15e4-41fe-8d58-5fce70077ef5";
+                case DeviceType.AStarV3: return "4691422f-76b5-423b-a221-bfbc28aa8830";
+                case DeviceType.AStarC4: return "b78dd4f5-d508-4f75-ab6d-3b21553ca296";
+                case DeviceType.KDLMonoFace: return "f34daccb-5441-495d-a9e5-67ad7234d0d5";
+                case DeviceType.TOPLines: return "c0598826-2bcd-49a3-84e3-e143a55d1c3b";
+                case DeviceType.SLK20R: return "8ee29a9c-3c15-434b-a35b-41405b338530";
+                case DeviceType.Bio5: return "fd056a54-eed3-4ea0-97b9-da7e9734b6c9";
+                case DeviceType.M5: return "8413ca58-45f0-411b-b85b-19c57ab09faf";
+                case DeviceType.FM200: return "ea4d23bd-b9a6-46c1-ad5e-083a0860bb6a";
+                case DeviceType.DA320FRLive: return "4ce6cb71-bf6e-4301-b08b-95d424592084";
+                case DeviceType.SFA820Plus: return "6e18502a-e9b0-4f3d-b271-7c69b9cac668";
+                case DeviceType.AC1: return "649f5530-56c2-4c03-b248-2209301b010f";
+                case DeviceType.SIM: return "6dddb65e-ad3f-493e-9949-d0259ab38168";
+                case DeviceType.EM10_2: return "bf77c7a5-301c-41d2-bd5f-1ffae2229e33";
+                case DeviceType.EM10Brasil: return "2c15c7ac-8fbc-4f47-8f47-c18269bfcf03";
+                case DeviceType.EM200: return "1425918c-d245-47c5-be23-9cae40e31862";
+                case DeviceType.CardReader3KeysOK: return "6ad93fd3-90c9-4534-a679-41b10616f713";
+                case DeviceType.C3_GYJ: return "dfb2ae7d-5e68-4949-80b5-27b790528e3f";
+                case DeviceType.Inbio260: return "304014cd-fdd7-4996-ad41-fdcd0e1455f0";
+                case DeviceType.SIMFacil: return "7d2495a1-fa23-40a0-a1f2-5f387ebd768b";
+                case DeviceType.ProATouch: return "57da021f-b2a9-4104-93c2-f4a38d73524b";
+                case DeviceType.MR8iB: return "d43e88a2-0717-401e-a640-96aa4d337ab8";
+                case DeviceType.ML10a: return "784a4bb1-4c4b-43e6-8207-e575c8643e46";
+                case DeviceType.AshT990: return "784a4bb1-4c4b-43e6-8207-e575c8643e48";
+                case DeviceType.TCPXA: return "784a4bb1-4c4b-43e6-8207-e575c8643e47";
+                case DeviceType.Eco2EPCQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e51";
+                case DeviceType.Eco2QPµCV2: return "784a4bb1-4c4b-43e6-8207-e575c8643e52";
+                case DeviceType.Eco2FPµ: return "784a4bb1-4c4b-43e6-8207-e575c8643e53";
+                case DeviceType.Eco2FPµCV2: return "784a4bb1-4c4b-43e6-8207-e575c8643e54";
+                case DeviceType.Eco1µFPCQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e55";
+                case DeviceType.EcoTPC: return "784a4bb1-4c4b-43e6-8207-e575c8643e56";
+                case DeviceType.Moon: return "784a4bb1-4c4b-43e6-8207-e575c8643e57";
+                case DeviceType.TCPR3: return "874a4bb1-4c4b-43e6-8207-e575c8643e44";
+                case DeviceType.Eco1CQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e58";
+                default: return "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2";
+            }
         }
 
+        /// <summary>
+        /// O formato das impressões digitais do modelo: Suprema nos terminais Suprema e nos do servidor de eventos Suprema,
+        /// Identix nos leitores ML, Biokey (ZKTeco) nos restantes.
+        /// </summary>
         public static FingerPrints.FPrintType GetFingerPrintType(Devices.DeviceType deviceType)
         {
-            throw new NotImplementedException();
+            switch (deviceType)
+            {
+                case DeviceType.SUPREMA:
+                case DeviceType.HorusFMicro:
+                case DeviceType.HorusFMicroPlus:
+                case DeviceType.HorusFMini:
+                case DeviceType.HorusFMiniPlus:
+                case DeviceType.TopazD:
+                case DeviceType.TopazR:
+                case DeviceType.TopazT:
+                case DeviceType.AnvizA350Duo:
+                case DeviceType.AnvizA350DuoSL:
+                case DeviceType.AnvizA535TD:
+                    return FingerPrints.FPrintType.Suprema;
+                case DeviceType.ML01:
+                case DeviceType.ML10:
+                case DeviceType.ML10Small:
+                case DeviceType.ML10_2:
+                case DeviceType.ML10_3:
+                case DeviceType.ML10_Idemia:
+                case DeviceType.ML10a:
+                    return FingerPrints.FPrintType.Identix;
+                default:
+                    return FingerPrints.FPrintType.Biokey;
+            }
         }
+
+        #endregion
+
+        #region Device settings
 
         public static bool IsParkingLotControler(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row != null && Convert.ToBoolean(row["isParkingLotControler"]);
         }
 
+        /// <summary>
+        /// Indica se é a aplicação que decide o acesso e abre a porta nos movimentos do terminal (e não o próprio terminal).
+        /// </summary>
         public static bool MustDeviceProcessMoviments(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row == null || Convert.ToBoolean(row["mustProcessMoviments"]);
         }
 
-        public void AddDevicesInbioTriggerEvents(string idDevice, DateTime date, int doorId, int eventType, int inOutState, int verifyMode)
+        public bool IsGetFacesSet(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row != null && Convert.ToBoolean(row["getFaces"]);
         }
 
-        public void AssociateDeviceTimeZone(string idDevice, string idTimeZones)
+        public bool IsGetFingerPrintsSet(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row != null && Convert.ToBoolean(row["getFingerPrints"]);
         }
 
-        public void CleanPushServer()
+        public bool IsGetPalmSet(DataTable dtDevices, string idDevice)
         {
-            throw new NotImplementedException();
+            DataRow row = FindDevice(dtDevices, idDevice);
+            return row != null && Convert.ToBoolean(row["getPalm"]);
         }
 
-        public void DenyAccess(string idDevice, DeviceConnection device, int relayDenyNumber)
+        /// <summary>
+        /// Indica se o terminal guarda horários (time zones) para os utilizadores.
+        /// </summary>
+        public bool IsTimeZoneDevice(DeviceConnection device)
         {
-            throw new NotImplementedException();
+            if (device == null)
+            {
+                return false;
+            }
+            DataTable dt = GetDevicesById(device.IdDevice);
+            return dt != null && dt.Rows.Count > 0 && Convert.ToBoolean(dt.Rows[0]["isTimeZoneDevice"]);
         }
+
+        /// <summary>
+        /// A forma de identificação no teclado Kimaldi do terminal.
+        /// </summary>
+        public KeyboardManager.AutenticationType GetAutenticationType(string idDevice)
+        {
+            KeyboardManager.AutenticationType autenticationType = KeyboardManager.AutenticationType.aRFIDCard;
+            try
+            {
+                object value = _dataLayer.ExecuteScalar("SELECT autenticationType FROM Devices WHERE idDevices = @p0", idDevice);
+                if (value != null)
+                {
+                    autenticationType = (KeyboardManager.AutenticationType)Enum.Parse(typeof(KeyboardManager.AutenticationType), value.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("GetAutenticationType " + idDevice, ex);
+            }
+            return autenticationType;
+        }
+
+        #endregion
+
+        #region Device rows
 
         private Hashtable BuildAllDevices()
         {
             Hashtable devices = new Hashtable();
-            foreach (DataRow row in DtDevices.Rows)
+            _dtDevices = GetAllDevices();
+            foreach (DataRow row in _dtDevices.Rows)
             {
                 DeviceConnection device = new DeviceConnection(row["idDevices"].ToString(), row["name"].ToString(), row["ip"].ToString(), Convert.ToInt32(row["port"]),
                     (DeviceConnection.DevicesType)Enum.Parse(typeof(DeviceConnection.DevicesType), row["devicesType"].ToString()),
@@ -217,6 +458,14 @@ namespace AccessLogic.AccessDevices
                 device.DeviceTimeZone = row["deviceTimeZone"].ToString();
                 device.CommunicationLogin = row["communicationLogin"].ToString();
                 device.CommunicationPassword = row["communicationPassword"].ToString();
+                device.DeleteMovimentsAfterImport = Convert.ToBoolean(row["deleteMovimentsAfterImport"]);
+                device.IsIntegrated = Convert.ToBoolean(row["isIntegrated"]);
+                device.NeedCardConversion = Convert.ToBoolean(row["needCardConversion"]);
+                device.NeedSentTwoCards = Convert.ToBoolean(row["needSentTwoCards"]);
+                device.NumberToAddTwoCards = Convert.ToInt32(row["numberToAddTwoCards"]);
+                device.SupremaMode = Convert.ToInt32(row["supremaMode"]);
+                device.UseGroups = Convert.ToBoolean(row["useGroups"]);
+                device.IsTimeDevice = Convert.ToBoolean(row["isTimeDevice"]);
                 devices.Add(device.IdDevice, device);
             }
             return devices;
@@ -224,88 +473,223 @@ namespace AccessLogic.AccessDevices
 
         public DataTable GetAllDevices()
         {
-            return _dataLayer.GetDataTable("SELECT * FROM Devices ORDER BY name");
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices ORDER BY name");
         }
 
         public DataTable GetAllEnableDevices()
         {
-            throw new NotImplementedException();
-        }
-
-        public KeyboardManager.AutenticationType GetAutenticationType(string idDevice)
-        {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE enable = 1 ORDER BY name");
         }
 
         public DataTable GetDevicesById(string idDevice)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE idDevices = @p0", idDevice);
         }
 
+        /// <summary>
+        /// O terminal Anviz pelo id que o seu evento traz (o idDevices do terminal).
+        /// </summary>
         public DataTable GetDevicesByIdAnviz(string idDevice)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE idDevices = @p0", idDevice);
         }
 
         public DataTable GetDevicesByIp(string ip)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE ip = @p0 ORDER BY name", ip);
         }
 
+        /// <summary>
+        /// O terminal pelo seu número (machineNumber, o TerminalID dos eventos Virdi).
+        /// </summary>
         public DataTable GetDevicesByNumber(string number)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE machineNumber = @p0 ORDER BY name", number);
         }
 
         public DataTable GetDevicesBySerialNumber(string serialNumber)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE serialNumber = @p0 ORDER BY name", serialNumber);
         }
 
-        public DataTable GetFactoryRegisterVehicles()
+        public string getDeviceName(string idDevice)
         {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetInbioDoorName(string idDevice, int doorID)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool GrantAccess(string idDevice, DeviceConnection device, int relayNumber, int p4)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void InsertDeviceAlert(string idDevice, string message, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool IsGetFacesSet(DataTable dtDevices, string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool IsGetFingerPrintsSet(DataTable dtDevices, string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool IsGetPalmSet(DataTable dtDevices, string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool IsTimeZoneDevice(DeviceConnection device)
-        {
-            throw new NotImplementedException();
+            object name = _dataLayer.ExecuteScalar("SELECT name FROM Devices WHERE idDevices = @p0", idDevice);
+            return name == null ? string.Empty : name.ToString();
         }
 
         public void UpdateDevicesLastCommunication(string idDevice)
         {
-            throw new NotImplementedException();
+            try
+            {
+                _dataLayer.ExecuteNonQuery("UPDATE Devices SET lastCommunication = NOW() WHERE idDevices = @p0", idDevice);
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("UpdateDevicesLastCommunication " + idDevice, ex);
+            }
         }
+
+        private static DataRow FindDevice(DataTable dtDevices, string idDevice)
+        {
+            DataRow[] rows = dtDevices.Select("idDevices = '" + (idDevice ?? string.Empty).Replace("'", "''") + "'");
+            return rows.Length > 0 ? rows[0] : null;
+        }
+
+        #endregion
+
+        #region Relays
+
+        /// <summary>
+        /// Abre o relé do terminal durante openTime segundos (-1: o tempo de abertura do terminal, releaseTime).
+        /// </summary>
+        public bool GrantAccess(string idDevice, DeviceConnection device, int relayNumber, int openTime)
+        {
+            try
+            {
+                if (device == null)
+                {
+                    global::AccessUtils.AccessUtils.Log.Warn("GrantAccess: device " + idDevice + " is not in the devices list");
+                    return false;
+                }
+                bool opened = device.UnlockDoor(openTime > 0 ? openTime : GetReleaseTime(idDevice), relayNumber);
+                global::AccessUtils.AccessUtils.Log.Debug("GrantAccess " + device.Name + " relay " + relayNumber + ": " + opened);
+                return opened;
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("GrantAccess " + idDevice, ex);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sinaliza o acesso negado no relé de negação do terminal, se a porta o tem.
+        /// </summary>
+        public void DenyAccess(string idDevice, DeviceConnection device, int relayDenyNumber)
+        {
+            try
+            {
+                if (device != null && relayDenyNumber > 0)
+                {
+                    device.UnlockDoor(GetReleaseTime(idDevice), relayDenyNumber);
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("DenyAccess " + idDevice, ex);
+            }
+        }
+
+        private int GetReleaseTime(string idDevice)
+        {
+            object releaseTime = _dataLayer.ExecuteScalar("SELECT releaseTime FROM Devices WHERE idDevices = @p0", idDevice);
+            return releaseTime == null ? 0 : Convert.ToInt32(releaseTime);
+        }
+
+        #endregion
+
+        #region Time zones, InBio, alerts, tickets
+
+        /// <summary>
+        /// Regista que o horário foi enviado ao terminal.
+        /// </summary>
+        public void AssociateDeviceTimeZone(string idDevice, string idTimeZones)
+        {
+            try
+            {
+                _dataLayer.ExecuteNonQuery("REPLACE INTO DevicesTimeZones (idDevices, idTimeZones, updatedAt) VALUES (@p0, @p1, NOW())", idDevice, idTimeZones);
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("AssociateDeviceTimeZone " + idDevice, ex);
+            }
+        }
+
+        /// <summary>
+        /// As portas do controlador InBio, por número de porta: o nome, se marcam ponto/acesso e que relé abrir nas entradas e saídas.
+        /// </summary>
+        public DataTable getDevicesInbioConfigurations(string idDevice)
+        {
+            return _dataLayer.GetDataTable("SELECT * FROM DevicesInbioConfigurations WHERE idDevices = @p0 ORDER BY doorNumber", idDevice);
+        }
+
+        public DataTable GetInbioDoorName(string idDevice, int doorID)
+        {
+            return _dataLayer.GetDataTable("SELECT doorName FROM DevicesInbioConfigurations WHERE idDevices = @p0 AND doorNumber = @p1", idDevice, doorID);
+        }
+
+        /// <summary>
+        /// Guarda um evento do InBio que não dispara a abertura das outras portas da zona.
+        /// </summary>
+        public void AddDevicesInbioTriggerEvents(string idDevice, DateTime date, int doorId, int eventType, int inOutState, int verifyMode)
+        {
+            try
+            {
+                _dataLayer.ExecuteNonQuery("INSERT INTO DevicesInbioTriggerEvents (idDevicesInbioTriggerEvents, idDevices, date, doorId, eventType, inOutState, verifyMode) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                    Guid.NewGuid().ToString(), idDevice, date, doorId, eventType, inOutState, verifyMode);
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("AddDevicesInbioTriggerEvents " + idDevice, ex);
+            }
+        }
+
+        public void InsertDeviceAlert(string idDevice, string message, DateTime date)
+        {
+            try
+            {
+                _dataLayer.ExecuteNonQuery("INSERT INTO DevicesAlerts (idDevicesAlerts, idDevices, message, date) VALUES (@p0, @p1, @p2, @p3)",
+                    Guid.NewGuid().ToString(), idDevice, message, date);
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("InsertDeviceAlert " + idDevice, ex);
+            }
+        }
+
+        /// <summary>
+        /// A impressora de talões do terminal: o driver, a impressora de cada botão e o modelo do talão.
+        /// </summary>
+        public DataTable getDevicesTickets(string idDevice)
+        {
+            return _dataLayer.GetDataTable("SELECT * FROM DevicesTickets WHERE idDevices = @p0", idDevice);
+        }
+
+        /// <summary>
+        /// As viaturas registadas na fábrica (cargas e descargas), que o painel PC Box TV mostra.
+        /// </summary>
+        public DataTable GetFactoryRegisterVehicles()
+        {
+            return _dataLayer.GetDataTable("SELECT * FROM FactoryRegisterVehicles ORDER BY arriveTime");
+        }
+
+        /// <summary>
+        /// Pára os servidores push dos terminais ADMS carregados, libertando as suas portas.
+        /// </summary>
+        public void CleanPushServer()
+        {
+            try
+            {
+                if (_allDevices == null)
+                {
+                    return;
+                }
+                foreach (DeviceConnection device in _allDevices.Values)
+                {
+                    if (device.IsAdms && device._pushServer != null)
+                    {
+                        device._pushServer.stopService();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("CleanPushServer", ex);
+            }
+        }
+
+        #endregion
 
         /// <summary>
         /// Guarda o número de utilizadores licenciados, que AccessTrack.HasReachedUsersLimit verifica.
@@ -314,21 +698,6 @@ namespace AccessLogic.AccessDevices
         {
             _dataLayer.ExecuteNonQuery("REPLACE INTO PushServerLicence (idPushServerLicence, numberUsers, numberUsersCloud, updatedAt) VALUES (1, @p0, @p1, NOW())",
                 numberUsers, numberUsersCloud);
-        }
-
-        public string getDeviceName(string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getDevicesInbioConfigurations(string idDevice)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getDevicesTickets(string idDevice)
-        {
-            throw new NotImplementedException();
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using DataLayer;
 
 namespace AccessLogic.AccessDevices
@@ -42,9 +43,33 @@ namespace AccessLogic.AccessDevices
 
         #region Methods
 
+        /// <summary>
+        /// Põe em deviceDoors[idDevice] as portas do terminal, um Hashtable de Doors pela chave doorType (o tipo de porta que o leitor indica; -1 a porta única).
+        /// </summary>
         public Hashtable GetDeviceDoors(Hashtable deviceDoors, string idDevice)
         {
-            throw new NotImplementedException();
+            Hashtable doors = new Hashtable();
+            try
+            {
+                DataTable dt = _dataLayer.GetDataTable("SELECT * FROM Doors WHERE idDevices = @p0 ORDER BY doorType", idDevice);
+                foreach (DataRow row in dt.Rows)
+                {
+                    Doors door = new Doors(_dataLayer);
+                    door.IdDoor = row["idDoors"].ToString();
+                    door.DoorName = row["name"].ToString();
+                    door.DoorTypeName = row["doorTypeName"].ToString();
+                    door.DoorMovimentType = row["doorMovimentType"].ToString();
+                    door.RelayNumber = Convert.ToInt32(row["relayNumber"]);
+                    door.RelayDenyNumber = Convert.ToInt32(row["relayDenyNumber"]);
+                    doors[Convert.ToInt32(row["doorType"])] = door;
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("GetDeviceDoors " + idDevice, ex);
+            }
+            deviceDoors[idDevice] = doors;
+            return deviceDoors;
         }
 
         #endregion

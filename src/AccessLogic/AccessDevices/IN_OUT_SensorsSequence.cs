@@ -18,8 +18,14 @@ namespace AccessLogic.AccessDevices
 
         #region Constructor
 
+        /// <summary>
+        /// O sentido do movimento no parque dado pelos sensores; a sequência realizada começa vazia.
+        /// </summary>
         public IN_OUT_SensorsSequence(DataLayerAccess dataLayer, Moviments.MovDirectionType movimentType, ParkingLotSensors sensors)
         {
+            MovimentType = movimentType;
+            PLotSensors = sensors;
+            PerformedSequence = new ArrayList();
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using DataLayer;
 
 namespace AccessLogic.AccessEntities
@@ -25,9 +26,28 @@ namespace AccessLogic.AccessEntities
 
         #region Methods
 
+        /// <summary>
+        /// Carrega os feriados em AllHolidays, pela data (sem horas), com a sua descrição.
+        /// </summary>
         public void LoadAllHolidays()
         {
-            throw new NotImplementedException();
+            Hashtable holidays = new Hashtable();
+            try
+            {
+                foreach (DataRow row in _dataLayer.GetDataTable("SELECT date, description FROM Holidays").Rows)
+                {
+                    DateTime date = Convert.ToDateTime(row["date"]).Date;
+                    if (!holidays.ContainsKey(date))
+                    {
+                        holidays.Add(date, row["description"].ToString());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                global::AccessUtils.AccessUtils.Log.Error("LoadAllHolidays: " + ex.Message, ex);
+            }
+            AllHolidays = holidays;
         }
 
         #endregion

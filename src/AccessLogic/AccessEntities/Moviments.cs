@@ -32,7 +32,12 @@ namespace AccessLogic.AccessEntities
             NoEntry,
             OutOfSchedule,
             VisitorNotInThisDeviceExit,
-            VisitorOutOfSchedule
+            VisitorOutOfSchedule,
+            AccessDeniedCardInactive,
+            AccessDeniedHoliday,
+            AccessDeniedVacation,
+            AccessDeniedAbsence,
+            AccessDeniedParkingLot
         }
 
         #region Properties
@@ -46,15 +51,64 @@ namespace AccessLogic.AccessEntities
         public Moviments(DataLayerAccess dataLayer)
         {
             _dataLayer = dataLayer;
+            MovimentType = "-1";
         }
 
         #endregion
 
         #region Methods
 
+        /// <summary>
+        /// Texto do motivo do movimento que fica gravado com ele.
+        /// </summary>
         public static string GetMovInfoString(Moviments.MovInfoString info)
         {
-            throw new NotImplementedException();
+            switch (info)
+            {
+                case MovInfoString.AccessGrantedMove:
+                case MovInfoString.GrantedAccess:
+                    return "Acesso Permitido";
+                case MovInfoString.AccessGrantedSchedule:
+                    return "Acesso Permitido no horário ";
+                case MovInfoString.AccessDeniedMove:
+                    return "Acesso Negado";
+                case MovInfoString.AccessDeniedIsInactive:
+                    return "Acesso Negado: utilizador inativo ou sem acesso";
+                case MovInfoString.AccessDeniedNotIdentify:
+                    return "Acesso Negado: funcionário não identificado";
+                case MovInfoString.AccessDeniedVisitorNotIdentify:
+                    return "Acesso Negado: visitante não identificado";
+                case MovInfoString.CardExpired:
+                    return "Acesso Negado: cartão expirado";
+                case MovInfoString.DeviceIsNotCorrectToProcessRequest:
+                    return "Acesso Negado: o terminal não é o do pedido";
+                case MovInfoString.DualEntry:
+                    return "Acesso Negado: entrada repetida";
+                case MovInfoString.DualExit:
+                    return "Acesso Negado: saída repetida";
+                case MovInfoString.InvalidAccessCardInDevice:
+                    return "Acesso Negado: cartão inválido neste terminal";
+                case MovInfoString.NoEntry:
+                    return "Acesso Negado: saída sem entrada";
+                case MovInfoString.OutOfSchedule:
+                    return "Acesso Negado: fora do horário";
+                case MovInfoString.VisitorNotInThisDeviceExit:
+                    return "Acesso Negado: o visitante não pode sair neste terminal";
+                case MovInfoString.VisitorOutOfSchedule:
+                    return "Acesso Negado: visitante fora do horário";
+                case MovInfoString.AccessDeniedCardInactive:
+                    return "Acesso Negado: cartão inativo";
+                case MovInfoString.AccessDeniedHoliday:
+                    return "Acesso Negado: feriado";
+                case MovInfoString.AccessDeniedVacation:
+                    return "Acesso Negado: em férias";
+                case MovInfoString.AccessDeniedAbsence:
+                    return "Acesso Negado: ausência";
+                case MovInfoString.AccessDeniedParkingLot:
+                    return "Acesso Negado: parque lotado ou vazio";
+                default:
+                    return info.ToString();
+            }
         }
 
         /// <summary>
@@ -71,7 +125,15 @@ namespace AccessLogic.AccessEntities
 
         public DataTable GetMoviment(string idMoviment)
         {
-            throw new NotImplementedException();
+            return _dataLayer.GetDataTable("SELECT * FROM Moviments WHERE idMoviments = @p0", idMoviment);
+        }
+
+        /// <summary>
+        /// A data sem as fracções de segundo, como fica gravada.
+        /// </summary>
+        internal static DateTime ToSeconds(DateTime date)
+        {
+            return date.AddTicks(-(date.Ticks % TimeSpan.TicksPerSecond));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using DataLayer;
 
 namespace AccessLogic.AccessEntities
@@ -34,27 +35,57 @@ namespace AccessLogic.AccessEntities
 
         public void DecrementActualOcupation()
         {
-            throw new NotImplementedException();
+            ActualOcupation--;
+            FreeCount = MaxCapacity - ActualOcupation;
         }
 
         public void IncrementActualOcupation()
         {
-            throw new NotImplementedException();
+            ActualOcupation++;
+            FreeCount = MaxCapacity - ActualOcupation;
         }
 
+        /// <summary>
+        /// Carrega o parque; falso se não existe.
+        /// </summary>
         public bool LoadParkingLotsData(string idParkingLots)
         {
-            throw new NotImplementedException();
+            DataTable dt = _dataLayer.GetDataTable("SELECT * FROM ParkingLots WHERE idParkingLots = @p0", idParkingLots);
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                return false;
+            }
+            Load(dt.Rows[0]);
+            return true;
         }
 
+        /// <summary>
+        /// Carrega o parque cujos sensores estão ligados ao equipamento.
+        /// </summary>
         public void LoadParkingLotsDataByDevice(string idDevice)
         {
-            throw new NotImplementedException();
+            DataTable dt = _dataLayer.GetDataTable("SELECT p.* FROM ParkingLots p JOIN ParkingLotSensors s ON s.idParkingLots = p.idParkingLots WHERE s.idDevices = @p0 LIMIT 1", idDevice);
+            if (dt != null && dt.Rows.Count > 0)
+            {
+                Load(dt.Rows[0]);
+            }
         }
 
+        /// <summary>
+        /// Grava a ocupação atual do parque.
+        /// </summary>
         public void UpdateActualOcupation()
         {
-            throw new NotImplementedException();
+            _dataLayer.ExecuteNonQuery("UPDATE ParkingLots SET actualOcupation = @p0 WHERE idParkingLots = @p1", ActualOcupation, IdParkingLots);
+        }
+
+        private void Load(DataRow row)
+        {
+            IdParkingLots = row["idParkingLots"].ToString();
+            Name = row["name"].ToString();
+            MaxCapacity = Convert.ToInt32(row["maxCapacity"]);
+            ActualOcupation = Convert.ToInt32(row["actualOcupation"]);
+            FreeCount = MaxCapacity - ActualOcupation;
         }
 
         #endregion

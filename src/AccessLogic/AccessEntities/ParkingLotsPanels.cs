@@ -34,9 +34,21 @@ namespace AccessLogic.AccessEntities
 
         #region Methods
 
+        /// <summary>
+        /// Um elemento por cada par equipamento / parque dos painéis.
+        /// </summary>
         public List<ParkingLotsPanels> DB_GetDistinctPanelDevices()
         {
-            throw new NotImplementedException();
+            List<ParkingLotsPanels> list = new List<ParkingLotsPanels>();
+            DataTable dt = _dataLayer.GetDataTable("SELECT DISTINCT idDevices, idParkingLots FROM ParkingLotsPanels");
+            foreach (DataRow row in dt.Rows)
+            {
+                ParkingLotsPanels panel = new ParkingLotsPanels(_dataLayer);
+                panel.IdDevices = row["idDevices"].ToString();
+                panel.IdParkingLots = row["idParkingLots"].ToString();
+                list.Add(panel);
+            }
+            return list;
         }
 
         private ParkingLotsPanelsCollection BuildCollection(DataTable rows)
@@ -67,9 +79,13 @@ namespace AccessLogic.AccessEntities
             return BuildCollection(_dataLayer.GetDataTable("SELECT p.*, d.ip, d.port FROM ParkingLotsPanels p JOIN Panels d ON d.idPanels = p.idPanels"));
         }
 
+        /// <summary>
+        /// Os painéis do equipamento e do parque que se mostram no estado dado (parque cheio ou com lugares).
+        /// </summary>
         public ParkingLotsPanelsCollection GetParkingLotsPanel(string idDevice, string idParkingLots, ParkingLotsStates.State state)
         {
-            throw new NotImplementedException();
+            return BuildCollection(_dataLayer.GetDataTable("SELECT p.*, d.ip, d.port FROM ParkingLotsPanels p JOIN Panels d ON d.idPanels = p.idPanels WHERE p.idDevices = @p0 AND p.idParkingLots = @p1 AND p.state = @p2",
+                idDevice, idParkingLots, state.ToString()));
         }
 
         #endregion

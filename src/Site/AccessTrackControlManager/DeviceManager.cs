@@ -108,6 +108,7 @@ namespace AccessTrackControlManager
             AccessUtils.AccessUtils.Log.Debug("BuildDeviceList 1");
             bool kimaldiControllerCardEventsRegistered = false;
             bool InitSDKCalled = false;
+            this._acTrack.Devs.AllDevices = null; // reload the device rows of the database
 
             foreach (string devKey in this._acTrack.Devs.AllDevices.Keys)
             {
@@ -214,6 +215,7 @@ namespace AccessTrackControlManager
 
                         this._devicesKeyManagers.Add(device.IdDevice, keyManag);
                     }
+                    this._deviceList.Add(device.IdDevice, device);
                     RegisterEvents(device, devType);
                     #endregion
                 }
@@ -397,6 +399,7 @@ namespace AccessTrackControlManager
                         _device.OnUHFReaderSchedule += new UHFReaderScheduleHandler(_device_OnUHFReaderSchedule);
                         break;
 
+                    case DeviceType.SUPREMA:
                     case DeviceType.HorusFMini:
                     case DeviceType.HorusFMicro:
                     case DeviceType.HorusFMiniPlus:
