@@ -144,7 +144,8 @@ namespace AccessTrackControlManager
                     method = candidate;
                 }
             }
-            if (method == null)
+            // O número de utilizadores licenciados só é guardado pelo servidor de licenças, nunca por esta porta.
+            if (method == null || method.Name == "UpdatePushServerLicence")
             {
                 return "ERROR unknown method " + parts[0] + " with " + (parts.Length - 1) + " arguments";
             }

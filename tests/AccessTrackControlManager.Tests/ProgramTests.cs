@@ -37,6 +37,7 @@ namespace AccessTrackControlManager.Tests
             {
                 Assert.Equal("OK", Ask(port, "ReconnectDevices"));
                 Assert.StartsWith("ERROR", Ask(port, "NoSuchMethod"));
+                Assert.StartsWith("ERROR", Ask(port, "UpdatePushServerLicence|1000|0"));
                 Assert.StartsWith("ERROR", Ask(port, "GrantAccessDevice|x|notANumber"));
                 Assert.Equal("False", Ask(port, "GrantAccessDevice|unknown-device|1"));
             }
