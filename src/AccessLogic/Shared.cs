@@ -16,9 +16,6 @@ namespace AccessLogic
         internal const string GrantedMoviment = "36fed3ea-aede-4fa4-b826-b2e647d372b4";
         internal const string DeniedMoviment = "1915450a-6903-4e24-9bfc-ef107adb1c11";
 
-        // Dia dos blocos horários que valem nos feriados, no ConvertSchedulesCollection.
-        private const int HolidaysDay = 7;
-
         #region Methods
 
         /// <summary>
@@ -134,7 +131,7 @@ namespace AccessLogic
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     string idRestrict = new DeviceRestrictTimezone(dataLayer).GetFirstDeviceRestrictTimezone(idDevice);
-                    if (!string.IsNullOrEmpty(idRestrict) && idRestrict != "-1" && idRestrict != "00000000-0000-0000-0000-000000000000")
+                    if (idRestrict != "-1")
                     {
                         return idRestrict;
                     }
@@ -142,6 +139,28 @@ namespace AccessLogic
                 }
             }
             return "-1";
+        }
+
+        /// <summary>
+        /// Indica se a data cabe no horário do utilizador no terminal: os seus horários em vigor (schedules) ou, sem eles, os do
+        /// primeiro dos seus grupos (groups) que tenha um; o restrito do terminal substitui-os (GetAccessTimeZone).
+        /// </summary>
+        internal static bool IsInUserSchedule(DataLayerAccess dataLayer, string idDevice, DateTime date, string direction, int toleranceEntry, int toleranceOut, bool isHoliday,
+            DataTable schedules, DataTable groups)
+        {
+            DataTable groupSchedules = null;
+            if (schedules.Rows.Count == 0)
+            {
+                foreach (DataRow group in groups.Rows)
+                {
+                    groupSchedules = new Schedules(dataLayer).GetTimeZonesGroupSchedulesFromEmployeeAndDeviceAndDate(group["idGroups"].ToString(), date, idDevice);
+                    if (groupSchedules.Rows.Count > 0)
+                    {
+                        break;
+                    }
+                }
+            }
+            return IsInAccessTimeZone(dataLayer, GetAccessTimeZone(dataLayer, idDevice, schedules, groupSchedules), date, direction, toleranceEntry, toleranceOut, isHoliday);
         }
 
         /// <summary>
@@ -157,7 +176,7 @@ namespace AccessLogic
             AccessTimeZone timeZone = new AccessTimeZone(dataLayer);
             timeZone.LoadAccessTimeZone(idTimeZones);
             Hashtable days = timeZone.ConvertSchedulesCollection();
-            DayScheduleBlockCollection blocks = (DayScheduleBlockCollection)(isHoliday ? days[HolidaysDay] : days[date.DayOfWeek]);
+            DayScheduleBlockCollection blocks = (DayScheduleBlockCollection)(isHoliday ? days[AccessTimeZone.HolidaysDay] : days[date.DayOfWeek]);
             if (blocks == null)
             {
                 return false;

@@ -57,9 +57,8 @@ CREATE TABLE CommandsDevices (
     executed TINYINT(1) NOT NULL DEFAULT 0,
     errorMessage TEXT NULL,
     logDetail TEXT NULL,
-    createdAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    updatedAt DATETIME NULL,
-    executedAt DATETIME NULL
+    createdAt DATETIME(6) NOT NULL DEFAULT CURRENT_TIMESTAMP(6),
+    updatedAt DATETIME NULL
 );
 
 CREATE TABLE Parameters (
@@ -79,8 +78,7 @@ CREATE TABLE SystemAudit (
 CREATE TABLE PushServerLicence (
     idPushServerLicence INT NOT NULL PRIMARY KEY,
     numberUsers INT NOT NULL,
-    numberUsersCloud INT NOT NULL,
-    updatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+    numberUsersCloud INT NOT NULL
 );
 
 CREATE TABLE Employees (
@@ -352,8 +350,7 @@ CREATE TABLE UsersToProcess (
     activeOrDisable INT NOT NULL,
     deleted TINYINT(1) NOT NULL DEFAULT 0,
     message VARCHAR(255) NULL,
-    createdAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    processedAt DATETIME NULL
+    createdAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE EmployeesRfidCards (
@@ -533,7 +530,6 @@ CREATE TABLE TaskManagement (
 CREATE TABLE DevicesTimeZones (
     idDevices CHAR(36) NOT NULL,
     idTimeZones CHAR(36) NOT NULL,
-    updatedAt DATETIME NOT NULL,
     PRIMARY KEY (idDevices, idTimeZones)
 );
 
@@ -580,20 +576,20 @@ CREATE TABLE Gates (
     openFriday TINYINT(1) NOT NULL DEFAULT 0,
     openSaturday TINYINT(1) NOT NULL DEFAULT 0,
     openSunday TINYINT(1) NOT NULL DEFAULT 0,
-    openGateTimeMonday DATETIME NULL,
-    closeGateTimeMonday DATETIME NULL,
-    openGateTimeTuesday DATETIME NULL,
-    closeGateTimeTuesday DATETIME NULL,
-    openGateTimeWednesday DATETIME NULL,
-    closeGateTimeWednesday DATETIME NULL,
-    openGateTimeThursday DATETIME NULL,
-    closeGateTimeThursday DATETIME NULL,
-    openGateTimeFriday DATETIME NULL,
-    closeGateTimeFriday DATETIME NULL,
-    openGateTimeSaturday DATETIME NULL,
-    closeGateTimeSaturday DATETIME NULL,
-    openGateTimeSunday DATETIME NULL,
-    closeGateTimeSunday DATETIME NULL
+    openGateTimeMonday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeMonday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeTuesday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeTuesday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeWednesday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeWednesday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeThursday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeThursday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeFriday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeFriday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeSaturday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeSaturday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    openGateTimeSunday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00',
+    closeGateTimeSunday DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00'
 );
 
 CREATE TABLE DevicesInbioConfigurations (

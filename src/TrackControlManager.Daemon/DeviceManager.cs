@@ -318,28 +318,8 @@ namespace AccessTrackControlManager
         /// </summary>
         public bool IsSupremaDevice(string idDevice)
         {
-            if (!_deviceList.ContainsKey(idDevice))
-            {
-                return false;
-            }
-            switch (((DeviceConnection)_deviceList[idDevice]).DeviceType)
-            {
-                case DeviceConnection.DevicesType.SUPREMA:
-                case DeviceConnection.DevicesType.Suprema:
-                case DeviceConnection.DevicesType.XPASS:
-                case DeviceConnection.DevicesType.BIOENTRY:
-                case DeviceConnection.DevicesType.BIOSTATION:
-                case DeviceConnection.DevicesType.BIOLITE:
-                case DeviceConnection.DevicesType.BIOENTRY_W2:
-                case DeviceConnection.DevicesType.XSTATION:
-                case DeviceConnection.DevicesType.BIOSTATION_L2:
-                case DeviceConnection.DevicesType.BIOLITE_L1:
-                case DeviceConnection.DevicesType.BIOSTATION_2:
-                case DeviceConnection.DevicesType.BIOSTATION_A2:
-                    return true;
-                default:
-                    return false;
-            }
+            return _deviceList.ContainsKey(idDevice)
+                && AccessLogic.AccessDevices.Devices.GetDeviceType(((DeviceConnection)_deviceList[idDevice]).DeviceType) == AccessLogic.AccessDevices.Devices.DeviceType.SUPREMA;
         }
 
         /// <summary>
@@ -347,12 +327,8 @@ namespace AccessTrackControlManager
         /// </summary>
         public bool IsVirdiDevice(string idDevice)
         {
-            if (!_deviceList.ContainsKey(idDevice))
-            {
-                return false;
-            }
-            DeviceConnection.DevicesType deviceType = ((DeviceConnection)_deviceList[idDevice]).DeviceType;
-            return deviceType == DeviceConnection.DevicesType.VIRDI || deviceType == DeviceConnection.DevicesType.Virdi;
+            return _deviceList.ContainsKey(idDevice)
+                && AccessLogic.AccessDevices.Devices.GetDeviceType(((DeviceConnection)_deviceList[idDevice]).DeviceType) == AccessLogic.AccessDevices.Devices.DeviceType.VirdiSmartLight;
         }
 
         /// <summary>

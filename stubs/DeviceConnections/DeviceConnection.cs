@@ -328,7 +328,6 @@ namespace DeviceConnections
         private readonly SortedDictionary<int, string> _timeZones = new SortedDictionary<int, string>();
         private readonly Dictionary<int, string> _userTimeZones = new Dictionary<int, string>();
         private readonly Dictionary<string, List<List<KeyValuePair<string, string>>>> _inbioTables = new Dictionary<string, List<List<KeyValuePair<string, string>>>>(StringComparer.OrdinalIgnoreCase);
-        private readonly List<string> _inbioEvents = new List<string>();
         private readonly SortedDictionary<string, string> _config = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Hashtable _activeTags = new Hashtable();
         private readonly DataTable _log = NewLogTable();
@@ -781,7 +780,6 @@ namespace DeviceConnections
                 _timeZones.Clear();
                 _userTimeZones.Clear();
                 _inbioTables.Clear();
-                _inbioEvents.Clear();
                 _log.Clear();
             }
             return true;
@@ -1146,38 +1144,12 @@ namespace DeviceConnections
 
         public bool setInbioEvents(string value)
         {
-            if (!Send("setInbioEvents", value))
-            {
-                return false;
-            }
-            lock (_memoryLock)
-            {
-                if (!_inbioEvents.Contains(value))
-                {
-                    _inbioEvents.Add(value);
-                }
-            }
-            return true;
+            return Send("setInbioEvents", value);
         }
 
         public bool deleteInbioEvents(string value)
         {
-            if (!Send("deleteInbioEvents", value))
-            {
-                return false;
-            }
-            lock (_memoryLock)
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    _inbioEvents.Clear();
-                }
-                else
-                {
-                    _inbioEvents.Remove(value);
-                }
-            }
-            return true;
+            return Send("deleteInbioEvents", value);
         }
 
         public bool setInbioParameters(string value)

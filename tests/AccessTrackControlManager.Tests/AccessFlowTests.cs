@@ -32,7 +32,6 @@ namespace AccessTrackControlManager.Tests
 
         #region Helpers
 
-
         private int Count(string sql, params object[] values)
         {
             return Convert.ToInt32(_db.ExecuteScalar(sql, values));
@@ -57,17 +56,6 @@ namespace AccessTrackControlManager.Tests
         private void Door(string idDevice, int doorType, string direction, int relay)
         {
             _db.ExecuteNonQuery("INSERT INTO Doors (idDoors, idDevices, doorType, doorMovimentType, relayNumber) VALUES (UUID(), @p0, @p1, @p2, @p3)", idDevice, doorType, direction, relay);
-        }
-
-        private static string Ask(int port, string line)
-        {
-            using (TcpClient client = new TcpClient("127.0.0.1", port))
-            {
-                StreamWriter writer = new StreamWriter(client.GetStream());
-                writer.Write(line + "\n");
-                writer.Flush();
-                return new StreamReader(client.GetStream()).ReadLine();
-            }
         }
 
         #endregion
@@ -288,7 +276,7 @@ namespace AccessTrackControlManager.Tests
                     terminal.Send("VERIFY|5|1|0|1|0");
                     TestDb.Eventually(() => Count("SELECT COUNT(*) FROM Moviments WHERE movimentMotive = 'Acesso Negado: entrada repetida'") == 1, "second entry denied");
 
-                    Assert.Equal("True", Ask(port, "ResetAntiPassBack"));
+                    Assert.Equal("True", ProgramTests.Ask(port, "ResetAntiPassBack"));
                     Assert.Equal(1, Count("SELECT COUNT(*) FROM Moviments WHERE idEmployees = @p0 AND idMovimentsDirection = 'd4a7affe-5bb3-421f-a164-9165291a737f'", ana));
                     Thread.Sleep(1100);
                     terminal.Send("VERIFY|5|1|0|1|0");

@@ -14,18 +14,18 @@ namespace AccessTrackControlManager.Tests
         public const string Entry = "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b";
         public const string Exit = "0f123128-449c-4c6a-b401-43aa66ba91ae";
 
-        public static string AddEmployee(int number, bool enable = true, bool hasAccess = true)
+        public static string AddEmployee(int number, bool enable = true, bool hasAccess = true, string name = "Ana")
         {
             string id = Guid.NewGuid().ToString();
-            TestDb.DataLayer().ExecuteNonQuery("INSERT INTO Employees (idEmployees, number, name, enable, hasAccess, idState, password) VALUES (@p0, @p1, 'Ana', @p2, @p3, '4a4ba34f-3395-4544-843c-db227dd9c1fb', '1234')",
-                id, number, enable, hasAccess);
+            TestDb.DataLayer().ExecuteNonQuery("INSERT INTO Employees (idEmployees, number, name, enable, hasAccess, idState, password) VALUES (@p0, @p1, @p4, @p2, @p3, '4a4ba34f-3395-4544-843c-db227dd9c1fb', '1234')",
+                id, number, enable, hasAccess, name);
             return id;
         }
 
-        public static string AddVisitor(int number, bool active = true)
+        public static string AddVisitor(int number, bool active = true, string name = "Rui")
         {
             string id = Guid.NewGuid().ToString();
-            TestDb.DataLayer().ExecuteNonQuery("INSERT INTO Visitors (idVisitors, visitorNumber, name, active, allowAcess) VALUES (@p0, @p1, 'Rui', @p2, 1)", id, number, active);
+            TestDb.DataLayer().ExecuteNonQuery("INSERT INTO Visitors (idVisitors, visitorNumber, name, active, allowAcess) VALUES (@p0, @p1, @p3, @p2, 1)", id, number, active, name);
             return id;
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using AccessLogic;
 using DataLayer;
@@ -22,11 +20,10 @@ namespace AccessTrackControlManager.Tests
 
         public DeviceTests()
         {
-            TestDb.Clear("Devices", "CommandsDevices", "TimeZones", "TimeZonesSchedules", "DevicesTimeZones", "MovimentsFromDevice", "FactoryRegisterVehicles");
+            TestDb.Clear("Devices", "CommandsDevices", "TimeZones", "TimeZonesSchedules", "DevicesTimeZones", "MovimentsFromDevice");
         }
 
         #region Helpers
-
 
         private string Device(string name, int port, string devicesType, string set = null)
         {
@@ -282,23 +279,6 @@ namespace AccessTrackControlManager.Tests
         }
 
         [Fact]
-        public void UpdateDynamicTextPostsTheTemplateToThePcBoxTv()
-        {
-            using (FakeHttpDevice tv = new FakeHttpDevice())
-            {
-                string id = Device("TV", tv.Port, "PCBOX_TV", "templateStatic = '<ul>$dynamic$</ul>', templateDynamic = '<li>$plate$ $state$</li>', descriptionOfHtml = 'Cais'");
-                _db.ExecuteNonQuery(@"INSERT INTO FactoryRegisterVehicles (idFactoryRegisterVehicles, plate, state, arriveTime, loadTime, finishTime)
-                    VALUES (UUID(), 'AA-00-BB', 0, NOW() - INTERVAL 10 MINUTE, NOW(), NOW())");
-                AccessControlManager manager = new AccessControlManager(TestDb.NewAccessTrack());
-
-                manager.UpdateDynamicText(id);
-
-                TestDb.Eventually(() => tv.Requests.Exists(r => r.StartsWith("/updatehtmltemplate ")), "the posted template");
-                Assert.Contains("/updatehtmltemplate text=<ul><li>AA-00-BB EM ESPERA</li></ul>&description=Cais", tv.Requests);
-            }
-        }
-
-        [Fact]
         public void RestartDevicesRestartsTheTerminalsAndQueuesARestartCommandForAnAdmsDevice()
         {
             string idAdms = Device("ADMS", TestDb.FreePort(), "iCLock880", "isAdms = 1");
@@ -308,15 +288,14 @@ namespace AccessTrackControlManager.Tests
             admsSite.CloseAndClean();
 
             TestDb.Clear("Devices");
-            using (FakeTerminal terminal = new FakeTerminal())
-            {
-                Device("Entrada", terminal.Port, "iCLock880");
-                AccessControlManager manager = new AccessControlManager(TestDb.NewAccessTrack());
-                Assert.True(Got(terminal, "SetDeviceTime|"));
-                // The pass waits 30 s for the terminal to come back before reconnecting: it is left running.
-                Task.Run(() => manager.RestartDevices());
-                Assert.True(Got(terminal, "Restart"));
-            }
+            // The pass waits 30 s for the terminal to come back before reconnecting: it is left running, and the terminal
+            // is left open so that no later test's terminal gets its port meanwhile.
+            FakeTerminal terminal = new FakeTerminal();
+            Device("Entrada", terminal.Port, "iCLock880");
+            AccessControlManager manager = new AccessControlManager(TestDb.NewAccessTrack());
+            Assert.True(Got(terminal, "SetDeviceTime|"));
+            Task.Run(() => manager.RestartDevices());
+            Assert.True(Got(terminal, "Restart"));
         }
 
         [Fact]
@@ -342,34 +321,6 @@ namespace AccessTrackControlManager.Tests
                 Assert.Equal("5", _db.ExecuteScalar("SELECT dwEnrollNumber FROM MovimentsFromDevice WHERE idDevices = @p0 AND dwInOUTMode = '0'", idKeeps));
                 Assert.DoesNotContain("ClearLog", keeps.Received);
                 Assert.True(Got(clears, "ClearLog"));
-            }
-        }
-
-        [Fact]
-        public void CommandsForADisabledOrUnconnectedDeviceAreNotExecutedAndAGrantForAnUnknownDeviceChangesNothing()
-        {
-            using (FakeTerminal terminal = new FakeTerminal())
-            using (FakeTerminal disabledTerminal = new FakeTerminal())
-            {
-                string id = Device("Entrada", terminal.Port, "iCLock880");
-                string idDisabled = Device("Desligado", disabledTerminal.Port, "iCLock880", "enable = 0");
-                string idDown = Device("Avariado", TestDb.FreePort(), "iCLock880");
-                AccessControlManager manager = new AccessControlManager(TestDb.NewAccessTrack());
-                Assert.True(Got(terminal, "SetDeviceTime|"));
-                Command(idDisabled, "b7c30de8-bbfc-473a-8aef-c72b5fdc827a", "", "Apagar administradores", 1);
-                Command(idDown, "43773ea1-84d6-4de0-a93e-d634213cfcc6", "", "Sincronizar hora", 2);
-                Command("unknown-device", "", "1", "Abrir relé", 0, 1);
-
-                manager.CheckCommands();
-                manager.CheckGrant();
-
-                Assert.False(Executed("Apagar administradores"));
-                Assert.Equal("O terminal não foi encontrado na listagem", _db.ExecuteScalar("SELECT errorMessage FROM CommandsDevices WHERE description = 'Apagar administradores'"));
-                Assert.False(Executed("Sincronizar hora"));
-                Assert.Equal("False", Program.ExecuteRequest(manager, "GrantAccessDevice|unknown-device|1"));
-                Thread.Sleep(300);
-                Assert.Empty(disabledTerminal.Received);
-                Assert.DoesNotContain(terminal.Received, l => l.StartsWith("UnlockDoor"));
             }
         }
     }

@@ -46,7 +46,7 @@ namespace AccessTrackControlManager.Tests
             Assert.Equal(AccessRows.Entry, last.Rows[0]["idMovimentsDirection"]);
             Assert.Equal(0, new EmployeeMoviments(_dataLayer).GetLastMovimentFromDateTime(1, ana, _noon.AddMinutes(-1)).Rows.Count);
             DataTable ofDate = new EmployeeMoviments(_dataLayer).GetLastEmployeeMovimentsOfDate(ana, 1, _noon);
-            Assert.Equal(Denied, new Moviments(_dataLayer).GetMoviment(ofDate.Rows[0]["idMoviments"].ToString()).Rows[0]["movimentType"]);
+            Assert.Equal(Denied, ofDate.Rows[0]["movimentType"]);
 
             string visitor = AccessRows.AddVisitor(7);
             DateTime date = _noon;

@@ -21,7 +21,6 @@ namespace AccessTrackControlManager.Tests
                 "VisitorsMoviments", "VisitorsMovimentsLogs", "FactoryRegisterVehicles");
         }
 
-
         private int Ocupation(string idParkingLots)
         {
             return Convert.ToInt32(_db.ExecuteScalar("SELECT actualOcupation FROM ParkingLots WHERE idParkingLots = @p0", idParkingLots));

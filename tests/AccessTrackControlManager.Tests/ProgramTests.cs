@@ -15,7 +15,7 @@ namespace AccessTrackControlManager.Tests
             TestDb.Clear("CommandsDevices", "Devices");
         }
 
-        private static string Ask(int port, string line)
+        internal static string Ask(int port, string line)
         {
             using (TcpClient client = new TcpClient("127.0.0.1", port))
             {

@@ -39,23 +39,6 @@ namespace AccessTrackControlManager.Tests
             return id;
         }
 
-        private string AddEmployee(int number, string name, string password, bool enable = true)
-        {
-            return Add("INSERT INTO Employees (idEmployees, number, name, password, enable) VALUES (@p0, @p1, @p2, @p3, @p4)", number, name, password, enable);
-        }
-
-        private string AddVisitor(int number, string name)
-        {
-            return Add("INSERT INTO Visitors (idVisitors, visitorNumber, name) VALUES (@p0, @p1, @p2)", number, name);
-        }
-
-        private string AddSchedule(string table, string idUser, string idDevice, string idTimeZones)
-        {
-            string column = table == "EmployeesSchedules" ? "idEmployees" : "idVisitors";
-            return Add("INSERT INTO " + table + " (id" + table + ", " + column + ", idDevices, idTimeZones, startDate, endDate) VALUES (@p0, @p1, @p2, @p3, '2020-01-01', '2099-12-31')",
-                idUser, idDevice, idTimeZones);
-        }
-
         private static DeviceConnection Terminal(AccessTrack acTrack, string idDevice)
         {
             return (DeviceConnection)acTrack.Devs.AllDevices[idDevice];
@@ -82,15 +65,15 @@ namespace AccessTrackControlManager.Tests
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 string idTz = Add("INSERT INTO TimeZones (idTimeZones, number) VALUES (@p0, 3)");
-                string idAna = AddEmployee(5, "Ana", "1234");
+                string idAna = AccessRows.AddEmployee(5);
                 Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '123456')", idAna);
                 Add("INSERT INTO FingerPrints (idFingerPrints, idEmployees, idFingerPrintType, fingerIndex, tmpData, tmpLength) VALUES (@p0, @p1, @p2, 6, 'AQID', 4)", idAna, Biokey);
                 Add("INSERT INTO FingerPrints (idFingerPrints, idEmployees, idFingerPrintType, fingerIndex, tmpData, tmpLength) VALUES (@p0, @p1, @p2, 7, 'BAUG', 4)", idAna, Suprema);
                 Add("INSERT INTO Faces (idFaces, idEmployees, faceIndex, tmpData, tmpLength) VALUES (@p0, @p1, 50, 'RkFDRQ==', 8)", idAna);
-                AddSchedule("EmployeesSchedules", idAna, idDevice, idTz);
-                string idRui = AddVisitor(7, "Rui");
+                AccessRows.AddSchedule("EmployeesSchedules", idAna, idDevice, idTz);
+                string idRui = AccessRows.AddVisitor(7);
                 Add("INSERT INTO VisitorCardRequisition (idVisitorCardRequisition, idVisitors, cardNumber, date) VALUES (@p0, @p1, '777', NOW())", idRui);
-                AddSchedule("VisitorsSchedules", idRui, idDevice, idTz);
+                AccessRows.AddSchedule("VisitorsSchedules", idRui, idDevice, idTz);
                 Add("INSERT INTO TaskManagement (idTaskManagement, code, name, card) VALUES (@p0, '9', 'Limpeza', '999')");
                 acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "5|true|true|true|true|true|0|15|false", "", "Enviar funcionário");
                 acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "7|false|true|true|false|true|99|0|false", "", "Enviar visitante");
@@ -99,7 +82,8 @@ namespace AccessTrackControlManager.Tests
                 manager.CheckCommands();
 
                 Dictionary<int, DataRow> users = UsersIn(Terminal(acTrack, idDevice));
-                Assert.Equal("Ana|1234|123456|20200101|20991231", string.Join("|", users[5]["name"], users[5]["password"], users[5]["card"], users[5]["startDate"], users[5]["endDate"]));
+                Assert.Equal("Ana|1234|123456|" + DateTime.Today.AddYears(-1).ToString("yyyyMMdd") + "|" + DateTime.Today.AddYears(1).ToString("yyyyMMdd"),
+                    string.Join("|", users[5]["name"], users[5]["password"], users[5]["card"], users[5]["startDate"], users[5]["endDate"]));
                 DataTable fingers = (DataTable)users[5]["fingers"];
                 Assert.Equal("6 AQID", string.Join(",", fingers.Rows.Cast<DataRow>().Select(r => r["fingerIndex"] + " " + r["tmpData"])));
                 Assert.Equal("RkFDRQ==", ((DataTable)users[5]["faces"]).Rows[0]["tmpData"]);
@@ -120,10 +104,10 @@ namespace AccessTrackControlManager.Tests
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 DeviceConnection terminal = Terminal(acTrack, idDevice);
-                string idAna = AddEmployee(5, "Ana", "1");
-                AddEmployee(6, "Rui", "2");
-                AddEmployee(7, "Eva", "3");
-                string idVisitor = AddVisitor(8, "Luis");
+                string idAna = AccessRows.AddEmployee(5);
+                AccessRows.AddEmployee(6, name: "Rui");
+                AccessRows.AddEmployee(7, name: "Eva");
+                string idVisitor = AccessRows.AddVisitor(8, name: "Luis");
                 foreach (int number in new[] { 5, 6, 8 })
                 {
                     terminal.SetUserInfo(number, "x", "", 0, true, "", true, "", "", "");
@@ -159,9 +143,9 @@ namespace AccessTrackControlManager.Tests
                 string idZone = Add("INSERT INTO AccessZones (idAccessZones, code) VALUES (@p0, 'Z1')");
                 Add("INSERT INTO AccessZones (idAccessZones, code) VALUES (@p0, 'VAZIA')");
                 _db.ExecuteNonQuery("INSERT INTO AccessZonesDevices (idAccessZones, idDevices) VALUES (@p0, @p1)", idZone, idDevice);
-                Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '100')", AddEmployee(5, "Ana", "1"));
-                Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '600')", AddEmployee(6, "Rui", "2"));
-                Add("INSERT INTO VisitorCardRequisition (idVisitorCardRequisition, idVisitors, cardNumber, date) VALUES (@p0, @p1, '700', NOW())", AddVisitor(7, "Eva"));
+                Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '100')", AccessRows.AddEmployee(5));
+                Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '600')", AccessRows.AddEmployee(6, name: "Rui"));
+                Add("INSERT INTO VisitorCardRequisition (idVisitorCardRequisition, idVisitors, cardNumber, date) VALUES (@p0, @p1, '700', NOW())", AccessRows.AddVisitor(7, name: "Eva"));
                 Terminal(acTrack, idDevice).SetUserInfo(7, "Eva", "", 0, true, "700", true, "", "", "");
                 Terminal(acTrack, idOther).SetUserInfo(6, "Rui", "", 0, true, "600", true, "", "", "");
                 Terminal(acTrack, idDevice).SetUserInfo(6, "Rui", "", 0, true, "600", true, "", "", "");
@@ -198,13 +182,13 @@ namespace AccessTrackControlManager.Tests
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 DeviceConnection terminal = Terminal(acTrack, idDevice);
                 string idTz = Add("INSERT INTO TimeZones (idTimeZones, number) VALUES (@p0, 2)");
-                string disabled = AddEmployee(5, "Ana", "1", false);
-                string noSchedule = AddEmployee(6, "Rui", "2");
-                string kept = AddEmployee(7, "Eva", "3");
-                AddSchedule("EmployeesSchedules", disabled, idDevice, idTz);
-                AddSchedule("EmployeesSchedules", kept, idDevice, idTz);
-                AddSchedule("EmployeesSchedules", AddEmployee(8, "Luis", "4"), idDevice, idTz);
-                string visitor = AddVisitor(9, "Rita");
+                string disabled = AccessRows.AddEmployee(5, false);
+                string noSchedule = AccessRows.AddEmployee(6, name: "Rui");
+                string kept = AccessRows.AddEmployee(7, name: "Eva");
+                AccessRows.AddSchedule("EmployeesSchedules", disabled, idDevice, idTz);
+                AccessRows.AddSchedule("EmployeesSchedules", kept, idDevice, idTz);
+                AccessRows.AddSchedule("EmployeesSchedules", AccessRows.AddEmployee(8, name: "Luis"), idDevice, idTz);
+                string visitor = AccessRows.AddVisitor(9, name: "Rita");
                 string[] onTerminal = { disabled, noSchedule, kept };
                 for (int i = 0; i < onTerminal.Length; i++)
                 {
@@ -235,8 +219,8 @@ namespace AccessTrackControlManager.Tests
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 DeviceConnection terminal = Terminal(acTrack, idDevice);
                 _db.ExecuteNonQuery("UPDATE Devices SET getFingerPrints = 1, getFaces = 1 WHERE idDevices = @p0", idDevice);
-                string idLuis = AddEmployee(8, "Luis", "old");
-                string idEva = AddVisitor(7, "Eva");
+                string idLuis = AccessRows.AddEmployee(8, name: "Luis");
+                string idEva = AccessRows.AddVisitor(7, name: "Eva");
                 terminal.SetUserInfo(5, "Ana", "1234", 0, true, "555", true, "", "", "");
                 terminal.SetEnrollData(5, 6, 1, "AQID", -1);
                 terminal.SetFace(1, 5, 50, "RkFDRQ==", 8);
@@ -273,9 +257,9 @@ namespace AccessTrackControlManager.Tests
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 DeviceManager deviceManager = new DeviceManager(acTrack);
                 string idTz = Add("INSERT INTO TimeZones (idTimeZones, number) VALUES (@p0, 3)");
-                string idAna = AddEmployee(5, "Ana", "1");
-                string idEva = AddVisitor(7, "Eva");
-                AddSchedule("EmployeesSchedules", idAna, idInbio, idTz);
+                string idAna = AccessRows.AddEmployee(5);
+                string idEva = AccessRows.AddVisitor(7, name: "Eva");
+                AccessRows.AddSchedule("EmployeesSchedules", idAna, idInbio, idTz);
                 Terminal(acTrack, idZk).SetUserInfo(5, "Ana", "", 0, true, "", true, "", "", "");
 
                 deviceManager.SetUserSchedule(idTz, idAna);
@@ -304,8 +288,8 @@ namespace AccessTrackControlManager.Tests
             pos.ConnectionString = acTrack.DataLayer.PosConnSQLServer;
             pos.ExecuteNonQuery("DELETE FROM Users");
             pos.ExecuteNonQuery("INSERT INTO Users (number, name) VALUES (5, 'Old name')");
-            Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '123')", AddEmployee(5, "Ana", "1"));
-            AddEmployee(6, "Rui", "2", false);
+            Add("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number) VALUES (@p0, @p1, '123')", AccessRows.AddEmployee(5));
+            AccessRows.AddEmployee(6, false, name: "Rui");
 
             manager.CleanDailyVisitorsTickets();
             manager.SyncPOSUsers();

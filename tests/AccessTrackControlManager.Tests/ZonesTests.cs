@@ -28,7 +28,6 @@ namespace AccessTrackControlManager.Tests
 
         #region Helpers
 
-
         private object Scalar(string sql, params object[] values)
         {
             return _db.ExecuteScalar(sql, values);

@@ -280,64 +280,22 @@ namespace AccessLogic.AccessDevices
         /// <summary>
         /// O id (Oid) do modelo do terminal de um tipo de ligação: o valor da coluna type dos terminais desse modelo
         /// e o tipo dos cartões lidos nele; "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2" para um modelo desconhecido.
+        /// Só os modelos que GetDeviceType devolve.
         /// </summary>
         public static string GetDeviceTypeOids(DeviceConnection.DevicesType devicesType)
         {
             switch (GetDeviceType(devicesType))
             {
-                case DeviceType.EM05: return "f6af72fb-4bc6-4e94-a056-e1c89efebdfd";
-                case DeviceType.EM10: return "60124f46-0695-47be-a207-6082c344fb71";
-                case DeviceType.F5: return "a2c8850d-13e6-4d48-b0d0-8db90c63abdb";
-                case DeviceType.ML01: return "ff856601-7068-4aaf-b59e-fefa5654e9d3";
-                case DeviceType.ML10: return "724be287-1cc6-4454-b7c1-b5f9e64c391c";
-                case DeviceType.EM03: return "00df803b-453f-489a-a052-68c4a76d2991";
-                case DeviceType.ML10_Idemia: return "ff856601-7068-4aaf-b59e-fefa5654e9d4";
-                case DeviceType.ML10_2: return "ff856601-7068-4aaf-b59e-fefa5654e9d5";
-                case DeviceType.ML10_3: return "ff856601-7068-4aaf-b59e-fefa5654e9d6";
-                case DeviceType.EM10_4: return "ff856601-7068-4aaf-b59e-fefa5654e9d7";
                 case DeviceType.SUPREMA: return "424325e1-33d0-4f6c-b9fb-830f97f8743a";
-                case DeviceType.SynergyJ99: return "c071bd14-7f3f-44b8-b8ea-3a8d951cae14";
-                case DeviceType.AStarC3: return "0e0d5693-15e4-41fe-8d58-5fce70077ef5";
-                case DeviceType.AStarV3: return "4691422f-76b5-423b-a221-bfbc28aa8830";
-                case DeviceType.AStarC4: return "b78dd4f5-d508-4f75-ab6d-3b21553ca296";
-                case DeviceType.KDLMonoFace: return "f34daccb-5441-495d-a9e5-67ad7234d0d5";
-                case DeviceType.TOPLines: return "c0598826-2bcd-49a3-84e3-e143a55d1c3b";
-                case DeviceType.SLK20R: return "8ee29a9c-3c15-434b-a35b-41405b338530";
-                case DeviceType.Bio5: return "fd056a54-eed3-4ea0-97b9-da7e9734b6c9";
-                case DeviceType.M5: return "8413ca58-45f0-411b-b85b-19c57ab09faf";
-                case DeviceType.FM200: return "ea4d23bd-b9a6-46c1-ad5e-083a0860bb6a";
-                case DeviceType.DA320FRLive: return "4ce6cb71-bf6e-4301-b08b-95d424592084";
-                case DeviceType.SFA820Plus: return "6e18502a-e9b0-4f3d-b271-7c69b9cac668";
-                case DeviceType.AC1: return "649f5530-56c2-4c03-b248-2209301b010f";
-                case DeviceType.SIM: return "6dddb65e-ad3f-493e-9949-d0259ab38168";
-                case DeviceType.EM10_2: return "bf77c7a5-301c-41d2-bd5f-1ffae2229e33";
-                case DeviceType.EM10Brasil: return "2c15c7ac-8fbc-4f47-8f47-c18269bfcf03";
-                case DeviceType.EM200: return "1425918c-d245-47c5-be23-9cae40e31862";
-                case DeviceType.CardReader3KeysOK: return "6ad93fd3-90c9-4534-a679-41b10616f713";
-                case DeviceType.C3_GYJ: return "dfb2ae7d-5e68-4949-80b5-27b790528e3f";
                 case DeviceType.Inbio260: return "304014cd-fdd7-4996-ad41-fdcd0e1455f0";
-                case DeviceType.SIMFacil: return "7d2495a1-fa23-40a0-a1f2-5f387ebd768b";
                 case DeviceType.ProATouch: return "57da021f-b2a9-4104-93c2-f4a38d73524b";
-                case DeviceType.MR8iB: return "d43e88a2-0717-401e-a640-96aa4d337ab8";
-                case DeviceType.ML10a: return "784a4bb1-4c4b-43e6-8207-e575c8643e46";
-                case DeviceType.AshT990: return "784a4bb1-4c4b-43e6-8207-e575c8643e48";
-                case DeviceType.TCPXA: return "784a4bb1-4c4b-43e6-8207-e575c8643e47";
-                case DeviceType.Eco2EPCQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e51";
-                case DeviceType.Eco2QPµCV2: return "784a4bb1-4c4b-43e6-8207-e575c8643e52";
-                case DeviceType.Eco2FPµ: return "784a4bb1-4c4b-43e6-8207-e575c8643e53";
-                case DeviceType.Eco2FPµCV2: return "784a4bb1-4c4b-43e6-8207-e575c8643e54";
-                case DeviceType.Eco1µFPCQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e55";
-                case DeviceType.EcoTPC: return "784a4bb1-4c4b-43e6-8207-e575c8643e56";
-                case DeviceType.Moon: return "784a4bb1-4c4b-43e6-8207-e575c8643e57";
-                case DeviceType.TCPR3: return "874a4bb1-4c4b-43e6-8207-e575c8643e44";
-                case DeviceType.Eco1CQ: return "784a4bb1-4c4b-43e6-8207-e575c8643e58";
                 default: return "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2";
             }
         }
 
         /// <summary>
         /// O formato das impressões digitais do modelo: Suprema nos terminais Suprema e nos do servidor de eventos Suprema,
-        /// Identix nos leitores ML, Biokey (ZKTeco) nos restantes.
+        /// Biokey (ZKTeco) nos restantes (GetDeviceType não devolve os leitores ML, de formato Identix).
         /// </summary>
         public static FingerPrints.FPrintType GetFingerPrintType(Devices.DeviceType deviceType)
         {
@@ -355,14 +313,6 @@ namespace AccessLogic.AccessDevices
                 case DeviceType.AnvizA350DuoSL:
                 case DeviceType.AnvizA535TD:
                     return FingerPrints.FPrintType.Suprema;
-                case DeviceType.ML01:
-                case DeviceType.ML10:
-                case DeviceType.ML10Small:
-                case DeviceType.ML10_2:
-                case DeviceType.ML10_3:
-                case DeviceType.ML10_Idemia:
-                case DeviceType.ML10a:
-                    return FingerPrints.FPrintType.Identix;
                 default:
                     return FingerPrints.FPrintType.Biokey;
             }
@@ -491,7 +441,7 @@ namespace AccessLogic.AccessDevices
         /// </summary>
         public DataTable GetDevicesByIdAnviz(string idDevice)
         {
-            return _dataLayer.GetDataTable("SELECT *, ip AS ipAddress FROM Devices WHERE idDevices = @p0", idDevice);
+            return GetDevicesById(idDevice);
         }
 
         public DataTable GetDevicesByIp(string ip)
@@ -598,7 +548,7 @@ namespace AccessLogic.AccessDevices
         {
             try
             {
-                _dataLayer.ExecuteNonQuery("REPLACE INTO DevicesTimeZones (idDevices, idTimeZones, updatedAt) VALUES (@p0, @p1, NOW())", idDevice, idTimeZones);
+                _dataLayer.ExecuteNonQuery("REPLACE INTO DevicesTimeZones (idDevices, idTimeZones) VALUES (@p0, @p1)", idDevice, idTimeZones);
             }
             catch (Exception ex)
             {
@@ -696,7 +646,7 @@ namespace AccessLogic.AccessDevices
         /// </summary>
         public void UpdatePushServerLicence(int numberUsers, int numberUsersCloud)
         {
-            _dataLayer.ExecuteNonQuery("REPLACE INTO PushServerLicence (idPushServerLicence, numberUsers, numberUsersCloud, updatedAt) VALUES (1, @p0, @p1, NOW())",
+            _dataLayer.ExecuteNonQuery("REPLACE INTO PushServerLicence (idPushServerLicence, numberUsers, numberUsersCloud) VALUES (1, @p0, @p1)",
                 numberUsers, numberUsersCloud);
         }
 

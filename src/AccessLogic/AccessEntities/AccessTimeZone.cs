@@ -11,7 +11,7 @@ namespace AccessLogic.AccessEntities
     public class AccessTimeZone
     {
         // Dia dos blocos que valem nos feriados (chave 7 do ConvertSchedulesCollection).
-        private const int HolidaysDay = 7;
+        internal const int HolidaysDay = 7;
 
         private DataLayerAccess _dataLayer;
         private DataTable _dtSchedules = new DataTable();

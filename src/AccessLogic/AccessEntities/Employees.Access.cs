@@ -163,27 +163,11 @@ namespace AccessLogic.AccessEntities
                 return Moviments.MovInfoString.AccessDeniedAbsence;
             }
 
-            if (mustCheckAccessSchedules)
+            if (mustCheckAccessSchedules && !Shared.IsInUserSchedule(_dataLayer, idDevice, date, direction, toleranceEntry, toleranceOut, isHoliday,
+                new Schedules(_dataLayer).GetTimeZonesEmployeesSchedulesFromEmployeeAndDeviceAndDate(IdEmployees, date, idDevice),
+                new Groups(_dataLayer).GetAllGroupsFromOneEmployee(IdEmployees)))
             {
-                Schedules schedules = new Schedules(_dataLayer);
-                DataTable dtSchedules = schedules.GetTimeZonesEmployeesSchedulesFromEmployeeAndDeviceAndDate(IdEmployees, date, idDevice);
-                DataTable dtGroupSchedules = null;
-                if (dtSchedules.Rows.Count == 0)
-                {
-                    foreach (DataRow group in new Groups(_dataLayer).GetAllGroupsFromOneEmployee(IdEmployees).Rows)
-                    {
-                        dtGroupSchedules = schedules.GetTimeZonesGroupSchedulesFromEmployeeAndDeviceAndDate(group["idGroups"].ToString(), date, idDevice);
-                        if (dtGroupSchedules.Rows.Count > 0)
-                        {
-                            break;
-                        }
-                    }
-                }
-                string idTimeZones = Shared.GetAccessTimeZone(_dataLayer, idDevice, dtSchedules, dtGroupSchedules);
-                if (!Shared.IsInAccessTimeZone(_dataLayer, idTimeZones, date, direction, toleranceEntry, toleranceOut, isHoliday))
-                {
-                    return Moviments.MovInfoString.OutOfSchedule;
-                }
+                return Moviments.MovInfoString.OutOfSchedule;
             }
 
             if (isAntiPassback)

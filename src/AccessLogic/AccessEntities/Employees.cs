@@ -90,7 +90,7 @@ namespace AccessLogic.AccessEntities
         {
             try
             {
-                _dataLayer.ExecuteNonQuery("UPDATE UsersToProcess SET deleted = 1, message = @p1, processedAt = NOW() WHERE idUsersToProcess = @p0",
+                _dataLayer.ExecuteNonQuery("UPDATE UsersToProcess SET deleted = 1, message = @p1 WHERE idUsersToProcess = @p0",
                     idUsersToProcess, message);
             }
             catch (Exception ex)
@@ -174,7 +174,7 @@ namespace AccessLogic.AccessEntities
         }
 
         /// <summary>
-        /// O número do primeiro grupo do funcionário, ou "-1".
+        /// O número do primeiro grupo do funcionário, ou vazio sem grupo (o chamador usa então o número do funcionário).
         /// </summary>
         public string GetEmployeeGroupFromNumber(int number)
         {
@@ -182,12 +182,12 @@ namespace AccessLogic.AccessEntities
             {
                 object groupNumber = _dataLayer.ExecuteScalar("SELECT g.number FROM Groups g JOIN GroupsEmployees ge ON ge.idGroups = g.idGroups JOIN Employees e ON e.idEmployees = ge.idEmployees WHERE e.number = @p0 ORDER BY g.number LIMIT 1",
                     number);
-                return groupNumber == null ? "-1" : groupNumber.ToString();
+                return groupNumber == null ? string.Empty : groupNumber.ToString();
             }
             catch (Exception ex)
             {
                 global::AccessUtils.AccessUtils.Log.Error("GetEmployeeGroupFromNumber " + ex);
-                return "-1";
+                return string.Empty;
             }
         }
 

@@ -7,8 +7,6 @@ namespace AccessLogic.AccessEntities
 {
     public class VisitorMoviments : Moviments
     {
-        private const string DeniedMoviment = "1915450a-6903-4e24-9bfc-ef107adb1c11";
-
         private string _idVisitor;
         private DateTime _date;
         private string _idDevice;
@@ -90,7 +88,7 @@ namespace AccessLogic.AccessEntities
         public DataTable GetLastMovimentVisitors(int count, string idVisitor, DateTime date)
         {
             return _dataLayer.GetDataTable("SELECT * FROM VisitorsMoviments WHERE idVisitors = @p0 AND date <= @p1 AND movimentType <> @p2 ORDER BY date DESC, createdAt DESC LIMIT @p3",
-                idVisitor, ToSeconds(date), DeniedMoviment, count);
+                idVisitor, ToSeconds(date), Shared.DeniedMoviment, count);
         }
 
         /// <summary>
@@ -102,7 +100,7 @@ namespace AccessLogic.AccessEntities
                 + "WHERE m.idDevices IN (" + idDevicesList + ") AND m.movimentType <> @p0 "
                 + "AND m.idMovimentsDirection IN ('f7d54d48-65c3-4f13-8bb9-90cc9e27f57b', '9e2bd17b-a423-48be-b412-8d1b898cd3df') "
                 + "AND m.date = (SELECT MAX(l.date) FROM VisitorsMoviments l WHERE l.idVisitors = m.idVisitors AND l.idDevices IN (" + idDevicesList + ") AND l.movimentType <> @p0)",
-                DeniedMoviment);
+                Shared.DeniedMoviment);
         }
 
         /// <summary>

@@ -125,27 +125,11 @@ namespace AccessLogic.AccessEntities
                 return Moviments.MovInfoString.AccessDeniedHoliday;
             }
 
-            if (mustCheckAccessSchedules)
+            if (mustCheckAccessSchedules && !Shared.IsInUserSchedule(_dataLayer, idDevice, date, direction, toleranceEntry, toleranceOut, isHoliday,
+                new Schedules(_dataLayer).GetTimeZonesVisitorsSchedulesDate(IdVisitors, idDevice, date),
+                new Groups(_dataLayer).GetAllGroupsFromOneVisitor(IdVisitors)))
             {
-                Schedules schedules = new Schedules(_dataLayer);
-                DataTable dtSchedules = schedules.GetTimeZonesVisitorsSchedulesDate(IdVisitors, idDevice, date);
-                DataTable dtGroupSchedules = null;
-                if (dtSchedules.Rows.Count == 0)
-                {
-                    foreach (DataRow group in new Groups(_dataLayer).GetAllGroupsFromOneVisitor(IdVisitors).Rows)
-                    {
-                        dtGroupSchedules = schedules.GetTimeZonesGroupsSchedulesDate(group["idGroups"].ToString(), idDevice, date);
-                        if (dtGroupSchedules.Rows.Count > 0)
-                        {
-                            break;
-                        }
-                    }
-                }
-                string idTimeZones = Shared.GetAccessTimeZone(_dataLayer, idDevice, dtSchedules, dtGroupSchedules);
-                if (!Shared.IsInAccessTimeZone(_dataLayer, idTimeZones, date, direction, toleranceEntry, toleranceOut, isHoliday))
-                {
-                    return Moviments.MovInfoString.VisitorOutOfSchedule;
-                }
+                return Moviments.MovInfoString.VisitorOutOfSchedule;
             }
 
             if (isAntiPassback)

@@ -38,7 +38,7 @@ namespace AccessLogic.AccessSystem
                 foreach (DataRow row in dtEmployees.Rows)
                 {
                     _posDataLayer.ExecuteNonQuery(@"INSERT INTO Users (number, name, card, enable) VALUES (@p0, @p1, @p2, @p3)
-                        ON DUPLICATE KEY UPDATE name = VALUES(name), card = VALUES(card), enable = VALUES(enable), updatedAt = NOW()",
+                        ON DUPLICATE KEY UPDATE name = VALUES(name), card = VALUES(card), enable = VALUES(enable)",
                         row["number"], row["name"], row["card"], row["enable"]);
                 }
                 global::AccessUtils.AccessUtils.Log.Debug("SyncUsers: " + dtEmployees.Rows.Count + " users sent to POS");
