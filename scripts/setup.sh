@@ -17,8 +17,8 @@ fi
 
 DATA="${MARIADB_DATA:-/tmp/accesstrack-mariadb}"
 SOCK="$DATA/mariadb.sock"
-if ! mariadb-admin --protocol=tcp -h127.0.0.1 -P3306 -uaccesstrack -paccesstrack ping >/dev/null 2>&1 \
-   && ! mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
+# ping answers 0 whenever a server listens, even one that refuses this user
+if ! mariadb-admin --protocol=tcp -h127.0.0.1 -P3306 ping >/dev/null 2>&1; then
     if [ ! -d "$DATA/mysql" ]; then
         mkdir -p "$DATA"
         mariadb-install-db --no-defaults --user=mysql --datadir="$DATA" --auth-root-authentication-method=socket >/dev/null
@@ -34,6 +34,7 @@ fi
 
 DB="${1:-accesstrack}"
 ROOT="mariadb --socket=$SOCK -uroot"
+[ -S "$SOCK" ] || ROOT="$SUDO mariadb -uroot"   # a MariaDB service of the machine
 $ROOT -e "CREATE USER IF NOT EXISTS 'accesstrack'@'127.0.0.1' IDENTIFIED BY 'accesstrack';
           CREATE USER IF NOT EXISTS 'accesstrack'@'localhost' IDENTIFIED BY 'accesstrack';
           GRANT ALL ON *.* TO 'accesstrack'@'127.0.0.1'; GRANT ALL ON *.* TO 'accesstrack'@'localhost';
