@@ -554,6 +554,7 @@ namespace AccessTrackControlManager
                         {
                             timezone.LoadAccessTimeZone(idFirstDeviceTimeZone);
                             arrTimezones.Add(timezone.NumberTimeZones);
+                            timezone.LoadAccessTimeZone(idTimezone); // os terminais seguintes recebem o horário pedido
                         }
                         else
                         {

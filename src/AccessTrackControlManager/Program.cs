@@ -139,7 +139,9 @@ namespace AccessTrackControlManager
             MethodInfo method = null;
             foreach (MethodInfo candidate in typeof(AccessControlManager).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
-                if (candidate.Name == parts[0] && candidate.GetParameters().Length == parts.Length - 1)
+                // O último argumento leva o resto da linha, '|' incluído.
+                int count = candidate.GetParameters().Length;
+                if (candidate.Name == parts[0] && (count == parts.Length - 1 || (count > 0 && count < parts.Length - 1)))
                 {
                     method = candidate;
                 }
@@ -152,6 +154,7 @@ namespace AccessTrackControlManager
             try
             {
                 ParameterInfo[] parameters = method.GetParameters();
+                parts = line.Trim().Split(new[] { '|' }, parameters.Length + 1);
                 object[] args = new object[parameters.Length];
                 for (int i = 0; i < parameters.Length; i++)
                 {

@@ -328,6 +328,12 @@ namespace DeviceConnections
         private readonly SortedDictionary<int, string> _timeZones = new SortedDictionary<int, string>();
         private readonly Dictionary<int, string> _userTimeZones = new Dictionary<int, string>();
         private readonly Dictionary<string, List<List<KeyValuePair<string, string>>>> _inbioTables = new Dictionary<string, List<List<KeyValuePair<string, string>>>>(StringComparer.OrdinalIgnoreCase);
+        // The fields this program writes to each InBio table: the header of a "*" read, even with no rows.
+        private static readonly Dictionary<string, string> InbioTableFields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "user", "CardNo,Pin,Name,Password" }, { "userauthorize", "Pin,AuthorizeTimezoneId,AuthorizeDoorId" },
+            { "multimcard", "Index,DoorId,Group1,Group2,Group3,Group4,Group5" }
+        };
         private readonly SortedDictionary<string, string> _config = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Hashtable _activeTags = new Hashtable();
         private readonly DataTable _log = NewLogTable();
@@ -2031,7 +2037,7 @@ namespace DeviceConnections
             List<string> names;
             if (string.IsNullOrEmpty(fields) || fields.Trim() == "*")
             {
-                names = new List<string>();
+                names = InbioTableFields.ContainsKey(tableName ?? "") ? InbioTableFields[tableName].Split(',').ToList() : new List<string>();
                 foreach (List<KeyValuePair<string, string>> row in rows)
                 {
                     foreach (KeyValuePair<string, string> field in row)

@@ -122,13 +122,16 @@ namespace AccessTrackControlManager.Tests
             }
         }
 
-        [Fact]
-        public void KimaldiCardOfAnEmployeeOpensTheDoorAndABarcodeTicketEntersOnce()
+        [Theory]
+        [InlineData("ControlCardKimaldi")]
+        [InlineData("KIMALDI")]
+        public void KimaldiCardOfAnEmployeeOpensTheDoorAndABarcodeTicketEntersOnce(string devicesType)
         {
             using (FakeTerminal terminal = new FakeTerminal())
             {
-                string idDevice = TestDb.AddDevice("kimaldi", terminal.Port, "ControlCardKimaldi");
+                string idDevice = TestDb.AddDevice("kimaldi", terminal.Port, devicesType);
                 Door(idDevice, 1, AccessRows.Entry, 2);
+                Door(idDevice, 2, AccessRows.Exit, 3);
                 string ana = Employee(5, idDevice);
                 _db.ExecuteNonQuery("INSERT INTO EmployeesRfidCards (idEmployeesRfidCards, idEmployees, number, active) VALUES (UUID(), @p0, '123456', 1)", ana);
                 string ticketVisitor = AccessRows.AddVisitor(8);
@@ -136,6 +139,11 @@ namespace AccessTrackControlManager.Tests
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 acTrack.DataLayer.VerifyQualeno = true;
                 new AccessControlManager(acTrack);
+
+                // An unknown card is denied: the LCD goes back to its message, nothing opens.
+                terminal.Send("CARD|999999|2");
+                Assert.NotNull(terminal.WaitFor("WriteToLCD|0|0|"));
+                Assert.Equal(0, Lines(terminal, "UnlockDoor|"));
 
                 terminal.Send("CARD|123456|1");
                 Assert.NotNull(terminal.WaitFor("UnlockDoor|5|2"));
@@ -150,12 +158,14 @@ namespace AccessTrackControlManager.Tests
             }
         }
 
-        [Fact]
-        public void KimaldiKeyboardNumberAndPasswordGrantAndAWrongPasswordIsDenied()
+        [Theory]
+        [InlineData("KimaldiKeyboard")]
+        [InlineData("KIMALDI_KEYBOARD_T9")]
+        public void KimaldiKeyboardNumberAndPasswordGrantAndAWrongPasswordIsDenied(string devicesType)
         {
             using (FakeTerminal terminal = new FakeTerminal())
             {
-                string idDevice = TestDb.AddDevice("keyboard", terminal.Port, "KimaldiKeyboard");
+                string idDevice = TestDb.AddDevice("keyboard", terminal.Port, devicesType);
                 _db.ExecuteNonQuery("UPDATE Devices SET autenticationType = 'MATRICULA' WHERE idDevices = @p0", idDevice);
                 Door(idDevice, 1, AccessRows.Entry, 1);
                 string ana = Employee(5, idDevice);

@@ -272,6 +272,9 @@ namespace AccessTrackControlManager.Tests
 
                 Assert.Equal("True", Program.ExecuteRequest(manager, "SendTextToLedPanel|" + idPanel + "|0|Bem-vindo"));
                 Assert.True(Got(panel, "SendStaticTextLedPanel|0|Bem-vindo|Red|2|64|16"));
+                // The last argument takes the rest of the line: the text's own colour and font.
+                Assert.Equal("True", Program.ExecuteRequest(manager, "SendTextToLedPanel|" + idPanel + "|0|Cheio|Green|1"));
+                Assert.True(Got(panel, "SendStaticTextLedPanel|0|Cheio|Green|1|64|16"));
 
                 Assert.Equal("OK", Program.ExecuteRequest(manager, "DeleteDeviceMovements"));
                 Assert.True(Got(reader, "ClearLog") && Got(camera, "ClearLog") && Got(panel, "ClearLog"));

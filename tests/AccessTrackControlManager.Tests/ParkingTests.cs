@@ -39,6 +39,11 @@ namespace AccessTrackControlManager.Tests
                 _db.ExecuteNonQuery("INSERT INTO ParkingLots (idParkingLots, name, maxCapacity, actualOcupation) VALUES (@p0, 'P1', 10, 0)", idLot);
                 _db.ExecuteNonQuery("INSERT INTO ParkingLotSensors (idParkingLotSensors, idDevices, idParkingLots, digitalInput, movDirection) VALUES (UUID(), @p0, @p1, 1, 'Entry'), (UUID(), @p0, @p1, 2, 'Exit')",
                     idKimaldi, idLot);
+                // Input 3 is the entry of a second lot, input 4 a sensor of a lot that does not exist.
+                string idLot2 = Guid.NewGuid().ToString();
+                _db.ExecuteNonQuery("INSERT INTO ParkingLots (idParkingLots, name, maxCapacity, actualOcupation) VALUES (@p0, 'P2', 10, 0)", idLot2);
+                _db.ExecuteNonQuery("INSERT INTO ParkingLotSensors (idParkingLotSensors, idDevices, idParkingLots, digitalInput, movDirection) VALUES (UUID(), @p0, @p1, 3, 'Entry'), (UUID(), @p0, 'no-lot', 4, 'Entry')",
+                    idKimaldi, idLot2);
                 _db.ExecuteNonQuery("INSERT INTO Panels (idPanels, ip, port) VALUES (@p0, '127.0.0.1', @p1)", idPanel, panel.Port);
                 _db.ExecuteNonQuery(@"INSERT INTO ParkingLotsPanels (idParkingLotsPanels, idParkingLots, idDevices, idPanels, infoDisplay, relayNumber, state)
                     VALUES (UUID(), @p0, @p1, @p2, 'LIVRES', 1, 'OK'), (UUID(), @p0, @p1, @p2, 'CHEIO', 1, 'FULL')", idLot, idKimaldi, idPanel);
@@ -57,6 +62,19 @@ namespace AccessTrackControlManager.Tests
                 kimaldi.Send("INPUT|2|1");
                 Thread.Sleep(300);
                 Assert.Equal(0, Ocupation(idLot));
+
+                kimaldi.Send("INPUT|2|0");
+                Thread.Sleep(300);
+                kimaldi.Send("INPUT|1|1");
+                TestDb.Eventually(() => Ocupation(idLot) == 1, "an entry");
+                kimaldi.Send("INPUT|1|0");
+                Thread.Sleep(300);
+                // The sensor of no lot changes no lot; the next entry is the second lot's.
+                kimaldi.Send("INPUT|4|1");
+                Thread.Sleep(300);
+                kimaldi.Send("INPUT|3|1");
+                TestDb.Eventually(() => Ocupation(idLot2) == 1, "the second lot's entry");
+                Assert.Equal(1, Ocupation(idLot));
             }
         }
 

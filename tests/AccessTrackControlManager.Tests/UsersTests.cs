@@ -27,7 +27,7 @@ namespace AccessTrackControlManager.Tests
         {
             TestDb.Clear("CommandsDevices", "Devices", "Employees", "Visitors", "EmployeesRfidCards", "FingerPrints", "Faces", "EmployeesSchedules",
                 "VisitorsSchedules", "VisitorCardRequisition", "VisitorsAcounts", "TaskManagement", "EmployeesDevices", "VisitorsDevices", "TimeZones",
-                "EmployeesToDelete", "EmployeesToReactivate", "UsersToProcess", "AccessZones", "AccessZonesDevices", "PushServerLicence", "VisitorsPrintTickets");
+                "EmployeesToDelete", "EmployeesToReactivate", "UsersToProcess", "AccessZones", "AccessZonesDevices", "PushServerLicence", "VisitorsPrintTickets", "DevicesRestrictTimezones");
         }
 
         #region Helpers
@@ -249,9 +249,11 @@ namespace AccessTrackControlManager.Tests
         public void ScheduleJobsSendTheTimeZoneNumbersToTheTerminals()
         {
             using (FakeTerminal zk = new FakeTerminal())
+            using (FakeTerminal zk2 = new FakeTerminal())
             using (FakeTerminal inbio = new FakeTerminal())
             {
                 string idZk = TestDb.AddDevice("ZK", zk.Port, "iCLock880");
+                string idZk2 = TestDb.AddDevice("ZK2", zk2.Port, "iCLock880");
                 string idInbio = TestDb.AddDevice("C3", inbio.Port, "inBioC3");
                 _db.ExecuteNonQuery("UPDATE Devices SET type = '57da021f-b2a9-4104-93c2-f4a38d73524b' WHERE idDevices = @p0", idInbio);
                 AccessTrack acTrack = TestDb.NewAccessTrack();
@@ -260,12 +262,19 @@ namespace AccessTrackControlManager.Tests
                 string idAna = AccessRows.AddEmployee(5);
                 string idEva = AccessRows.AddVisitor(7, name: "Eva");
                 AccessRows.AddSchedule("EmployeesSchedules", idAna, idInbio, idTz);
-                Terminal(acTrack, idZk).SetUserInfo(5, "Ana", "", 0, true, "", true, "", "", "");
+                // The terminal walked first is restricted to time zone 9; the one after it keeps the employee's own number.
+                string idFirst = acTrack.Devs.AllDevices.Keys.Cast<string>().First(k => k == idZk || k == idZk2);
+                string idOther = idFirst == idZk ? idZk2 : idZk;
+                FakeTerminal first = idFirst == idZk ? zk : zk2, other = idFirst == idZk ? zk2 : zk;
+                Add("INSERT INTO DevicesRestrictTimezones (idDevicesRestrictTimezones, idDevices, idTimeZones) VALUES (@p0, @p1, @p2)",
+                    idFirst, Add("INSERT INTO TimeZones (idTimeZones, number) VALUES (@p0, 9)"));
+                Terminal(acTrack, idOther).SetUserInfo(5, "Ana", "", 0, true, "", true, "", "", "");
 
                 deviceManager.SetUserSchedule(idTz, idAna);
-                Assert.Equal("SetUserTZ|5|3", zk.WaitFor("SetUserTZ"));
-                Assert.True(deviceManager.ChangeDeviceTimezone(idZk, idTz));
-                Assert.Equal(2, zk.Received.Count(l => l == "SetUserTZ|5|3"));
+                Assert.Equal("SetUserTZ|5|9", first.WaitFor("SetUserTZ"));
+                Assert.Equal("SetUserTZ|5|3", other.WaitFor("SetUserTZ"));
+                Assert.True(deviceManager.ChangeDeviceTimezone(idOther, idTz));
+                Assert.Equal(2, other.Received.Count(l => l == "SetUserTZ|5|3"));
 
                 DataTable schedules = acTrack.Schedules.GetTimeZonesEmployeesSchedulesFromEmployeeAndDeviceAndDate(idAna, DateTime.Now, idInbio);
                 deviceManager.ScheduleToInBio(Terminal(acTrack, idInbio), idAna, 5, 15, idTz, schedules);

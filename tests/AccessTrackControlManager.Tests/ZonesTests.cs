@@ -125,13 +125,19 @@ namespace AccessTrackControlManager.Tests
         public void TimerTakesInBioAuthorizationsOfThoseOutsideAFullZoneAndGivesThemBack()
         {
             using (FakeTerminal inbio = new FakeTerminal())
+            using (FakeTerminal emptyInbio = new FakeTerminal())
             {
                 string idInbio = TestDb.AddDevice("InBio", inbio.Port, "Inbio");
                 AddZone(1, "", idInbio);
+                // A full zone checked first in the pass, whose C3 has an empty userauthorize table.
+                string idEmpty = TestDb.AddDevice("C3", emptyInbio.Port, "C3");
+                _db.ExecuteNonQuery("INSERT INTO AccessZones (idAccessZones, maxCapacity) VALUES ('00000000-0000-0000-0000-000000000000', 1)");
+                _db.ExecuteNonQuery("INSERT INTO AccessZonesDevices (idAccessZones, idDevices) VALUES ('00000000-0000-0000-0000-000000000000', @p0)", idEmpty);
                 string idInside = AccessRows.AddEmployee(7);
                 AccessRows.AddEmployee(8);
                 _db.ExecuteNonQuery(@"INSERT INTO Moviments (idMoviments, idEmployees, day, month, year, date, movimentType, idDevices, idMovimentsDirection)
-                    VALUES (UUID(), @p0, 1, 1, 2024, NOW(), '36fed3ea-aede-4fa4-b826-b2e647d372b4', @p1, @p2)", idInside, idInbio, AccessRows.Entry);
+                    VALUES (UUID(), @p0, 1, 1, 2024, NOW(), '36fed3ea-aede-4fa4-b826-b2e647d372b4', @p1, @p2), (UUID(), @p0, 1, 1, 2024, NOW(), '36fed3ea-aede-4fa4-b826-b2e647d372b4', @p3, @p2)",
+                    idInside, idInbio, AccessRows.Entry, idEmpty);
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 DeviceConnection device = (DeviceConnection)acTrack.Devs.AllDevices[idInbio];

@@ -46,13 +46,14 @@ namespace AccessLogic.AccessEntities
         }
 
         /// <summary>
-        /// Carrega o parque; falso se não existe.
+        /// Carrega o parque; falso se não existe, e nenhum parque fica carregado.
         /// </summary>
         public bool LoadParkingLotsData(string idParkingLots)
         {
             DataTable dt = _dataLayer.GetDataTable("SELECT * FROM ParkingLots WHERE idParkingLots = @p0", idParkingLots);
             if (dt == null || dt.Rows.Count == 0)
             {
+                IdParkingLots = null;
                 return false;
             }
             Load(dt.Rows[0]);

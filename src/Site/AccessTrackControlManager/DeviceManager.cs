@@ -139,7 +139,7 @@ namespace AccessTrackControlManager
                 }
 
                 //Control Card Kimaldi ***********************************************************************************************************************
-                if (device.DeviceType == DeviceConnection.DevicesType.ControlCardKimaldi)
+                if (devType == AccessDevices.Devices.DeviceType.ControlCardKimaldi)
                 {
                     if (!device.Enable)
                     {
@@ -188,7 +188,7 @@ namespace AccessTrackControlManager
                 }
                     #endregion
                 //Control Card Kimaldi_______________________________________________________________________________________________________________
-                else if (device.DeviceType == DeviceConnection.DevicesType.KimaldiKeyboard)
+                else if (devType == AccessDevices.Devices.DeviceType.KimaldiKeyboard)
                 {
                     #region KimaldiKeyboard
                     //*********************Seta as portas do device ***************
@@ -251,7 +251,7 @@ namespace AccessTrackControlManager
                     }
                     else
                     {
-                        if (device.DeviceType != DeviceConnection.DevicesType.ControlCardKimaldi)
+                        if (devType != AccessDevices.Devices.DeviceType.ControlCardKimaldi)
                         {
                             device.ConnectEthernet();
 
