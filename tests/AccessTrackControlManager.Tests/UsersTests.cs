@@ -274,7 +274,7 @@ namespace AccessTrackControlManager.Tests
                 Assert.Equal("SetUserTZ|5|9", first.WaitFor("SetUserTZ"));
                 Assert.Equal("SetUserTZ|5|3", other.WaitFor("SetUserTZ"));
                 Assert.True(deviceManager.ChangeDeviceTimezone(idOther, idTz));
-                Assert.Equal(2, other.Received.Count(l => l == "SetUserTZ|5|3"));
+                TestDb.Eventually(() => other.Received.Count(l => l == "SetUserTZ|5|3") == 2, "the second SetUserTZ|5|3");
 
                 DataTable schedules = acTrack.Schedules.GetTimeZonesEmployeesSchedulesFromEmployeeAndDeviceAndDate(idAna, DateTime.Now, idInbio);
                 deviceManager.ScheduleToInBio(Terminal(acTrack, idInbio), idAna, 5, 15, idTz, schedules);
