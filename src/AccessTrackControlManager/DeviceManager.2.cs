@@ -257,7 +257,7 @@ namespace AccessTrackControlManager
                 ParkingLots objPLots = _acTrack.ParkingLots;
 
                 objPLots.LoadParkingLotsDataByDevice(idDevice);
-                if (objPLots.ActualOcupation > objPLots.MaxCapacity)
+                if (objPLots.ActualOcupation >= objPLots.MaxCapacity)
                 {
                     AccessUtils.AccessUtils.Log.Debug("Parking Lot actual ocupation " + objPLots.ActualOcupation + " > " + objPLots.MaxCapacity);
                     mustCheckParking = false;
@@ -443,7 +443,7 @@ namespace AccessTrackControlManager
                 AccessUtils.AccessUtils.Log.Warn("HasVisitorsAccess : Visitors nr " + enrollNumber + " is not identify: idDev " + idDevice + ", idDoor : " + accessDoor.IdDoor);
 
                 objVisitor.VisitorMovs = new VisitorMoviments(_acTrack.DataLayer,
-                        "1", date.Day, date.Month, date.Year, date, "36fed3ea-aede-4fa4-b826-b2e647d372b4", idDevice,
+                        "1", date.Day, date.Month, date.Year, date, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice,
                         string.Empty, false, AccessLogic.AccessEntities.Moviments.GetMovInfoString(Moviments.MovInfoString.AccessDeniedVisitorNotIdentify),
                         accessDoor, accessDoor.DoorMovimentType, cardNumber, doorID);
             }
@@ -517,7 +517,7 @@ namespace AccessTrackControlManager
                 objEmp.EmpMoviments = new EmployeeMoviments(_acTrack.DataLayer,
                             "2f890c23-f934-4b95-ad6d-8a7cbda52b22", movimentDate.Day,
                             movimentDate.Month, movimentDate.Year, movimentDate,
-                            "36fed3ea-aede-4fa4-b826-b2e647d372b4", idDevice, string.Empty, false,
+                            "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false,
                             AccessLogic.AccessEntities.Moviments.GetMovInfoString(Moviments.MovInfoString.AccessDeniedNotIdentify),
                             accessDoor, accessDoor.DoorMovimentType, doorID, false, true, eventType, workCode);
 
@@ -543,7 +543,7 @@ namespace AccessTrackControlManager
                                 if (doorID == Convert.ToInt32(dtConfigs.Rows[i]["doorNumber"]))
                                 {
                                     int isTimeDoorInt = Convert.ToInt32(dtConfigs.Rows[i]["isTimeDoor"]);
-                                    int isAccessDeviceInt = Convert.ToInt32(dtConfigs.Rows[i]["isTimeDoor"]);
+                                    int isAccessDeviceInt = Convert.ToInt32(dtConfigs.Rows[i]["isAccessDevice"]);
 
                                     if (isTimeDoorInt == 0)
                                     {

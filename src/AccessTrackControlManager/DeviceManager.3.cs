@@ -29,7 +29,7 @@ namespace AccessTrackControlManager
                 {
                     if (dev._pushServer != null)
                     {
-                        if (!admsEvent.ContainsKey(dev.Port))
+                        if (admsEvent.ContainsKey(dev.Port))
                         {
                             dev._pushServer.stopService();
                             admsEvent.Remove(dev.Port);
@@ -725,7 +725,8 @@ namespace AccessTrackControlManager
                     }
                     catch (Exception e)
                     {
-                        AccessUtils.AccessUtils.Log.Error("", e);
+                        AccessUtils.AccessUtils.Log.Error("DisconnectDevice " + idDevice, e);
+                        message = e.Message;
                     }
                 }
                 else

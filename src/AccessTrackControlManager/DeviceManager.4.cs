@@ -39,12 +39,12 @@ namespace AccessTrackControlManager
 
                         #region Importa movimentos
 
-                        dtTemp = dev.GetGeneralLogData(false, DateTime.Now, DateTime.Now);
-
                         #region Proposta para importar apenas movimentos nao registados
 
                         try
                         {
+                            dtTemp = dev.GetGeneralLogData(false, DateTime.Now, DateTime.Now);
+
                             DateTime lastDT = new DateTime(2000, 1, 1);
 
                             DataTable dtt = _acTrack.Moviments.GetMovimentsFromDevice(dev.IdDevice, false, false, DateTime.Now.Date, DateTime.Now.Date, false);
@@ -70,6 +70,7 @@ namespace AccessTrackControlManager
 
                             string query = "";
                             int count = 0;
+                            bool batchesStored = true;
 
                             foreach (DataRow x in drs)
                             {
@@ -106,14 +107,14 @@ namespace AccessTrackControlManager
 
                                     if (count == 100)
                                     {
-                                        _acTrack.Moviments.ExecuteQueries(query);
+                                        batchesStored = _acTrack.Moviments.ExecuteQueries(query) >= 0 && batchesStored;
                                         query = "";
                                         count = 0;
                                     }
                                 }
                             }
 
-                            if (_acTrack.Moviments.ExecuteQueries(query) >= 0)
+                            if (_acTrack.Moviments.ExecuteQueries(query) >= 0 && batchesStored)
                             {
                                 //if eliminar após importar..
                                 if (dev.DeleteMovimentsAfterImport)
@@ -287,7 +288,7 @@ namespace AccessTrackControlManager
                     {
                         if (dtTMQ.Rows[0]["idTimezones"] == null || dtTMQ.Rows[0][ "idTimezones"].ToString().Equals(""))
                         {
-                            userTz = dtEmployee.Rows[0]["idEmployees"].ToString();
+                            userTz = tz;
                         }
                         else
                         {
@@ -296,7 +297,7 @@ namespace AccessTrackControlManager
                     }
                 }
 
-                res = res && SetUserScheduleInDevice(userTz, idEmployee, deviceID); // Nova função SDK3
+                res = SetUserScheduleInDevice(userTz, idEmployee, deviceID) && res; // Nova função SDK3
             }
             return res;
         }
@@ -611,6 +612,7 @@ namespace AccessTrackControlManager
                                 i++;
                                 Thread.Sleep(1000);
                             }
+                            dev.OnVerifyRFIDCard -= Dev_OnVerifyRFIDCard;
 
                             if (readedCard == "-99") readedCard = "";
 
@@ -747,7 +749,7 @@ namespace AccessTrackControlManager
                     AccessUtils.AccessUtils.Log.Error("error SetSystemInfo: " + ex.Message, ex);
                 }
 
-                return true;
+                return false;
             }
             return false;
         }

@@ -274,8 +274,7 @@ namespace AccessTrackControlManager
                                                         loadingTime = finishTime - loadTime;
                                                     }
                                                 }
-                                                index++;
-                                                continue;
+                                                break;
                                         }
 
                                         string waitingTimeConvert = waitingTime.ToString(@"hh\:mm");
@@ -459,6 +458,7 @@ namespace AccessTrackControlManager
                         CheckOpenStatus(relay,dc,isInside, false);
                     }
                 }
+                return true;
                     
             }
             catch (Exception e)
@@ -506,7 +506,7 @@ namespace AccessTrackControlManager
                 reqstrReal.Close();
                 char[] strBuff = new char[11];
 
-                for (int i=0; i< pageResult.Length-11; i++)
+                for (int i=0; i<= pageResult.Length-11; i++)
                 {
                     for (int j = 0; j < 11; j++)
                     {

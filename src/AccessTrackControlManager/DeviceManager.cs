@@ -391,9 +391,10 @@ namespace AccessTrackControlManager
                 }
 
                 _acTrack.ParkingLots.LoadParkingLotsData(this._in_Out_Sequence.PLotSensors.IdParkingLots);
-                if ((this._acTrack.ParkingLots.ActualOcupation == this._acTrack.ParkingLots.MaxCapacity) && (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Entry))
+                if ((this._acTrack.ParkingLots.ActualOcupation >= this._acTrack.ParkingLots.MaxCapacity) && (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Entry))
                 {
                     AccessUtils.AccessUtils.Log.Debug("Parking Lot actual ocupation " + this._acTrack.ParkingLots.ActualOcupation + " > " + this._acTrack.ParkingLots.MaxCapacity);
+                    return;
                 }
                 if ((this._acTrack.ParkingLots.ActualOcupation == 0) && (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Exit))
                 {

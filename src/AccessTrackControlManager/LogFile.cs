@@ -16,18 +16,19 @@ namespace AccessTrackControlManager
             if (PathWriteLog != "" && PathWriteLog != null)
             {
                 // open path (file)
-                FileStream _fs = new FileStream(PathWriteLog, FileMode.OpenOrCreate, FileAccess.Write);
+                using (FileStream _fs = new FileStream(PathWriteLog, FileMode.OpenOrCreate, FileAccess.Write))
 
                 // Create object to write in to file
-                StreamWriter _sw = new StreamWriter(_fs);
+                using (StreamWriter _sw = new StreamWriter(_fs))
+                {
+                    // Send to end
+                    _sw.BaseStream.Seek(0, SeekOrigin.End);
 
-                // Send to end
-                _sw.BaseStream.Seek(0, SeekOrigin.End);
-
-                // Write in to file
-                _sw.WriteLine(contents);
-                _sw.Flush();
-                _sw.Close();
+                    // Write in to file
+                    _sw.WriteLine(contents);
+                    _sw.Flush();
+                    _sw.Close();
+                }
             } 
             
         }

@@ -18,7 +18,7 @@ namespace AccessTrackControlManager
     public static class Program
     {
         private const int TimerPeriod = 5000;
-        private static bool _isRunningTasks = false;
+        private static int _isRunningTasks = 0;
         private static DateTime _lastCleanDate = DateTime.Today;
 
         [STAThread]
@@ -46,11 +46,10 @@ namespace AccessTrackControlManager
         /// </summary>
         public static void RunTasks(AccessControlManager manager)
         {
-            if (_isRunningTasks)
+            if (Interlocked.CompareExchange(ref _isRunningTasks, 1, 0) == 1)
             {
                 return;
             }
-            _isRunningTasks = true;
             try
             {
                 manager.CheckGrant();
@@ -70,7 +69,7 @@ namespace AccessTrackControlManager
             {
                 AccessUtils.AccessUtils.Log.Error("RunTasks " + ex);
             }
-            _isRunningTasks = false;
+            Interlocked.Exchange(ref _isRunningTasks, 0);
         }
 
         #endregion

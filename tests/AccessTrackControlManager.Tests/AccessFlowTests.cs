@@ -122,6 +122,25 @@ namespace AccessTrackControlManager.Tests
             }
         }
 
+        [Fact]
+        public void VerifyOnAC3ThatKeepsTheDecisionWritesTheDoorsDeviceClassification()
+        {
+            using (FakeTerminal c3 = new FakeTerminal())
+            {
+                string idC3 = TestDb.AddDevice("c3", c3.Port, "C3");
+                _db.ExecuteNonQuery("UPDATE Devices SET type = '304014cd-fdd7-4996-ad41-fdcd0e1455f0', mustProcessMoviments = 0 WHERE idDevices = @p0", idC3);
+                // Door 1 is an access device that is not a time door.
+                _db.ExecuteNonQuery("INSERT INTO DevicesInbioConfigurations (idDevicesInbioConfigurations, idDevices, doorNumber, isTimeDoor, isAccessDevice) VALUES (UUID(), @p0, 1, 0, 1)", idC3);
+                Door(idC3, -1, AccessRows.Entry, 1);
+                string ana = Employee(5, idC3);
+                new AccessControlManager(TestDb.NewAccessTrack());
+
+                c3.Send("VERIFY|5|1|0|1|0");
+                TestDb.Eventually(() => Count("SELECT COUNT(*) FROM Moviments WHERE idEmployees = @p0", ana) == 1, "the movement");
+                Assert.Equal(1, Count("SELECT isAccessDevice FROM Moviments WHERE idEmployees = @p0", ana));
+            }
+        }
+
         [Theory]
         [InlineData("ControlCardKimaldi")]
         [InlineData("KIMALDI")]

@@ -284,7 +284,11 @@ namespace AccessTrackControlManager.Tests
         [Fact]
         public void RestartDevicesRestartsTheTerminalsAndQueuesARestartCommandForAnAdmsDevice()
         {
-            string idAdms = Device("ADMS", TestDb.FreePort(), "iCLock880", "isAdms = 1");
+            int pushPort = TestDb.FreePort();
+            string idAdms = Device("ADMS", pushPort, "iCLock880", "isAdms = 1");
+            // Unregistering the events stops the push service of the ADMS device.
+            new DeviceManager(TestDb.NewAccessTrack()).UnregisterEvents();
+            Assert.Throws<System.Net.WebException>(() => new System.Net.WebClient().DownloadString("http://127.0.0.1:" + pushPort + "/iclock/getrequest?SN=SN1"));
             AccessControlManager admsSite = new AccessControlManager(TestDb.NewAccessTrack());
             admsSite.RestartDevices();
             Assert.Equal(1, _db.GetDataTable("SELECT * FROM CommandsDevices WHERE idDevices = @p0 AND idCommandsDevicesType = '19023c07-3c3b-4a30-b17f-63a8ed6d419e'", idAdms).Rows.Count);

@@ -41,7 +41,7 @@ namespace AccessTrackControlManager.Tests
                     idKimaldi, idLot);
                 // Input 3 is the entry of a second lot, input 4 a sensor of a lot that does not exist.
                 string idLot2 = Guid.NewGuid().ToString();
-                _db.ExecuteNonQuery("INSERT INTO ParkingLots (idParkingLots, name, maxCapacity, actualOcupation) VALUES (@p0, 'P2', 10, 0)", idLot2);
+                _db.ExecuteNonQuery("INSERT INTO ParkingLots (idParkingLots, name, maxCapacity, actualOcupation) VALUES (@p0, 'P2', 1, 0)", idLot2);
                 _db.ExecuteNonQuery("INSERT INTO ParkingLotSensors (idParkingLotSensors, idDevices, idParkingLots, digitalInput, movDirection) VALUES (UUID(), @p0, @p1, 3, 'Entry'), (UUID(), @p0, 'no-lot', 4, 'Entry')",
                     idKimaldi, idLot2);
                 _db.ExecuteNonQuery("INSERT INTO Panels (idPanels, ip, port) VALUES (@p0, '127.0.0.1', @p1)", idPanel, panel.Port);
@@ -75,6 +75,35 @@ namespace AccessTrackControlManager.Tests
                 kimaldi.Send("INPUT|3|1");
                 TestDb.Eventually(() => Ocupation(idLot2) == 1, "the second lot's entry");
                 Assert.Equal(1, Ocupation(idLot));
+                // The second lot holds one car: a further entry is not counted.
+                kimaldi.Send("INPUT|3|0");
+                Thread.Sleep(300);
+                kimaldi.Send("INPUT|3|1");
+                Thread.Sleep(300);
+                Assert.Equal(1, Ocupation(idLot2));
+            }
+        }
+
+        [Fact]
+        public void AVisitorIsLetIntoTheParkingLotOnlyWhileItIsNotFull()
+        {
+            using (FakeTerminal terminal = new FakeTerminal())
+            {
+                string idDevice = TestDb.AddDevice("Parking", terminal.Port, "iCLock880");
+                _db.ExecuteNonQuery("UPDATE Devices SET isParkingLotControler = 1 WHERE idDevices = @p0", idDevice);
+                string idLot = Guid.NewGuid().ToString();
+                _db.ExecuteNonQuery("INSERT INTO ParkingLots (idParkingLots, name, maxCapacity, actualOcupation) VALUES (@p0, 'P1', 1, 1)", idLot);
+                _db.ExecuteNonQuery("INSERT INTO ParkingLotSensors (idParkingLotSensors, idDevices, idParkingLots, digitalInput, movDirection) VALUES (UUID(), @p0, @p1, 1, 'Entry')", idDevice, idLot);
+                AccessRows.AddSchedule("VisitorsSchedules", AccessRows.AddVisitor(7), idDevice, AccessRows.AddTimeZone("00:00", "23:59"));
+                new AccessControlManager(TestDb.NewAccessTrack());
+
+                terminal.Send("VERIFY|7|1|0|1|0");
+                Thread.Sleep(1100);
+                _db.ExecuteNonQuery("UPDATE ParkingLots SET actualOcupation = 0");
+                terminal.Send("VERIFY|7|1|0|1|0");
+                Assert.NotNull(terminal.WaitFor("UnlockDoor|"));
+                Thread.Sleep(300);
+                Assert.Equal(1, terminal.Received.Count(l => l.StartsWith("UnlockDoor|")));
             }
         }
 
@@ -121,10 +150,11 @@ namespace AccessTrackControlManager.Tests
                 string idTv = TestDb.AddDevice("TV", tv.Port, "PCBOX_TV");
                 _db.ExecuteNonQuery(@"UPDATE Devices SET templateStatic = '<ul>$dynamic$</ul>', templateDynamic = '<li>$plate$ $state$</li>', descriptionOfHtml = 'Cargas',
                     numberLinesPerPageTemplateDynamic = 2, secondsLinesSwitchTemplateDynamic = 1 WHERE idDevices = @p0", idTv);
+                // The third vehicle is unloading (state 5), arrived less than an hour ago: it is shown too.
                 for (int i = 1; i <= 3; i++)
                 {
-                    _db.ExecuteNonQuery("INSERT INTO FactoryRegisterVehicles (idFactoryRegisterVehicles, plate, state, arriveTime, loadTime, finishTime) VALUES (UUID(), @p0, 0, NOW() - INTERVAL @p1 MINUTE, NOW(), NOW())",
-                        "AA-00-0" + i, 10 - i);
+                    _db.ExecuteNonQuery("INSERT INTO FactoryRegisterVehicles (idFactoryRegisterVehicles, plate, state, arriveTime, loadTime, finishTime) VALUES (UUID(), @p0, @p2, NOW() - INTERVAL @p1 MINUTE, NOW(), NOW())",
+                        "AA-00-0" + i, 10 - i, i == 3 ? 5 : 0);
                 }
                 new AccessControlManager(TestDb.NewAccessTrack());
 
@@ -132,7 +162,7 @@ namespace AccessTrackControlManager.Tests
                 TestDb.Eventually(() => tv.Requests.Count(r => r.StartsWith("/updatehtmltemplate")) >= 2, "two pages", 9);
                 List<string> pages = tv.Requests.Where(r => r.StartsWith("/updatehtmltemplate")).ToList();
                 Assert.Equal("/updatehtmltemplate text=<ul><li>AA-00-01 EM ESPERA</li><li>AA-00-02 EM ESPERA</li></ul>&description=Cargas", pages[0]);
-                Assert.Equal("/updatehtmltemplate text=<ul><li>AA-00-03 EM ESPERA</li><li>AA-00-01 EM ESPERA</li></ul>&description=Cargas", pages[1]);
+                Assert.Equal("/updatehtmltemplate text=<ul><li>AA-00-03 DESCARGA</li><li>AA-00-01 EM ESPERA</li></ul>&description=Cargas", pages[1]);
             }
         }
     }

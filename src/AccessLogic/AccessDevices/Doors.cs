@@ -16,7 +16,7 @@ namespace AccessLogic.AccessDevices
 
         #region Properties
 
-        public string DoorMovimentType { get; set; }
+        public string DoorMovimentType { get; set; } = string.Empty;
 
         public string DoorName { get; set; }
 
