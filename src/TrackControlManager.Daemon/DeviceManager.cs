@@ -220,7 +220,7 @@ namespace AccessTrackControlManager
                                                     string pin = user[0];
                                                     string timezone = user[1];
                                                     string door = user[2];
-                                                    if (!listAccedeed.Contains(pin))
+                                                    if (!(";" + listAccedeed).Contains(";" + pin + ";"))
                                                     {
                                                         //Retirar permissão
                                                         string strData = string.Format("Pin={0}\tAuthorizeTimezoneId={1}\tAuthorizeDoorId={2}\r\n", pin, timezone, door);
@@ -516,7 +516,16 @@ namespace AccessTrackControlManager
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", row["number"]));
                                         
-                                        DateTime ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(row["identityTicketDate"].ToString()));
+                                        // Sem data legível o cartão de identificação não é válido.
+                                        DateTime ticketDate = DateTime.MinValue;
+                                        try
+                                        {
+                                            ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(row["identityTicketDate"].ToString()));
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + row["number"], ex);
+                                        }
                                        
                                         if (ticketDate < today)
                                         {
@@ -625,7 +634,16 @@ namespace AccessTrackControlManager
                                 if (proccessEmployeeData)
                                 {
                                     AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", employeesSchedules.Rows[i]["number"]));
-                                    DateTime ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(employeesSchedules.Rows[i]["identityTicketDate"].ToString()));
+                                    // Sem data legível o cartão de identificação não é válido.
+                                    DateTime ticketDate = DateTime.MinValue;
+                                    try
+                                    {
+                                        ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(employeesSchedules.Rows[i]["identityTicketDate"].ToString()));
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + employeesSchedules.Rows[i]["number"], ex);
+                                    }
                                     if (ticketDate < today)
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Employee number {0} does not a valid date for identity card, goid to delete user", (employeesSchedules.Rows[i]["number"].ToString())));
@@ -674,7 +692,16 @@ namespace AccessTrackControlManager
                                     if (proccessEmployeeData)
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", groupsEmployees.Rows[j]["number"]));
-                                        DateTime ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(groupsEmployees.Rows[j]["identityTicketDate"].ToString()));
+                                        // Sem data legível o cartão de identificação não é válido.
+                                        DateTime ticketDate = DateTime.MinValue;
+                                        try
+                                        {
+                                            ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(groupsEmployees.Rows[j]["identityTicketDate"].ToString()));
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + groupsEmployees.Rows[j]["number"], ex);
+                                        }
                                         if (ticketDate < today)
                                         {
                                             AccessUtils.AccessUtils.Log.Debug(string.Format("Employee number {0} does not a valid date for identity card, goid to delete user", (groupsEmployees.Rows[j]["number"].ToString())));

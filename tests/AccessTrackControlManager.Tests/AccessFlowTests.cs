@@ -240,7 +240,7 @@ namespace AccessTrackControlManager.Tests
                 string idAdms = TestDb.AddDevice("adms", pushPort, "iCLock880");
                 string idRelay = TestDb.AddDevice("relays", relayDevice.Port, "iCLock880");
                 _db.ExecuteNonQuery("UPDATE Devices SET isAdms = 1, serialNumber = 'SN1', type = '304014cd-fdd7-4996-ad41-fdcd0e1455f0' WHERE idDevices = @p0", idAdms);
-                _db.ExecuteNonQuery("UPDATE Devices SET enable = 0, releaseTime = 60 WHERE idDevices = @p0", idRelay);
+                _db.ExecuteNonQuery("UPDATE Devices SET enable = 0, releaseTime = 1 WHERE idDevices = @p0", idRelay);
                 _db.ExecuteNonQuery("INSERT INTO DevicesInbioConfigurations (idDevicesInbioConfigurations, idDevices, doorNumber, idDevicesEntry, relayDevicesEntry, idDevicesExit, relayDevicesExit) VALUES (UUID(), @p0, 1, @p1, 1, @p1, 2)",
                     idAdms, idRelay);
                 string ana = Employee(5, idAdms);
@@ -256,6 +256,14 @@ namespace AccessTrackControlManager.Tests
                 Push(pushPort, "999\t" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t1\t15\t0");
                 TestDb.Eventually(() => relayDevice.Requests.Exists(r => r.StartsWith("/relays.cgi?relay=2")), "visitor's relay");
                 Assert.Equal(1, Count("SELECT COUNT(*) FROM VisitorsMoviments WHERE idVisitors = @p0 AND movimentType = @p1", visitor, Granted));
+
+                // The relay device goes off before the relay is closed a second later: the failed close is logged.
+                log4net.Appender.MemoryAppender log = new log4net.Appender.MemoryAppender();
+                log4net.Repository.Hierarchy.Logger root = ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root;
+                root.AddAppender(log);
+                relayDevice.Dispose();
+                TestDb.Eventually(() => log.GetEvents().Any(e => e.RenderedMessage.Contains("Close device failed")), "the failed close");
+                root.RemoveAppender(log);
             }
         }
 

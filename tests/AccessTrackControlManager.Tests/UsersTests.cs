@@ -27,7 +27,8 @@ namespace AccessTrackControlManager.Tests
         {
             TestDb.Clear("CommandsDevices", "Devices", "Employees", "Visitors", "EmployeesRfidCards", "FingerPrints", "Faces", "EmployeesSchedules",
                 "VisitorsSchedules", "VisitorCardRequisition", "VisitorsAcounts", "TaskManagement", "EmployeesDevices", "VisitorsDevices", "TimeZones",
-                "EmployeesToDelete", "EmployeesToReactivate", "UsersToProcess", "AccessZones", "AccessZonesDevices", "PushServerLicence", "VisitorsPrintTickets", "DevicesRestrictTimezones");
+                "EmployeesToDelete", "EmployeesToReactivate", "UsersToProcess", "AccessZones", "AccessZonesDevices", "PushServerLicence", "VisitorsPrintTickets", "DevicesRestrictTimezones",
+                "GroupsVisitors", "GroupsSchedules");
         }
 
         #region Helpers
@@ -60,8 +61,10 @@ namespace AccessTrackControlManager.Tests
         public void SendUserCommandPutsEmployeeVisitorAndTaskInTheTerminal()
         {
             using (FakeTerminal fake = new FakeTerminal())
+            using (FakeTerminal persona = new FakeTerminal())
             {
                 string idDevice = TestDb.AddDevice("T1", fake.Port, "iCLock880");
+                string idPersona = TestDb.AddDevice("T2", persona.Port, "DigitalPersona");
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 string idTz = Add("INSERT INTO TimeZones (idTimeZones, number) VALUES (@p0, 3)");
@@ -78,6 +81,19 @@ namespace AccessTrackControlManager.Tests
                 acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "5|true|true|true|true|true|0|15|false", "", "Enviar funcionário");
                 acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "7|false|true|true|false|true|99|0|false", "", "Enviar visitante");
                 acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "9|false|false|false|false|false|98|0|false", "", "Enviar tarefa");
+                // Visitor 8 has the schedule of its first group here; its second group has one on another terminal only.
+                string idLia = AccessRows.AddVisitor(8, name: "Lia");
+                _db.ExecuteNonQuery(@"INSERT INTO GroupsVisitors (idGroups, idVisitors) VALUES ('g1', @p0), ('g2', @p0);
+                    INSERT INTO GroupsSchedules (idGroupsSchedules, idGroups, idDevices, idTimeZones, startDate, endDate)
+                    VALUES ('s1', 'g1', @p1, @p2, NOW() - INTERVAL 2 YEAR, NOW() + INTERVAL 2 YEAR), ('s2', 'g2', @p3, @p2, NOW() - INTERVAL 1 YEAR, NOW() + INTERVAL 1 YEAR)",
+                    idLia, idDevice, idTz, idPersona);
+                acTrack.Param.AllAuxTab.CreateCommand(idDevice, SendUser, "8|false|true|true|false|true|99|0|false", "", "Enviar visitante do grupo");
+                // On a DigitalPersona terminal an employee with no schedule in force gets the one that starts later, past ones aside.
+                string idEva = AccessRows.AddEmployee(6, name: "Eva");
+                _db.ExecuteNonQuery(@"INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idDevices, idTimeZones, startDate, endDate)
+                    VALUES (UUID(), @p0, @p1, @p2, NOW() - INTERVAL 2 YEAR, NOW() - INTERVAL 1 YEAR), (UUID(), @p0, @p1, @p2, NOW() + INTERVAL 1 MONTH, NOW() + INTERVAL 1 YEAR)",
+                    idEva, idPersona, idTz);
+                acTrack.Param.AllAuxTab.CreateCommand(idPersona, SendUser, "6|true|true|true|true|true|0|15|false", "", "Enviar funcionário DigitalPersona");
 
                 manager.CheckCommands();
 
@@ -89,7 +105,9 @@ namespace AccessTrackControlManager.Tests
                 Assert.Equal("RkFDRQ==", ((DataTable)users[5]["faces"]).Rows[0]["tmpData"]);
                 Assert.Equal("Rui|777", users[7]["name"] + "|" + users[7]["card"]);
                 Assert.Equal("Limpeza|999", users[9]["name"] + "|" + users[9]["card"]);
-                Assert.Equal(3L, Convert.ToInt64(Scalar("SELECT SUM(executed) FROM CommandsDevices")));
+                Assert.Equal(DateTime.Today.AddYears(-2).ToString("yyyyMMdd"), users[8]["startDate"]);
+                Assert.Equal(DateTime.Today.AddMonths(1).ToString("yyyyMMdd"), UsersIn(Terminal(acTrack, idPersona))[6]["startDate"]);
+                Assert.Equal(5L, Convert.ToInt64(Scalar("SELECT SUM(executed) FROM CommandsDevices")));
                 Assert.Equal(15, Convert.ToInt32(Scalar("SELECT doorsInBio FROM EmployeesDevices WHERE idEmployees = @p0 AND idDevices = @p1", idAna, idDevice)));
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM VisitorsDevices WHERE idVisitors = @p0", idRui)));
             }
@@ -206,6 +224,10 @@ namespace AccessTrackControlManager.Tests
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT executed FROM CommandsDevices")));
                 Assert.Equal(2L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM EmployeesDevices")));
                 Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM VisitorsDevices")));
+
+                // With the employees' data processed, those without an identity card date are taken off too.
+                manager.ProcessUsersOnDevices(true);
+                Assert.Empty(UsersIn(terminal));
             }
         }
 

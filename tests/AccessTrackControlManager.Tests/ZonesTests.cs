@@ -133,7 +133,7 @@ namespace AccessTrackControlManager.Tests
                 string idEmpty = TestDb.AddDevice("C3", emptyInbio.Port, "C3");
                 _db.ExecuteNonQuery("INSERT INTO AccessZones (idAccessZones, maxCapacity) VALUES ('00000000-0000-0000-0000-000000000000', 1)");
                 _db.ExecuteNonQuery("INSERT INTO AccessZonesDevices (idAccessZones, idDevices) VALUES ('00000000-0000-0000-0000-000000000000', @p0)", idEmpty);
-                string idInside = AccessRows.AddEmployee(7);
+                string idInside = AccessRows.AddEmployee(78);
                 AccessRows.AddEmployee(8);
                 _db.ExecuteNonQuery(@"INSERT INTO Moviments (idMoviments, idEmployees, day, month, year, date, movimentType, idDevices, idMovimentsDirection)
                     VALUES (UUID(), @p0, 1, 1, 2024, NOW(), '36fed3ea-aede-4fa4-b826-b2e647d372b4', @p1, @p2), (UUID(), @p0, 1, 1, 2024, NOW(), '36fed3ea-aede-4fa4-b826-b2e647d372b4', @p3, @p2)",
@@ -141,16 +141,16 @@ namespace AccessTrackControlManager.Tests
                 AccessTrack acTrack = TestDb.NewAccessTrack();
                 AccessControlManager manager = new AccessControlManager(acTrack);
                 DeviceConnection device = (DeviceConnection)acTrack.Devs.AllDevices[idInbio];
-                device.SetUserAuthorize("7", "1", 15);
+                device.SetUserAuthorize("78", "1", 15);
                 device.SetUserAuthorize("8", "1", 15);
 
-                // Full (employee 7 inside): employee 8 loses the authorization, kept to give back.
+                // Full (employee 78 inside, a number that holds 8): employee 8 loses the authorization, kept to give back.
                 manager.CheckAccessZoneCapacity();
                 Assert.NotNull(inbio.WaitFor("InbioData|2|userauthorize|Pin=8"));
-                Assert.Null(inbio.WaitFor("InbioData|2|userauthorize|Pin=7", 100));
+                Assert.Null(inbio.WaitFor("InbioData|2|userauthorize|Pin=78", 100));
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM DevicesInbioAuthorizations WHERE idDevices = @p0", idInbio)));
 
-                // Employee 7 goes out: the authorization comes back.
+                // Employee 78 goes out: the authorization comes back.
                 _db.ExecuteNonQuery("DELETE FROM Moviments");
                 manager.CheckAccessZoneCapacity();
                 Assert.NotNull(inbio.WaitFor("InbioData|1|userauthorize|Pin=8\tAuthorizeTimezoneId=1\tAuthorizeDoorId=15"));

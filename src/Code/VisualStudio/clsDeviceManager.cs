@@ -149,7 +149,7 @@ namespace AccessTrackControlManager
                     _acTrack.Visitors.LoadVisGroupsSchedules(DateTime.Now);
                     if (_acTrack.Visitors.Groups.ListVisitorsGroups.Count > 0)
                     {
-                        for (int i = 0; i < _acTrack.Visitors.Groups.ListVisitorsGroups.Count; i++)
+                        for (int i = 0; i < _acTrack.Visitors.Groups.ListVisitorsGroups.Count && (scheduleTimeZones == null || scheduleTimeZones.Rows.Count == 0); i++)
                         {
                             Groups group = (Groups)_acTrack.Visitors.Groups.ListVisitorsGroups[i];
                             scheduleTimeZones = _acTrack.Schedules.GetTimeZonesGroupsSchedulesDate(group.IdGroups, device.IdDevice, DateTime.Now);

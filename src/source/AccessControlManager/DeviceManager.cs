@@ -337,9 +337,9 @@ namespace AccessTrackControlManager
                                     DateTime rowDate = Convert.ToDateTime(row["startDate"]);
                                     if (rowDate > DateTime.Now)
                                     {
-                                        startDate = Convert.ToDateTime(groupSchedule.Rows[0]["startDate"]).ToString("yyyyMMdd");
-                                        endDate = Convert.ToDateTime(groupSchedule.Rows[0]["endDate"]).ToString("yyyyMMdd");
-                                        timeZone = groupSchedule.Rows[0]["idTimezones"].ToString();
+                                        startDate = Convert.ToDateTime(row["startDate"]).ToString("yyyyMMdd");
+                                        endDate = Convert.ToDateTime(row["endDate"]).ToString("yyyyMMdd");
+                                        timeZone = row["idTimezones"].ToString();
                                         break;
                                     }
                                 }

@@ -52,7 +52,10 @@ namespace AccessTrackControlManager
                                 Thread.Sleep(delay * 1000);
 
                                 AccessUtils.AccessUtils.Log.Debug($"_device_OnPushEvent :  Close device IP: {ip}, relay: {relayToUnlock}");
-                                doPost(relayToUnlock, ip, port, communicationLogin, communicationPassword, true);
+                                if (!doPost(relayToUnlock, ip, port, communicationLogin, communicationPassword, true))
+                                {
+                                    AccessUtils.AccessUtils.Log.Error($"_device_OnPushEvent :  Close device failed IP: {ip}, relay: {relayToUnlock}");
+                                }
                             });
                             t.Start();
                         }
@@ -99,7 +102,7 @@ namespace AccessTrackControlManager
 
                     //Check if result massage is equal to 0 -> NOT OK , 1 -> OK
                     char[] word = new char[11];
-                    for (int i = 0; i < resultMassage.Length - 11; i++)
+                    for (int i = 0; i <= resultMassage.Length - 11; i++)
                     {
                         for (int j = 0; j < 11; j++)
                         {
@@ -124,8 +127,9 @@ namespace AccessTrackControlManager
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                AccessUtils.AccessUtils.Log.Error("doPost " + ip + ":" + port + " relay " + doorNamber, ex);
                 return false;
             }
         }
