@@ -19,7 +19,7 @@ namespace AccessLogic.AccessDevices
         #region Methods
 
         /// <summary>
-        /// O primeiro horário a que o terminal está restrito (o que se envia a todos os utilizadores do terminal); "-1" sem restrição.
+        /// O primeiro horário a que o terminal está restrito (o que se envia a todos os utilizadores do terminal); "-1" sem restrição; um erro da consulta é relançado, para que não se envie o horário sem a restrição.
         /// </summary>
         public string GetFirstDeviceRestrictTimezone(string idDevice)
         {
@@ -34,6 +34,7 @@ namespace AccessLogic.AccessDevices
             catch (Exception ex)
             {
                 global::AccessUtils.AccessUtils.Log.Error("GetFirstDeviceRestrictTimezone " + idDevice, ex);
+                throw;
             }
             return "-1";
         }
