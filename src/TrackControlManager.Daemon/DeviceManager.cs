@@ -516,16 +516,7 @@ namespace AccessTrackControlManager
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", row["number"]));
                                         
-                                        // Sem data legível o cartão de identificação não é válido.
-                                        DateTime ticketDate = DateTime.MinValue;
-                                        try
-                                        {
-                                            ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(row["identityTicketDate"].ToString()));
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + row["number"], ex);
-                                        }
+                                        DateTime ticketDate = GetIdentityTicketDate(row);
                                        
                                         if (ticketDate < today)
                                         {
@@ -634,16 +625,7 @@ namespace AccessTrackControlManager
                                 if (proccessEmployeeData)
                                 {
                                     AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", employeesSchedules.Rows[i]["number"]));
-                                    // Sem data legível o cartão de identificação não é válido.
-                                    DateTime ticketDate = DateTime.MinValue;
-                                    try
-                                    {
-                                        ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(employeesSchedules.Rows[i]["identityTicketDate"].ToString()));
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + employeesSchedules.Rows[i]["number"], ex);
-                                    }
+                                    DateTime ticketDate = GetIdentityTicketDate(employeesSchedules.Rows[i]);
                                     if (ticketDate < today)
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Employee number {0} does not a valid date for identity card, goid to delete user", (employeesSchedules.Rows[i]["number"].ToString())));
@@ -692,16 +674,7 @@ namespace AccessTrackControlManager
                                     if (proccessEmployeeData)
                                     {
                                         AccessUtils.AccessUtils.Log.Debug(string.Format("Proccess Employee data is enable, check number {0}.", groupsEmployees.Rows[j]["number"]));
-                                        // Sem data legível o cartão de identificação não é válido.
-                                        DateTime ticketDate = DateTime.MinValue;
-                                        try
-                                        {
-                                            ticketDate = Convert.ToDateTime(CryptorEngine.Decrypt(groupsEmployees.Rows[j]["identityTicketDate"].ToString()));
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + groupsEmployees.Rows[j]["number"], ex);
-                                        }
+                                        DateTime ticketDate = GetIdentityTicketDate(groupsEmployees.Rows[j]);
                                         if (ticketDate < today)
                                         {
                                             AccessUtils.AccessUtils.Log.Debug(string.Format("Employee number {0} does not a valid date for identity card, goid to delete user", (groupsEmployees.Rows[j]["number"].ToString())));
@@ -767,6 +740,22 @@ namespace AccessTrackControlManager
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// A data do cartão de identificação do funcionário (cifrada); sem data legível, DateTime.MinValue: o cartão não é válido.
+        /// </summary>
+        private static DateTime GetIdentityTicketDate(DataRow employee)
+        {
+            try
+            {
+                return Convert.ToDateTime(CryptorEngine.Decrypt(employee["identityTicketDate"].ToString()));
+            }
+            catch (Exception ex)
+            {
+                AccessUtils.AccessUtils.Log.Error("identityTicketDate of employee " + employee["number"], ex);
+                return DateTime.MinValue;
+            }
         }
 
         /// <summary>
