@@ -1,577 +1,740 @@
 using AccessLogic;
 using AccessLogic.AccessDevices;
-using AccessLogic.AccessEntities;
-using DataLayer;
-using DeviceConnections;
-using KimaldiKeyboardManager;
-using PanelDeviceConnection;
-using PushServer;
+using AccessEntities = AccessLogic.AccessEntities;
+using AccessDevices = AccessLogic.AccessDevices;
+using DeviceType = AccessLogic.AccessDevices.Devices.DeviceType;
 using System;
 using System.Collections;
+using System.Threading;
+using System.Diagnostics;
+using DeviceConnections;
+using AccessUtils;
 using System.Collections.Generic;
+using KimaldiKeyboardManager;
 using System.Data;
-using System.Windows.Forms;
-
 
 namespace AccessTrackControlManager
 {
     public partial class DeviceManager
     {
-        private void _device_OnTagUHFReceived(object sender, TagUHFReceived e)
+        private System.Threading.Timer timerTagInbioSchedule;
+        private Dictionary<string, System.Threading.Timer> timerPCBoxTV;
+        private Dictionary<string, int> dicLastIndex;
+        private Hashtable _deviceList;
+        private bool supremaEvent = false;
+        private Hashtable _deviceDoors;
+        private Hashtable _devicesKeyManagers; // id device / key manager
+        private Hashtable _deviceReadedTagManag; // id device / readed tag for timeout
+        private AccessTrack _acTrack;
+        private string _readedCardNumber;
+        private AccessDevices.IN_OUT_SensorsSequence _in_Out_Sequence;
+        private Dictionary<string, PanelDeviceConnection.PanelConnection> _panelsList;
+        private Dictionary<string, AccessDevices.Doors.DoorMovType> _currentMovimentDevice;
+        private Dictionary<string, Hashtable> _deviceDigitalInputs;
+
+        private Dictionary<int, bool> admsEvent;
+        private DateTime _lastBioMaxLastVisitorProcess;
+
+        public Hashtable DeviceList
         {
+            get { return this._deviceList; }
+        }
+
+        public static string readedCard;
+
+        public DeviceManager(AccessTrack acTrackRef)
+        {
+            this._acTrack = acTrackRef;
+            this._deviceDigitalInputs = new Dictionary<string, Hashtable>();
+            this._deviceList = new Hashtable();
+            this._deviceDoors = new Hashtable();
+            this._devicesKeyManagers = new Hashtable(); // id device / key manager
+            this._deviceReadedTagManag = new Hashtable(); // id device / readed tag for timeout
+            this.timerPCBoxTV = new Dictionary<string, System.Threading.Timer>();
+            this.dicLastIndex = new Dictionary<string, int>();
+            this.admsEvent = new Dictionary<int, bool>();
+            this._currentMovimentDevice = new Dictionary<string, Doors.DoorMovType>(); // inbio device e seu sentido atual
+            this._readedCardNumber = "0";
+            this.BuildDeviceList();
+            this.BuildPanelsList();
+
+            // Carrega informações de sequência de sensores
+            this._in_Out_Sequence = new IN_OUT_SensorsSequence(this._acTrack.DataLayer,
+                AccessEntities.Moviments.MovDirectionType.NoDirectinControl,
+                new ParkingLotSensors(this._acTrack.DataLayer));
+        }
+
+        private void BuildPanelsList()
+        {
+            ParkingLotsPanelsCollection panelsCollection =
+             this._acTrack.ParkingLotsPanels.GetAllParkingLotsPanelsColl();
+
+            this._panelsList = new Dictionary<string, PanelDeviceConnection.PanelConnection>();
+
             try
             {
-                this.UpdateDeviceLastCommunication(e.IdDevice);
-                // Get door configuration
-                DataTable gates = _acTrack.Gates.GetGatesDetailsByDevice(e.IdDevice);
-                if (gates != null && gates.Rows.Count > 0)
+                for (int i = 0; i < panelsCollection.Count; i++)
                 {
-                    var gate = gates.Rows[0];
-                    
-                    var idDeviceOpen = gate["idDeviceOpen"].ToString();
-                    var relayOpen = gate["relayOpen"].ToString();
-                    
-                    int relay = 0;
-
-                    if (relayOpen == "aac4f646-cdd6-443a-90b1-f71b2478bdf0")
+                    if (!this._panelsList.ContainsKey(panelsCollection[i].DisplayPanel.IdPanels))
                     {
-                        relay = 1;
+                        PanelDeviceConnection.PanelConnection panel = new PanelDeviceConnection.PanelConnection
+                            (panelsCollection[i].DisplayPanel.IpAdress, panelsCollection[i].DisplayPanel.Port);
+                        this._panelsList.Add(panelsCollection[i].DisplayPanel.IdPanels, panel);
                     }
-                    else if (relayOpen == "7bb77d99-ad72-4984-829f-302519267a11")
+                }
+                foreach (PanelDeviceConnection.PanelConnection c in this._panelsList.Values)
+                {
+                    c.OnConnect += new PanelDeviceConnection.PanelConnection.OnConnectDelegate(panel_OnConnect);
+                    c.OnDisconnect += new PanelDeviceConnection.PanelConnection.OnDisconnectDelegate(panel_OnDisconnect);
+                    c.OnError += new PanelDeviceConnection.PanelConnection.OnErrorDelegate(panel_OnError);
+                    if (!c.Ping())
                     {
-                        relay = 2;
-                    }
-                    else if (relayOpen == "d53a23f4-df46-4612-a5d7-1f12b476f1fc")
-                    {
-                        relay = 3;
-                    }
-                    else if (relayOpen == "0912054b-3003-4eec-b7e3-999e64527190")
-                    {
-                        relay = 4;
-                    }
-                    else
-                    {
-                        relay = Convert.ToInt32(gate["relayOpen"]);
+                        AccessUtils.AccessUtils.Log.Warn("Cant pinging panel ip : " + c.IpPanel + "!!");
+                        continue;
                     }
 
-                    var tagNumber = e.TagNumber;
+                    AccessUtils.AccessUtils.Log.Info("Ping for panel ip : " + c.IpPanel + " success!!");
+                    c.ConnectPanel();
+                }
+            }
+            catch (Exception err)
+            {
+                AccessUtils.AccessUtils.Log.Error("Error building panels List!!!", err);
+            }
+        }
 
-                    AccessUtils.AccessUtils.Log.Debug($"Process tag: {tagNumber}");
+        public void BuildDeviceList()
+        {
+            AccessUtils.AccessUtils.Log.Debug("BuildDeviceList 1");
+            bool kimaldiControllerCardEventsRegistered = false;
+            bool InitSDKCalled = false;
+            this._acTrack.Devs.AllDevices = null; // reload the device rows of the database
 
-                    // Verify Employee
-                    var tags = _acTrack.Employees.GetEmployeeTag(tagNumber);
-                    if (tags != null && tags.Rows.Count > 0)
+            foreach (string devKey in this._acTrack.Devs.AllDevices.Keys)
+            {
+                DeviceConnection device
+                    = (DeviceConnection)_acTrack.Devs.AllDevices[devKey];
+
+                if (!device.Enable)
+                {
+                    AccessUtils.AccessUtils.Log.Info("Device is disabled, ignored connection. id dev : " + devKey);
+                    continue;
+                }
+
+                AccessDevices.Devices.DeviceType devType
+                    = AccessDevices.Devices.GetDeviceType(this._acTrack.Devs.DtDevices, device.IdDevice);
+
+                // Insere para ser acompanhado o ultimo status do device
+                try
+                {
+                    if (!this._currentMovimentDevice.ContainsKey(devKey))
                     {
-                        var employees = _acTrack.Employees.GetEmployee(tags.Rows[0]["idEmployees"].ToString(), false);
+                        AccessUtils.AccessUtils.Log.Info("Adding mov device item for id dev : " + devKey);
+                        this._currentMovimentDevice.Add(devKey, AccessDevices.Doors.DoorMovType.NotDef);
+                    }
+                }
+                catch (Exception error)
+                {
+                    AccessUtils.AccessUtils.Log.Error("Error adding current mov device!", error);
+                }
 
-                        if (employees != null && employees.Rows.Count > 0)
+                //Control Card Kimaldi ***********************************************************************************************************************
+                if (devType == AccessDevices.Devices.DeviceType.ControlCardKimaldi)
+                {
+                    if (!device.Enable)
+                    {
+                        AccessUtils.AccessUtils.Log.Info("DeviceConnection.DevicesType.ControlCardKimaldi disabled  id dev : " + devKey);
+                        continue;
+                    }
+
+                    if (this._acTrack.DataLayer.KimaldiUdpCommunication == true)
+                    {
+                        if (kimaldiControllerCardEventsRegistered == false)
                         {
-                            // Employee found
-                            int employeeNumber = Convert.ToInt32(employees.Rows[0]["number"]);
+                            RegisterEvents(device, devType);
+                            kimaldiControllerCardEventsRegistered = true;
 
-                            Hashtable aDevOcc = new Hashtable();
-                            aDevOcc = _acTrack.Doors.GetDeviceDoors(aDevOcc, e.IdDevice);
-
-                            AccessLogic.AccessEntities.Employees anEmployee = new Employees(_acTrack.DataLayer);
-                            bool allowed = anEmployee.HasEmployeeAccess(employeeNumber, e.IdDevice, DateTime.Now, 1, (Doors)((Hashtable)aDevOcc[e.IdDevice])[-1], _acTrack.Param.AllowAccessOnHolidays, _acTrack.Param.AllowAccessOnVacations, _acTrack.Param.AllowAccessOnAbsences, false, _acTrack.Param.ToleranceEntry, _acTrack.Param.ToleranceOut, true, true, -1, -1, -1, -1, "-1", _acTrack.DataLayer.VerifyQualeno, false);
-                            if (allowed)
-                            {
-                                _acTrack.Gates.UpdateGatesLastOpen(gate["idGates"].ToString(), DateTime.Now);
-                                AccessUtils.AccessUtils.Log.Debug("Acesso garantido ao utilizador: ");
-                                
-                                DeviceConnection aConnection = ((DeviceConnection)(_deviceList[idDeviceOpen]));
-                                
-                                _acTrack.Devs.GrantAccess(idDeviceOpen, aConnection, relay, -1);
-                            }
-                            else
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Utilizador sem permissão de acesso: ");
-                            }
+                            this._deviceList.Add(device.IdDevice, device);
+                            device.ConnectEthernet();
                         }
                         else
                         {
-                            AccessUtils.AccessUtils.Log.Debug("Utilizador não reconhecido: ");
+                            AccessUtils.AccessUtils.Log.Info("Set device connected : " + device.IdDevice);
+                            device.Connected = true;
                         }
                     }
                     else
                     {
-                        AccessUtils.AccessUtils.Log.Debug("Tag não reconhecida: ");
+                        RegisterEvents(device, devType);
+                        this._deviceList.Add(device.IdDevice, device);
+                        device.ConnectEthernet();
                     }
-                }
-            }
-            catch (Exception ex)
-            {
-                AccessUtils.AccessUtils.Log.Error("Error process tag UHF", ex);
-            }
-        }
 
-        private void _device_OnCardVerifyKimaldi(object sender, CardVerifyKimaldiEventArgs e)
-        {
-            UpdateDeviceLastCommunication(e.IdDevice);
-            CardRequisition aCardRequisition = new CardRequisition(_acTrack.DataLayer);
+                    //*********************Seta as portas do device ***************
+                    AccessUtils.AccessUtils.Log.Debug("Getting device id " + devKey + " doors!");
+                    this._deviceDoors = this._acTrack.Doors.GetDeviceDoors(this._deviceDoors, devKey);
 
-            int userNumber = -1;
-            KimaldiKeyboardManager.KeyboardManager.AutenticationType aAutenticationType = _acTrack.Devs.GetAutenticationType(e.IdDevice);
-            if (aAutenticationType == KimaldiKeyboardManager.KeyboardManager.AutenticationType.aRFIDCard || aAutenticationType == KimaldiKeyboardManager.KeyboardManager.AutenticationType.aRFIDCardAndKeys)
-            {
-                Doors aDoor = (Doors)((Hashtable)_deviceDoors[e.IdDevice])[(int)e.DoorType];
-
-                if (_acTrack.DataLayer.VerifyQualeno)
-                {
-                    if (e.AllCardInfo.StartsWith("560"))
+                    #region DEBUG Door List
+                    foreach (string deviceDoor in this._deviceDoors.Keys)
                     {
-                        AccessUtils.AccessUtils.Log.Debug("Barcode number, check permissions direct in dailly table");
-                        DataTable aDT = _acTrack.Visitors.GetVisitorsTickets(e.AllCardInfo);
-                        if (aDT != null && aDT.Rows.Count > 0)
+                        Hashtable doorList = (Hashtable)this._deviceDoors[deviceDoor];
+                        foreach (int key in doorList.Keys)
                         {
-                            AccessUtils.AccessUtils.Log.Debug("Ticket exist, number: " + e.AllCardInfo);
-
-                            DateTime aDateTimeNow = DateTime.Now;
-                            DateTime aDateTimePrint = Convert.ToDateTime(aDT.Rows[0]["datePrint"]);
-
-                            string aNr = e.AllCardInfo;
-                            string ticketId = aDT.Rows[0]["idVisitorsPrintTickets"].ToString();
-                            string idDevicePrint = aDT.Rows[0]["idDevices"].ToString();
-                            string idDevice = e.IdDevice;
-                            string id = aDT.Rows[0]["idVisitors"].ToString();
-
-                            bool alreadyEnter = Convert.ToBoolean(aDT.Rows[0]["alreadyEnter"]);
-                            bool alreadyExit = Convert.ToBoolean(aDT.Rows[0]["alreadyExit"]);
-
-                            AccessUtils.AccessUtils.Log.Debug("DateTime.Now.Date: " + aDateTimeNow.ToString("yyyy-MM-dd HH:mm:ss"));
-                            AccessUtils.AccessUtils.Log.Debug("datePrint: " + aDateTimePrint.ToString("yyyy-MM-dd HH:mm:ss"));
-                            AccessUtils.AccessUtils.Log.Debug("aDoor.DoorMovimentType: " + aDoor.DoorMovimentType);
-                            AccessUtils.AccessUtils.Log.Debug("idDevice: " + idDevice);
-                            AccessUtils.AccessUtils.Log.Debug("idDevicePrint: " + idDevicePrint);
-                            AccessUtils.AccessUtils.Log.Debug("idVisitors: " + id);
-                            AccessUtils.AccessUtils.Log.Debug("cardNumber: " + aNr);
-
-                            AccessUtils.AccessUtils.Log.Debug("alreadyEnter: " + alreadyEnter.ToString());
-                            AccessUtils.AccessUtils.Log.Debug("alreadyExit: " + alreadyExit.ToString());
-
-                            if (DateTime.Now > aDateTimePrint.AddMinutes(15) && (
-                                aDoor.DoorMovimentType == "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b" || aDoor.DoorMovimentType == "9e2bd17b-a423-48be-b412-8d1b898cd3df"
-                                ))
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Access Denied because of entry after 15min");
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.InvalidAccessCardInDevice), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + " expired: idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            else if (DateTime.Now > aDateTimePrint.AddMinutes(60))
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Access Denied because of card expired");
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.CardExpired), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + " expired: idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            if (((alreadyEnter) && (aDoor.DoorMovimentType == "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b" || aDoor.DoorMovimentType == "9e2bd17b-a423-48be-b412-8d1b898cd3df")))
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Access Denied because of dual entry");
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.DualEntry), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + ": idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            else if (((!alreadyEnter) && (aDoor.DoorMovimentType == "0f123128-449c-4c6a-b401-43aa66ba91ae" || aDoor.DoorMovimentType == "d4a7affe-5bb3-421f-a164-9165291a737f")))
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Access Denied because no entry before exit");
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.NoEntry), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + ": idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            else if (((alreadyExit) && (aDoor.DoorMovimentType == "0f123128-449c-4c6a-b401-43aa66ba91ae" || aDoor.DoorMovimentType == "d4a7affe-5bb3-421f-a164-9165291a737f")))
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("Access Denied because of dual exit");
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.DualExit), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + ": idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            else if (aDoor.DoorMovimentType == "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b" || aDoor.DoorMovimentType == "9e2bd17b-a423-48be-b412-8d1b898cd3df")
-                            {
-                                if (idDevice != idDevicePrint)
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("Access Denied because visitors does not print ticket on this device");
-                                    VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.DeviceIsNotCorrectToProcessRequest), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                    vis.AddMoveDB(false);
-                                    AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " has card " + aNr + ": idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                    return;
-                                }
-                            }
-                            bool permitExit = true;
-                            if (aDoor.DoorMovimentType == "0f123128-449c-4c6a-b401-43aa66ba91ae" || aDoor.DoorMovimentType == "d4a7affe-5bb3-421f-a164-9165291a737f")
-                            {
-                                AccessUtils.AccessUtils.Log.Debug("id device visitor is in: " + idDevicePrint);
-                                if (idDevicePrint == "d3ccff05-4988-43a9-994c-926d6b1c3940" || idDevicePrint == "6a43bb9f-b98e-47c6-86d7-e23e988acd7e")
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("Visitor is on PRAGAL");
-                                    if (idDevice == "6a43bb9f-b98e-47c6-86d7-e23e988acd7e" || idDevice == "d3ccff05-4988-43a9-994c-926d6b1c3940")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on PRAGAL. Permit Access!");
-                                        permitExit = true;
-                                    }
-                                    else if (idDevice == "2b0d4069-7583-4add-8b11-dcd6edf49043" || idDevice == "f7638c8a-424c-4635-9408-664eb1612e81")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on FOGUETEIRO. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else if (idDevice == "3b765107-c4c1-4d29-9c1a-c74de091f7be")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on CORROIOS. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on ID DEVICE NOT RECOGNIZED. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                }
-                                if (idDevicePrint == "2b0d4069-7583-4add-8b11-dcd6edf49043" || idDevicePrint == "f7638c8a-424c-4635-9408-664eb1612e81")
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("Visitor is on FOGUETEIRO");
-                                    if (idDevice == "2b0d4069-7583-4add-8b11-dcd6edf49043" || idDevice == "f7638c8a-424c-4635-9408-664eb1612e81")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on FOGUETEIRO. Permit Access!");
-                                        permitExit = true;
-                                    }
-                                    else if (idDevice == "6a43bb9f-b98e-47c6-86d7-e23e988acd7e" || idDevice == "d3ccff05-4988-43a9-994c-926d6b1c3940")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on PRAGAL. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else if (idDevice == "3b765107-c4c1-4d29-9c1a-c74de091f7be")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on CORROIOS. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on ID DEVICE NOT RECOGNIZED. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                }
-
-                                if (idDevicePrint == "3b765107-c4c1-4d29-9c1a-c74de091f7be")
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("Visitor is on CORROIOS");
-                                    if (idDevice == "3b765107-c4c1-4d29-9c1a-c74de091f7be")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on CORROIOS. Permit Access!");
-                                        permitExit = true;
-                                    }
-                                    else if (idDevice == "2b0d4069-7583-4add-8b11-dcd6edf49043" || idDevice == "f7638c8a-424c-4635-9408-664eb1612e81")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on FOGUETEIRO. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else if (idDevice == "6a43bb9f-b98e-47c6-86d7-e23e988acd7e" || idDevice == "d3ccff05-4988-43a9-994c-926d6b1c3940")
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on PRAGAL. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                    else
-                                    {
-                                        AccessUtils.AccessUtils.Log.Debug("Visitor try to exit on ID DEVICE NOT RECOGNIZED. Denied Access!");
-                                        permitExit = false;
-                                    }
-                                }
-                            }
-                            if (!permitExit)
-                            {
-                                VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, id, aDateTimeNow.Day, aDateTimeNow.Month, aDateTimeNow.Year, aDateTimeNow, "1915450a-6903-4e24-9bfc-ef107adb1c11", idDevice, string.Empty, false, Moviments.GetMovInfoString(Moviments.MovInfoString.VisitorNotInThisDeviceExit), aDoor, aDoor.DoorMovimentType, aNr, -1);
-                                vis.AddMoveDB(false);
-                                AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " is not in device: idDev " + idDevice + ", idDoor : " + aDoor.IdDoor);
-                                return;
-                            }
-                            AccessUtils.AccessUtils.Log.Debug("Qualeno: Discount card ");
-                            if (aDoor.DoorMovimentType == "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b" || aDoor.DoorMovimentType == "9e2bd17b-a423-48be-b412-8d1b898cd3df")
-                            {
-                                _acTrack.Visitors.UpdateVisitorsPrintTicketsAlreadyEnter(ticketId);
-                            }
-                            else if (aDoor.DoorMovimentType == "0f123128-449c-4c6a-b401-43aa66ba91ae" || aDoor.DoorMovimentType == "d4a7affe-5bb3-421f-a164-9165291a737f")
-                            {
-                                _acTrack.Visitors.UpdateVisitorsPrintTicketsAlreadyExit(ticketId);
-                            }
-                            VisitorMoviments vis1 = new VisitorMoviments(
-                                _acTrack.DataLayer,
-                                id,
-                                aDateTimeNow.Day,
-                                aDateTimeNow.Month,
-                                aDateTimeNow.Year,
-                                aDateTimeNow,
-                                "36fed3ea-aede-4fa4-b826-b2e647d372b4",
-                                idDevice,
-                                string.Empty, false,
-                                Moviments.GetMovInfoString(Moviments.MovInfoString.GrantedAccess),
-                                aDoor,
-                                aDoor.DoorMovimentType,
-                                aNr,
-                                -1);
-                            vis1.AddMoveDB(false);
-                            AccessUtils.AccessUtils.Log.Info("HasVisitorsAccess : Visitors nr " + id + " access on parking lot device " + idDevice + "  idDoor : " + aDoor.IdDoor);
-
-                            _acTrack.Devs.GrantAccess(idDevice, (DeviceConnection)_deviceList[e.CommonIdDevice], aDoor.RelayNumber, -1);
-                            return;
+                            Doors door = (Doors)doorList[key];
+                            AccessUtils.AccessUtils.Log.Debug("door for id Device : " + deviceDoor
+                                + " doorType : " + door.DoorTypeName + " idDoorType : " + door.IdDoor);
                         }
                     }
                 }
-
-                userNumber = _acTrack.Employees.GetEmployeeEnrollEmployeeByRfidCard(e.AllCardInfo);
-                AccessUtils.AccessUtils.Log.Debug("User number from card kimaldi : " + userNumber);
-                if (userNumber == -1)
+                    #endregion
+                //Control Card Kimaldi_______________________________________________________________________________________________________________
+                else if (devType == AccessDevices.Devices.DeviceType.KimaldiKeyboard)
                 {
-                    aCardRequisition.GetVisitorCardRequisition(e.AllCardInfo, false);
-                    userNumber = aCardRequisition.VisitorNumber;
-                }
-                AccessUtils.AccessUtils.Log.Debug("_device_OnCardVerifyKimaldi: e.IdDevice: " + e.IdDevice + "  e.DoorType: " + (int)e.DoorType);
-                AccessUtils.AccessUtils.Log.Debug("aDoor:  " + aDoor.RelayNumber);
-                ProcessNewMoviment(0, userNumber, e.IdDevice, e.IpAddressDevice, DateTime.Now, AccessLogic.AccessDevices.Devices.GetDeviceName(_acTrack.Devs.DtDevices, e.IdDevice), (int)AccessUtils.AccessUtils.CheckDevice.Verify, aDoor, true, aCardRequisition, ((DeviceConnection)_acTrack.Devs.AllDevices[e.IdDevice]).DigitalInput, e.CommonIdDevice, -1, -1, -1, "-1");
-            }
-            else if (aAutenticationType == KimaldiKeyboardManager.KeyboardManager.AutenticationType.aKey)
-            {
-                return;
-            }
-            else if (aAutenticationType == KimaldiKeyboardManager.KeyboardManager.AutenticationType.aCardAndKeys)
-            {
-                ((KimaldiKeyboardManager.KeyboardManager)(_devicesKeyManagers[e.IdDevice])).StartKeysListen();
+                    #region KimaldiKeyboard
+                    //*********************Seta as portas do device ***************
+                    this._deviceDoors = this._acTrack.Doors.GetDeviceDoors(this._deviceDoors, device.IdDevice);
 
-                _readedCardNumber = e.CardNumber.ToString();
-
-                ((DeviceConnection)(_deviceList[e.IdDevice])).WriteToLCD(0, 0, "Introduza Password: ");
-                ((KimaldiKeyboardManager.KeyboardManager)(_devicesKeyManagers[e.IdDevice])).StopTimer();
-                ((KimaldiKeyboardManager.KeyboardManager)(_devicesKeyManagers[e.IdDevice])).StartTimer();
-            }
-        }
-
-        private void _device_OnKimaldiDigitalInput(object sender, KimaldiOnDigitalInputEventArgs e)
-        {
-            try
-            {
-                UpdateDeviceLastCommunication(e.IdDevice);
-                AccessUtils.AccessUtils.Log.Debug("entry on _device_OnKimaldiDigitalInput! idDevice : " + e.IdDevice);
-                AccessUtils.AccessUtils.Log.Debug("digital input 1 : " + e.DigitalInputs[1].ToString());
-                AccessUtils.AccessUtils.Log.Debug("digital input 2 : " + e.DigitalInputs[2].ToString());
-                AccessUtils.AccessUtils.Log.Debug("digital input 3 : " + e.DigitalInputs[3].ToString());
-                AccessUtils.AccessUtils.Log.Debug("digital input 4 : " + e.DigitalInputs[4].ToString());
-            }
-            catch (Exception ex)
-            {
-                AccessUtils.AccessUtils.Log.Debug("error loging digital inputs on device", ex);
-            }
-            try
-            {
-                //Copy Hashtable
-                if (!_deviceDigitalInputs.ContainsKey(e.IdDevice))
-                {
-                    _deviceDigitalInputs.Add(e.IdDevice, e.DigitalInputs);
-                }
-                _deviceDigitalInputs[e.IdDevice] = CopyHash(e.DigitalInputs);
-            }
-            catch (Exception ex)
-            {
-                AccessUtils.AccessUtils.Log.Error("Digital input error!", ex);
-            }
-            try
-            {   
-                //Parking lot
-                if (_in_Out_Sequence.PerformedSequence.Count == 0)
-                {
-                    ParkingLotSensors aParkingLotSensors = _acTrack.ParkingLotSensors;
-
-                    if (!aParkingLotSensors.GetSensorsSequence(_deviceDigitalInputs[e.IdDevice], e.IdDevice, ref aParkingLotSensors))
+                    if (this._devicesKeyManagers == null)
                     {
-                        AccessUtils.AccessUtils.Log.Info("No one sensor is active");
-                        return;
+                        this._devicesKeyManagers = new Hashtable();
                     }
-                    _in_Out_Sequence = new IN_OUT_SensorsSequence(_acTrack.DataLayer, aParkingLotSensors.MovDirection, aParkingLotSensors);
-                }
 
-                _acTrack.ParkingLots.LoadParkingLotsData(this._in_Out_Sequence.PLotSensors.IdParkingLots);
-                if ((this._acTrack.ParkingLots.ActualOcupation >= this._acTrack.ParkingLots.MaxCapacity) && (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Entry))
-                {
-                    AccessUtils.AccessUtils.Log.Debug("Parking Lot actual ocupation " + this._acTrack.ParkingLots.ActualOcupation + " > " + this._acTrack.ParkingLots.MaxCapacity);
-                    return;
-                }
-                if ((this._acTrack.ParkingLots.ActualOcupation == 0) && (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Exit))
-                {
-                    AccessUtils.AccessUtils.Log.Debug("Parking Lot actual ocupation " + this._acTrack.ParkingLots.ActualOcupation + " == 0");
-                    return;
-                }
-                if (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Entry)
-                {
-                    //actualOcupation + 1
-                    this._acTrack.ParkingLots.IncrementActualOcupation();
-                    //updateOcupation
-                    this._acTrack.ParkingLots.UpdateActualOcupation();
-                }
-                else if (this._in_Out_Sequence.MovimentType == Moviments.MovDirectionType.Exit)
-                {
-                    //actualOcupation - 1
-                    this._acTrack.ParkingLots.DecrementActualOcupation();
-                    //updateOcupation
-                    this._acTrack.ParkingLots.UpdateActualOcupation();
-                }
-            }
-            catch
-            {
-                AccessUtils.AccessUtils.Log.Fatal("Error on digital input!!");
-            }
-        }
-
-        private void _device_DoorStatusHandler(object sender, DoorStatusEventArgs e)
-        {
-            UpdateDeviceLastCommunication(e.IdDevice);
-        }
-
-        /// <summary>
-        /// Copy Hashtable
-        /// </summary>
-        /// <param name="hash"></param>
-        /// <returns></returns>
-        private Hashtable CopyHash(Hashtable hash)
-        {
-            Hashtable a_hash = new Hashtable();
-            try
-            {
-                foreach (int aKey in hash.Keys)
-                {
-                    if (!a_hash.ContainsKey(aKey))
+                    if (!this._devicesKeyManagers.ContainsKey(device.IdDevice))
                     {
-                        a_hash.Add(aKey, hash[aKey]);
+                        KeyboardManager keyManag
+                                = new KeyboardManager(device, this._acTrack.Devs.GetAutenticationType(device.IdDevice));
+
+                        keyManag.OnResultKeyboard
+                            += new OnResultKeyboardEventHandler(keyManag_OnResultKeyboard);
+
+                        if (this._acTrack.Devs.GetAutenticationType(device.IdDevice)
+                                != KeyboardManager.AutenticationType.CardOnly)
+                        {
+                            keyManag.StartKeysListen();
+                        }
+
+                        this._devicesKeyManagers.Add(device.IdDevice, keyManag);
                     }
-                }
-            }
-            catch(Exception e)
-            {
-                AccessUtils.AccessUtils.Log.Error("Error copying hash!!!", e);
-                return hash;
-            }
-            return a_hash;
-        }
-
-        private void _device_OnPushEvent(object sender, PushEventArgs e)
-        {
-            AccessUtils.AccessUtils.Log.Debug("_device_OnPushEvent :  IdDevice: " + e.IdDevice + "; IdEmployees:" + e.IdEmployees + "; MovementDate:" + e.MovementDate + "; SerialNumber:" + e.SerialNumber + "; Card: " + e.Cardno + "; ClientId: " + e.ClientId);
-
-            DataLayerAccess aDataLayerAccess = new DataLayerAccess(e.ClientId);
-
-            string idEmployee = e.IdEmployees;
-            int number = -1;
-
-            if (idEmployee == "-1")
-            {
-                //Get number from card
-                CardRequisition aCardRequisition = new CardRequisition(aDataLayerAccess);
-                DataTable anUsers = aCardRequisition.GetUsersWithCardNumber(e.Cardno);
-                if (anUsers != null && anUsers.Rows.Count > 0)
-                {
-                    if (anUsers.Rows[0]["userType"].ToString() == "0")
-                    {
-                        //Funcionários
-                        idEmployee = anUsers.Rows[0]["id"].ToString();
-                    }
-                    else
-                    {
-                        number = AccessUtils.AccessUtils.GetInt(anUsers.Rows[0]["number"], 0);
-                    }
+                    this._deviceList.Add(device.IdDevice, device);
+                    RegisterEvents(device, devType);
+                    #endregion
                 }
                 else
                 {
-                    DataTable anUsersConversion = aCardRequisition.GetUsersWithCardNumber(AccessUtils.AccessUtils.ConvertHexaToDecimal(e.Cardno));
-                        if (anUsersConversion != null && anUsersConversion.Rows.Count > 0)
+                    #region Outros devices
+
+                    this._deviceList.Add(device.IdDevice, device);
+                    RegisterEvents(device, devType);
+
+                    #endregion
+                }
+                if (device.Enable && !device.IsAdms)
+                {
+                    if (device.DeviceType == DeviceConnection.DevicesType.HorusFMini || device.DeviceType == DeviceConnection.DevicesType.HorusFMicro ||
+                        device.DeviceType == DeviceConnection.DevicesType.HorusFMiniPlus || device.DeviceType == DeviceConnection.DevicesType.HorusFMicroPlus ||
+                        device.DeviceType == DeviceConnection.DevicesType.TopazD || device.DeviceType == DeviceConnection.DevicesType.TopazT ||
+                        device.DeviceType == DeviceConnection.DevicesType.TopazR || device.DeviceType == DeviceConnection.DevicesType.AnvizA350Duo ||
+                        device.DeviceType == DeviceConnection.DevicesType.AnvizA350DuoSL ||
+                        device.DeviceType == DeviceConnection.DevicesType.AnvizA535TD) // Verifica se é algum device que utilize the SDK do fabricante
                     {
-                        if (anUsersConversion.Rows[0]["userType"].ToString() == "0")
+                        if (!InitSDKCalled)  // inicializar SDK do fabricante
                         {
-                            //Funcionários
-                            idEmployee = anUsersConversion.Rows[0]["id"].ToString();
-                        }
-                        else
-                        {
-                            number = AccessUtils.AccessUtils.GetInt(anUsersConversion.Rows[0]["number"], 0);
+                            device.InitSDK();
+                            InitSDKCalled = true;
                         }
                     }
-                }
-            }
-            //Process visitor
-            if (number != -1)
-            {
-                AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnPushEvent :  Process visitor: {0}", number));
-                Visitors aVisitor = new Visitors(aDataLayerAccess);
-                Doors aDoor = new Doors(aDataLayerAccess);
 
-                Parameters parameters = new Parameters(aDataLayerAccess);
-                parameters.LoadAccessConfigurationParameters();
-
-                if (e.Inoutstatus == (int)AccessLogic.AccessUtils.InOutMovement.Entry )
-                {
-                    aDoor.DoorMovimentType = "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b";
-                }
-                else if (e.Inoutstatus == (int)AccessLogic.AccessUtils.InOutMovement.Exit)
-                {
-                    aDoor.DoorMovimentType = "0f123128-449c-4c6a-b401-43aa66ba91ae";
-                }
-
-                int id1 = aVisitor.HasVisitorAccess(number, e.IdDevice, e.MovementDate, 1, aDoor, parameters.AllowAccessOnHolidays, false, false, parameters.ToleranceEntry, parameters.ToleranceOut, true, e.Cardno, parameters.IsAntiPassback, -1, false, "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2", true, true);
-                AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnPushEvent :  has visitor access: {0}", id1));
-                if (id1 >= 0)
-                {
-                    Devices aDevice = new Devices(aDataLayerAccess);
-                    DataTable devicesById = aDevice.GetDevicesById(e.IdDevice);
-                    if (devicesById != null && devicesById.Rows.Count > 0)
+                    if (devType == AccessDevices.Devices.DeviceType.Barrier)
                     {
-                        DataRow device = devicesById.Rows[0];
-
-                        string deviceType = device["type"].ToString();
-
-                        if (deviceType == "57da021f-b2a9-4104-93c2-f4a38d73524b" || deviceType == "304014cd-fdd7-4996-ad41-fdcd0e1455f0")
+                        device.ConnectCOM();
+                        device.StartRealTimeReads();
+                    }
+                    else
+                    {
+                        if (devType != AccessDevices.Devices.DeviceType.ControlCardKimaldi)
                         {
-                            AccessUtils.AccessUtils.Log.Debug("_device_OnPushEvent :  device is inbio / c3");
-                            DataTable inbioConfigurations = aDevice.getDevicesInbioConfigurations(e.IdDevice);
-                            string idDeviceToOpen = ""; int relayToOpen = 0;
-                            if (inbioConfigurations != null && inbioConfigurations.Rows.Count > 0)
+                            device.ConnectEthernet();
+
+                            //SETA DATA E HORA ATUAL E FUSO HORÁRIO
+                            device.SetDeviceTime(device.DeviceTimeZone);
+
+                            // Inicializa captura de dados em tempo real
+                            if (device.DeviceType == DeviceConnection.DevicesType.Inbio260Pro)
                             {
-                                DataRow inConfig = inbioConfigurations.Rows[0];
-                                //Entry
-                                if (e.Inoutstatus == (int)AccessLogic.AccessUtils.InOutMovement.Entry)
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("_device_OnPushEvent :  Proccess entry movement");
-                                    idDeviceToOpen = inConfig["idDevicesEntry"].ToString();
-                                    relayToOpen = Convert.ToInt32(inConfig["relayDevicesEntry"]);
-                                    OpenRelay(aDevice, idDeviceToOpen, relayToOpen);
-                                }
-                                //Exit
-                                else if (e.Inoutstatus == (int)AccessLogic.AccessUtils.InOutMovement.Exit)
-                                {
-                                    AccessUtils.AccessUtils.Log.Debug("_device_OnPushEvent :  Process exit movement");
-                                    idDeviceToOpen = inConfig["idDevicesExit"].ToString();
-                                    relayToOpen = Convert.ToInt32(inConfig["relayDevicesExit"]);
-                                    OpenRelay(aDevice, idDeviceToOpen, relayToOpen);
-                                }
+                                device.StartRealTimeReads();
                             }
                         }
                     }
 
+                    if (!device.Connected)
+                    {
+                        AccessUtils.AccessUtils.Log.Error("Cannot connect to device : " + device.Name
+                                                    + "!" + device.LastErrorString);
+                    }
+                    else
+                    {
+                        this.UpdateDeviceLastCommunication(device.IdDevice);
+                    }
+                }
+            }
+        }
+        #region Events to Devices
+
+        private void RegisterEvents(DeviceConnection _device, AccessDevices.Devices.DeviceType devType)
+        {
+            AccessUtils.AccessUtils.Log.Debug("Going to register events for device : " + _device.Name +
+                                                " devtype : " + _device.DeviceType);
+
+
+            if (_device.IsAdms)
+            {
+                if (_device._pushServer != null && !admsEvent.ContainsKey(_device.Port))
+                {
+                    admsEvent.Add(_device.Port, true);
+                    _device._pushServer.OnPushEvent += new PushServer.PushEventHandler(_device_OnPushEvent);
                 }
             }
             else
             {
-                //Verify Employee QR Code
-                string idDeviceToOpen = null; int relayToOpen = 0;
-                AccessLogic.Shared.CheckEmployeeQRCode(e.ClientId, idEmployee, e.MovementDate, "", "4a4ba34f-3395-4544-843c-db227dd9c1fb", e.IdDevice, null, null, null, null, ref idDeviceToOpen, ref relayToOpen, e.Inoutstatus, null);
-                if (relayToOpen != -1 && e.MovementDate > DateTime.Now.AddMinutes(-1))
+                DataTable dtDeviceControl;
+                switch (devType)
                 {
-                    OpenRelay(new Devices(aDataLayerAccess), idDeviceToOpen, relayToOpen);
+                    case DeviceType.Barrier:
+                    case DeviceType.HikVision:
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+
+                        if (this._deviceReadedTagManag == null)
+                        {
+                            this._deviceReadedTagManag = new Hashtable();
+                        }
+
+                        _device.onReceiveNewActiveTag += delegate(object o, ActiveTagReceivedEventArgs e)
+                        {
+                            AccessUtils.AccessUtils.Log.Debug("-- Test onReceiveNewActiveTag -- Tag: " + e.Number);
+                        };
+
+                        _device.onReceiveNewCumulativeListActiveTag += delegate(object o, ActiveTagCumulativeListReceivedEventArgs e)
+                        {
+                            this.UpdateDeviceLastCommunication(e.IdDevice);
+
+                            foreach (DictionaryEntry c in e.CumulativeList)
+                            {
+                                AccessUtils.AccessUtils.Log.Debug("-- Test onReceiveNewCumulativeListActiveTag -- Tag: " + c.Key);
+                            }
+
+                        };
+                        _device.onReceiveUpdatesMembersCumulativeListActiveTag += delegate(object o, ActiveCumulativeListUpdateRecievedEventArgs e)
+                        {
+                            this.UpdateDeviceLastCommunication(e.IdDevice);
+                            foreach (DictionaryEntry c in e.UpdateMemberscumulativeList)
+                            {
+                                AccessUtils.AccessUtils.Log.Debug("-- Test onReceiveUpdatesMembersCumulativeListActiveTag -- Tag: " + c.Key);
+                            }
+                        };
+
+
+                        break;
+
+                    case DeviceType.ControlCardKimaldi:
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnVerifyCardKimaldi += new CardVerifyKimaldiEventHandler(_device_OnCardVerifyKimaldi);
+                        _device.OnKimaldiButtonClick += new CardVerifyKimaldiButtonClickEventHandler(_device_OnKimaldiButtonClick);
+
+                        //Change Car Mode Event
+                        if (AccessDevices.Devices.IsParkingLotControler(this._acTrack.Devs.DtDevices, _device.IdDevice))
+                        {
+                            _device.OnKimaldiDigitalInput += new KimaldiOnDigitalInputEventHandler(_device_OnKimaldiDigitalInput);
+                        }
+
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        break;
+
+                    case DeviceType.KimaldiKeyboard:
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnVerifyCardKimaldi += new CardVerifyKimaldiEventHandler(_device_OnCardVerifyKimaldi);
+                        _device.OnKimaldiKey += new KimaldiOnKeyEventHandler(_device_OnKimaldiKey);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        break;
+
+                    case DeviceType.Inbio160:
+                    case DeviceType.Inbio460:
+                    case DeviceType.Inbio460Plus:
+                    case DeviceType.Inbio160Plus:
+                    case DeviceType.Inbio5:
+                    case DeviceType.Inbio260:
+
+                        _device.OnDoorStatusChanged += new DoorStatusHandler(_device_DoorStatusHandler);
+                        _device.OnVerifyUser += new UserVerifyEventHandler(_device_OnVerifyUser);
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        break;
+
+                    case DeviceType.Inbio260Pro:
+                    case DeviceType.Inbio460Pro:
+                        _device.OnVerifyUser += new UserVerifyEventHandler(_device_OnVerifyUser);
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        _device.OnInbioEventTrigger += new InbioEventTriggerHandler(_device_OnInbioEventTrigger);
+
+                        if (this.timerTagInbioSchedule == null)
+                        {
+                            DataTable dtGatesDetails = this._acTrack.Gates.GetGatesDetailsByDevice(_device.IdDevice);
+                            if (dtGatesDetails != null && dtGatesDetails.Rows.Count > 0)
+                            {
+                                // Inicializa thread para envio dos horários dos leitores
+                                TimerCallback timerCollectionMidnight = new TimerCallback(_device_OnInbioReaderSchedule);
+                                timerTagInbioSchedule = new System.Threading.Timer(timerCollectionMidnight, null, 5000, 30000);
+                            }
+                        }
+                        break;
+                    case DeviceType.Rfid7000:
+
+                        _device.OnTagUHFReceived += new TagUHFReceivedHandler(_device_OnTagUHFReceived);
+                        _device.OnUHFReaderSchedule += new UHFReaderScheduleHandler(_device_OnUHFReaderSchedule);
+                        break;
+
+                    case DeviceType.SUPREMA:
+                    case DeviceType.HorusFMini:
+                    case DeviceType.HorusFMicro:
+                    case DeviceType.HorusFMiniPlus:
+                    case DeviceType.HorusFMicroPlus:
+                    case DeviceType.TopazD:
+                    case DeviceType.TopazR:
+                    case DeviceType.TopazT:
+                    case DeviceType.AnvizA350Duo:
+                    case DeviceType.AnvizA350DuoSL:
+                    case DeviceType.AnvizA535TD:
+                        if (!supremaEvent && _device._supremaServer != null)
+                        {
+                            _device._supremaServer.OnLogEvent += new SupremaServer.LogEventHandler(_device_OnLogEvent);
+                            supremaEvent = true;
+                        }
+
+                        _device.OnVerifyUser += new UserVerifyEventHandler(_device_OnVerifyUser);
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        break;
+
+                    case DeviceType.UrmetIn:
+                        _device.OnVerifyUser += new UserVerifyEventHandler(_device_OnVerifyUser);
+                        break;
+
+                    case DeviceType.AnvizA500:
+                        _device.OnVerifyUserAnviz += new UserVerifyAnvizEventHandler(_device_OnVerifyUserAnviz);
+                        break;
+
+                    case DeviceType.VirdiSmartLight:
+                        _device._virdiServer.OnLogEvent += new VirdiServer.LogEventHandler(_device_OnLogEventVirdi);
+                        break;
+
+                    case DeviceType.LprHikVision:
+                    case DeviceType.LprDahua:
+                        _device.OnLprPlateReceived += new LprPlateReceivedHandler(_device_OnLprPlateReceived);
+                        _device.OnCountPeopleReceived += new CountPeopleReceivedHandler(_device_OnCountPeopleReceived);
+
+                        if (this.timerTagInbioSchedule == null)
+                        {
+                            DataTable dtGatesDetails = this._acTrack.Gates.GetGatesDetailsByDevice(_device.IdDevice);
+                            if (dtGatesDetails != null && dtGatesDetails.Rows.Count > 0)
+                            {
+                                // Inicializa thread para envio dos horários dos leitores
+                                TimerCallback timerCollectionMidnight = new TimerCallback(_device_OnInbioReaderSchedule);
+                                timerTagInbioSchedule = new System.Threading.Timer(timerCollectionMidnight, null, 5000, 30000);
+                            }
+                        }
+                        break;
+
+                    case DeviceType.Sti_DH_T5:
+                        dtDeviceControl = this._acTrack.Devs.GetDevicesById(_device.IdDevice);
+                        if (dtDeviceControl != null && dtDeviceControl.Rows.Count > 0)
+                        {
+                            // Inicializa thread para envio da caixa de TV e play list dinamico
+                            TimerCallback timerCollectionMidnight;
+
+                            timerCollectionMidnight = new TimerCallback(_device_OnPCBoxTV);
+
+                            timerPCBoxTV.Add(_device.IdDevice,
+                                new System.Threading.Timer(timerCollectionMidnight, _device.IdDevice,
+                                5000,
+                                Convert.ToInt32(dtDeviceControl.Rows[0]["secondsLinesSwitchTemplateDynamic"]) * 1000));
+                        }
+                        break;
+
+                    case DeviceType.Entry_GW03:
+                        break;
+
+                    case DeviceType.TD350:
+                        _device.OnCountPeopleReceived += new CountPeopleReceivedHandler(_device_OnCountPeopleReceived);
+                        break;
+
+                    default:
+                        _device.OnVerifyUser += new UserVerifyEventHandler(_device_OnVerifyUser);
+                        _device.OnErrorConnectingDevice += new ConnectDeviceEventHandler(_device_OnErrorConnectingDevice);
+                        _device.OnConnect += new ConnectDevice(_device_OnConnect);
+                        _device.OnDisconnect += new DisconnectDevice(_device_OnDisconnect);
+                        break;
                 }
             }
         }
 
-        private bool HasVisitorAccessGum()
+        private void _device_OnLprPlateReceived(object sender, LprPlateReceived e)
         {
-            return false;
+            AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnLprPlateReceived:  ip: {0}, name: {1}, plate: {2}, file: {3} ",
+                e.Ip, e.DeviceName, e.Plate, e.FileName));
+
+            if (e.Plate.ToUpper() == "NO PLATE")
+            {
+                AccessUtils.AccessUtils.Log.Debug(string.Format("No plate received, ignore"));                
+            }
+            else
+            {
+                string idDevice = e.IdDevice;
+
+                DataTable dtCpea = _acTrack.Devs.GetDevicesByIp(e.Ip);
+                if (dtCpea != null && dtCpea.Rows.Count > 0)
+                {                 
+                    idDevice = dtCpea.Rows[0]["idDevices"].ToString();                    
+                }
+
+                string idSentDevice = "";
+                Int32 sRelayN;
+                Shared.ProccessPlate(this._acTrack.DataLayer.ClientId, idDevice, e.FileName, e.Plate,
+                                                this._acTrack.Devs,
+                                                this._acTrack.Gates,
+                                                null, null,
+                                                this._acTrack.Param,
+                                                null,
+                                                this._acTrack.VisitorMoviments, null,
+                                                out idSentDevice, out sRelayN,
+                                                this._acTrack.DataLayer);
+
+                if (idSentDevice != "-1" && sRelayN != -1)
+                {
+                    DeviceConnection device = (DeviceConnection)this._deviceList[idSentDevice];
+                    this._acTrack.Devs.GrantAccess(idSentDevice, device, sRelayN, -1);
+                }
+            }
         }
+
+        private void _device_OnCountPeopleReceived(object sender, CountPeopleReceived e)
+        {
+            AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnCountPeopleReceived:  ip: {0}, name: {1}, string: {2} ",
+                e.Ip, e.DeviceName, e.Str));
+
+            try
+            {
+                string idDevice = e.IdDevice;
+                string deviceTypeNumberEntriesExits = "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2";
+
+                DataTable dtCpea = _acTrack.Devs.GetDevicesByIp(e.Ip);
+
+                if (dtCpea != null && dtCpea.Rows.Count > 0)
+                {
+                    idDevice = dtCpea.Rows[0]["idDevices"].ToString();
+                    deviceTypeNumberEntriesExits = dtCpea.Rows[0]["type"].ToString();
+                }
+
+                UpdateDeviceLastCommunication(idDevice);
+
+                // Here we add CountPeopleRegister
+                _acTrack.Devs.AddCountPeople(idDevice, e.NumberEntries, e.NumberExits, e.Type);
+
+                if (deviceTypeNumberEntriesExits == "784a4bb1-4c4b-43e6-8207-e575c8643e58")
+                {
+                    UpdateDahuaDeviceCounts(idDevice, e);
+                }
+
+                DataTable dtAccessZones = _acTrack.Zones.getAccessZonesByDevice(idDevice);
+                if (dtAccessZones != null && dtAccessZones.Rows.Count > 0)
+                {
+                    ProcessAccessZones(dtAccessZones.Rows[0], idDevice, e);
+                }
+            }
+            catch (Exception err)
+            {
+                AccessUtils.AccessUtils.Log.Error("Error process CountPeople", err);
+            }
+        }
+
+        private void UpdateDahuaDeviceCounts(string idDevices, CountPeopleReceived e)
+        {
+            DateTime currentTime = DateTime.Now;
+            DateTime startLastHour = currentTime.Date.AddHours(currentTime.Hour);
+            DateTime currLastHour = startLastHour.AddHours(1).AddSeconds(-1);
+
+            DataTable dtLastHour = _acTrack.Devs.GetCountPeople(idDevices,
+                startLastHour.AddHours(-1), currLastHour.AddHours(-1), "");
+
+            int totalNumberEntries = GetNumberOfEntriesExits(dtLastHour, e.NumberEntries, "entryValue");
+            int totalNumberExits = GetNumberOfEntriesExits(dtLastHour, e.NumberExits, "exitValue");
+
+            DataTable dtType1 = _acTrack.Devs.GetCountPeopleType(idDevices, startLastHour, currLastHour);
+            if (dtType1 != null && dtType1.Rows.Count > 0)
+            {
+                _acTrack.Devs.UpdateCountPeopleCount(dtType1.Rows[0]["idCountPeople"].ToString(),
+                    totalNumberEntries, totalNumberExits);
+            }
+            else
+            {
+                _acTrack.Devs.AddCountPeople(idDevices, totalNumberEntries, totalNumberExits, 1);
+            }
+        }
+
+        private int GetNumberOfEntriesExits(DataTable dtLastHour, int currentCount, string column)
+        {
+            int numberValue = 0;
+
+            if (dtLastHour != null && dtLastHour.Rows.Count > 0)
+            {
+                numberValue = Convert.ToInt32(dtLastHour.Rows[0][column]);
+            }
+
+            var totalNumberOfEntriesExits = currentCount - numberValue;
+            if (totalNumberOfEntriesExits < 0)
+                return 0;
+            else
+                return totalNumberOfEntriesExits;
+        }
+
+        private void ProcessAccessZones(DataRow zoneRow, string idDevices, CountPeopleReceived e)
+        {
+            int maxCapacity = Convert.ToInt32(zoneRow["maxCapacity"]);
+            string idAccessZones = zoneRow["idAccessZones"].ToString();
+            string idTimeZones = zoneRow["idTimeZones"].ToString();
+
+            bool isTimeZoneToControl = CheckIfInsideTimezone(idTimeZones, true);
+
+            if (isTimeZoneToControl)
+            {
+                string idDevicesRelayControl = zoneRow["idDevicesRelayControl"].ToString();
+                string idDevicesRelayControl2 = zoneRow["idDevicesRelayControl2"].ToString();
+                int relayNumber = Convert.ToInt32(zoneRow["relayNumber"]);
+                int relayNumber2 = Convert.ToInt32(zoneRow["relayNumber2"]);
+                bool inverse = Convert.ToBoolean(zoneRow["inverse"]);
+                bool inverse2 = Convert.ToBoolean(zoneRow["inverse2"]);
+                int lastOpenCloseStatus = Convert.ToInt32(zoneRow["lastOpenCloseStatus"]);
+                bool ignoreAutomaticClose = Convert.ToBoolean(zoneRow["ignoreAutomaticClose"]);
+
+                DeviceConnection deviceRelayControl = (DeviceConnection)_deviceList[idDevicesRelayControl];
+
+                if (maxCapacity > 0 && !string.IsNullOrEmpty(idDevicesRelayControl) &&
+                    idDevicesRelayControl != "1b427d1e-48e0-43b4-b960-30020af78eaa" && relayNumber > 0)
+                {
+                    ProcessDeviceCapacity(idAccessZones, idDevices, maxCapacity, idDevicesRelayControl, relayNumber,
+                                        lastOpenCloseStatus, ignoreAutomaticClose, deviceRelayControl, idDevicesRelayControl2,
+                                        relayNumber2, inverse, inverse2);
+                }
+            }
+        }
+
+        private void ProcessDeviceCapacity(string idAccessZones, string idDevices, int maxCapacity,
+            string idDevicesRelayControl, int relayNumber, int lastOpenCloseStatus,
+            bool ignoreAutomaticClose, DeviceConnection objDevice, string idDevicesRelayControl2,
+            int relayNumber2, bool inverse, bool inverse2)
+        {
+            DataTable dtAccessZonesDevice = _acTrack.Zones.GetAllAccessZonesDevices(idAccessZones);
+
+            if (dtAccessZonesDevice == null || dtAccessZonesDevice.Rows.Count == 0)
+                return;
+
+            #region Get list of String to device to Query in CountPeopleRegister
+
+            System.Text.StringBuilder listOfDevicesSensors = new System.Text.StringBuilder();
+            List<DataTable> ledPanelMessages = new List<DataTable>();
+            foreach (DataRow row in dtAccessZonesDevice.Rows)
+            {
+                if (listOfDevicesSensors.Length > 0)
+                {
+                    listOfDevicesSensors.Append(", ");
+                }
+                listOfDevicesSensors.Append(string.Format("'{0}'", row["idDevices"]));
+
+                // Monta lista de leds painéis para ser atualizado com o espaco disponivel com base no no tipo de device da Zona
+                if (row["type"].ToString() == "784a4bb1-4c4b-43e6-8207-e575c8643e55")  // Led Panelo Device type
+                {
+                    ledPanelMessages.Add(_acTrack.Devs.GetDevicesLedPanelMessages(row["idDevices"].ToString()));
+                }
+            }
+
+            #endregion
+
+            string listDevicesSensors = listOfDevicesSensors.ToString();
+
+            // Metodo para pegar a ultima hora de registro...
+            int registerCapacity = GetNumberRegister(listDevicesSensors);
+            string zeroPaddingCapacity = registerCapacity.ToString().PadLeft(4, '0');
+            bool isToOpen = registerCapacity >= maxCapacity;
+
+            _acTrack.Devs.AddAccessZonesCapacityLog(idAccessZones, isToOpen ? 1 : 0, registerCapacity, maxCapacity);
+
+            UpdateRelayStatus(isToOpen, idAccessZones, idDevicesRelayControl, relayNumber, lastOpenCloseStatus,
+                         ignoreAutomaticClose, objDevice, idDevicesRelayControl2, relayNumber2, inverse, inverse2);
+            UpdateLedPanels(isToOpen, zeroPaddingCapacity, ledPanelMessages);
+        }
+
+        private int GetNumberRegister(string listIdDevices)
+        {
+            int registerCapacity = 0;
+
+            // is stream in to be inverted in sense of disponibility count
+            DataTable dtLast = _acTrack.Devs.GetLastCountPeopleRegisterByDevices(listIdDevices);
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                foreach (DataRow row in dtLast.Rows)
+                {
+                    int inValue = row["entryValue"].ToString() != "" ? Convert.ToInt32(row["entryValue"]) : 0;
+                    int outValue = row["exitValue"].ToString() != "" ? Convert.ToInt32(row["exitValue"]) : 0;
+                    registerCapacity += inValue - outValue;
+                }
+            }
+
+            return registerCapacity < 0 ? 0 : registerCapacity;
+        }
+
+        private void UpdateRelayStatus(bool isToOpen, string idAccessZones, string idDevicesRelayControl, int relayNumber,
+            int lastOpenCloseStatus, bool ignoreAutomaticClose, DeviceConnection objDevice,
+            string idDevicesRelayControl2, int relayNumber2, bool inverse, bool inverse2)
+        {
+            if (isToOpen && lastOpenCloseStatus != 1)
+            {
+                AccessUtils.AccessUtils.Log.Debug("Access granted to visitor");
+                if (objDevice != null && !ignoreAutomaticClose)
+                {
+                    _acTrack.Devs.GrantAccess(idDevicesRelayControl, objDevice, relayNumber, -1);
+                }
+                _acTrack.Zones.UpdateAccessZoneLastOpenCloseStatus(idAccessZones, 1);
+            }
+            else if (!isToOpen && lastOpenCloseStatus != 0)
+            {
+                AccessUtils.AccessUtils.Log.Debug("Access granted to visitor");
+                if (objDevice != null && !ignoreAutomaticClose)
+                {
+                    _acTrack.Devs.GrantAccess(idDevicesRelayControl, objDevice, relayNumber, -1);
+                }
+                _acTrack.Zones.UpdateAccessZoneLastOpenCloseStatus(idAccessZones, 0);
+            }
+
+            if (ignoreAutomaticClose)
+            {
+                CheckOpenStatus(relayNumber, objDevice, isToOpen, inverse);
+
+                if (!string.IsNullOrEmpty(idDevicesRelayControl2) &&
+                    idDevicesRelayControl2 != "1b427d1e-48e0-43b4-b960-30020af78eaa" &&
+                    this._deviceList.ContainsKey(idDevicesRelayControl2))
+                {
+                    CheckOpenStatus(relayNumber2, (DeviceConnection)_deviceList[idDevicesRelayControl2],
+                                                isToOpen, inverse2);
+                }
+            }
+        }
+
+        #endregion
     }
 }
