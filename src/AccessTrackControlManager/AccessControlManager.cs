@@ -435,11 +435,11 @@ namespace AccessTrackControlManager
                             else if (idCommandsDevicesType == "81cc691b-22a2-4b42-8e55-370511a927bb")
                             {
                                 //Apagar utilizador
-                                int result = Convert.ToInt32(command);
-                                if (result != 0)
+                                int enrollNumber = Convert.ToInt32(command);
+                                if (enrollNumber != 0)
 								{
-                                    AccessUtils.AccessUtils.Log.Debug("DeleteUsers: deviceID: " + idDevices + ", enrollNumber: " + result);
-                                    if (_deviceManager.DeleteUsers(idDevices, result, out lErrorMessage))
+                                    AccessUtils.AccessUtils.Log.Debug("DeleteUsers: deviceID: " + idDevices + ", enrollNumber: " + enrollNumber);
+                                    if (_deviceManager.DeleteUsers(idDevices, enrollNumber, out lErrorMessage))
                                     {
                                     }
                                     lExecuted = 1;
@@ -713,40 +713,40 @@ namespace AccessTrackControlManager
                                 try
                                 {
                                     string[] commandSplit = command.Split('|');
-                                    int result = Convert.ToInt32(commandSplit[0]);
-                                    bool faceOnly = Convert.ToBoolean(commandSplit[1]);
-                                    bool pullOnly = Convert.ToBoolean(commandSplit[2]);
-                                    bool fingerPrintOnly = Convert.ToBoolean(commandSplit[3]);
-                                    bool passwordOnly = Convert.ToBoolean(commandSplit[4]);
-                                    bool cardOnly = Convert.ToBoolean(commandSplit[5]);
-                                    int door = Convert.ToInt32(commandSplit[6]);
-                                    int privilege = Convert.ToInt32(commandSplit[7]);
-                                    bool pushOnly = Convert.ToBoolean(commandSplit[8]);
-                                    bool addAfterNotFooundInPull = commandSplit.Length > 9 ? Convert.ToBoolean(commandSplit[9]) : true;
-                                    bool addAfterNotFooundInPush = commandSplit.Length > 10 ? Convert.ToBoolean(commandSplit[10]) : true;
-                                    bool mustClearAccess = commandSplit.Length > 11 ? Convert.ToBoolean(commandSplit[11]) : true;
-                                    bool mustClearTimeZones = commandSplit.Length > 12 ? Convert.ToBoolean(commandSplit[12]) : true;
-                                    bool mustClearFingerPrints = commandSplit.Length > 13 ? Convert.ToBoolean(commandSplit[13]) : true;
-                                    bool mustClearCards = commandSplit.Length > 14 ? Convert.ToBoolean(commandSplit[14]) : true;
-                                    bool mustClearcs = commandSplit.Length > 15 ? Convert.ToBoolean(commandSplit[15]) : true;
+                                    int enrollNumber = Convert.ToInt32(commandSplit[0]);
+                                    bool hasPassword = Convert.ToBoolean(commandSplit[1]);
+                                    bool hasCard = Convert.ToBoolean(commandSplit[2]);
+                                    bool hasFingerPrint = Convert.ToBoolean(commandSplit[3]);
+                                    bool hasFace = Convert.ToBoolean(commandSplit[4]);
+                                    bool hasAccess = Convert.ToBoolean(commandSplit[5]);
+                                    int privilege = Convert.ToInt32(commandSplit[6]);
+                                    int doorsInBio = Convert.ToInt32(commandSplit[7]);
+                                    bool hasPalm = Convert.ToBoolean(commandSplit[8]);
+                                    bool sendPassword = commandSplit.Length > 9 ? Convert.ToBoolean(commandSplit[9]) : true;
+                                    bool sendCard = commandSplit.Length > 10 ? Convert.ToBoolean(commandSplit[10]) : true;
+                                    bool sendFingerPrint = commandSplit.Length > 11 ? Convert.ToBoolean(commandSplit[11]) : true;
+                                    bool sendFace = commandSplit.Length > 12 ? Convert.ToBoolean(commandSplit[12]) : true;
+                                    bool sendPalm = commandSplit.Length > 13 ? Convert.ToBoolean(commandSplit[13]) : true;
+                                    bool sendVisibleLight = commandSplit.Length > 14 ? Convert.ToBoolean(commandSplit[14]) : true;
+                                    bool sendBioPhoto = commandSplit.Length > 15 ? Convert.ToBoolean(commandSplit[15]) : true;
 
-                                    if (result != 0)
+                                    if (enrollNumber != 0)
                                     {
-                                        bool result2 = false;
-                                        if (door == 99)
+                                        bool result = false;
+                                        if (privilege == 99)
                                         {
-                                            result2 = _deviceManager.SetVisitorDevice(idDevices, result, faceOnly, pullOnly, fingerPrintOnly, passwordOnly, cardOnly, door, privilege, pushOnly, false, "");
+                                            result = _deviceManager.SetVisitorDevice(idDevices, enrollNumber, hasPassword, hasCard, hasFingerPrint, hasFace, hasAccess, privilege, doorsInBio, hasPalm, false, "");
                                         }
-                                        else if (door == 98)
+                                        else if (privilege == 98)
                                         {
-                                            result2 = _deviceManager.SetTaskDevice(idDevices, result);
+                                            result = _deviceManager.SetTaskDevice(idDevices, enrollNumber);
                                         }
                                         else
                                         {
-                                            result2 = _deviceManager.SetUserDevice(idDevices, result, faceOnly, pullOnly, fingerPrintOnly, passwordOnly, cardOnly, door, privilege, pushOnly, addAfterNotFooundInPull, addAfterNotFooundInPush, mustClearAccess, mustClearTimeZones, mustClearFingerPrints, mustClearCards, mustClearcs);
+                                            result = _deviceManager.SetUserDevice(idDevices, enrollNumber, hasPassword, hasCard, hasFingerPrint, hasFace, hasAccess, privilege, doorsInBio, hasPalm, sendPassword, sendCard, sendFingerPrint, sendFace, sendPalm, sendVisibleLight, sendBioPhoto);
                                         }
 
-                                        if (result2)
+                                        if (result)
                                         {
                                             lExecuted = 1;
                                         }
@@ -817,15 +817,15 @@ namespace AccessTrackControlManager
 							{
                                 //Adicionar ao equipamento o multicartao InBio
                                 string[] commandSplit = command.Split('|');
-                                string cardNumber = commandSplit[0].ToString();
-                                string numberOfCards = commandSplit[1].ToString();
-                                string method = commandSplit[2].ToString();
-                                string numCard = commandSplit[3].ToString();
-                                string numOperator = commandSplit[4].ToString();
-                                string isDisabled = commandSplit[5].ToString();
-                                string accessLevel = commandSplit[6].ToString();
+                                string index = commandSplit[0].ToString();
+                                string doorId = commandSplit[1].ToString();
+                                string group1 = commandSplit[2].ToString();
+                                string group2 = commandSplit[3].ToString();
+                                string group3 = commandSplit[4].ToString();
+                                string group4 = commandSplit[5].ToString();
+                                string group5 = commandSplit[6].ToString();
 
-                                if (_deviceManager.AddInbioMultiCard(idDevices, cardNumber, numberOfCards, method, numCard, numOperator, isDisabled, accessLevel, out lErrorMessage))
+                                if (_deviceManager.AddInbioMultiCard(idDevices, index, doorId, group1, group2, group3, group4, group5, out lErrorMessage))
 								{
                                     lExecuted = 1;
                                 }
@@ -905,12 +905,12 @@ namespace AccessTrackControlManager
                             {
                                 //SupremaSetDoor
                                 string[] commandSplit = command.Split('|');
-                                string idDevice = commandSplit[0].ToString();
-                                int duration = Convert.ToInt32(commandSplit[1]);
-                                int trigger = Convert.ToInt32(commandSplit[2]);
-                                int falseRecognitionsWithoutCredentials = commandSplit.Length > 3 ? Convert.ToInt32(commandSplit[3]) : 0;
-                                int faceErrorsWithoutCredentials = commandSplit.Length > 4 ? Convert.ToInt32(commandSplit[4]) : 0;
-                                if (_deviceManager.SupremaSetDoor(idDevices, idDevice, duration, trigger, falseRecognitionsWithoutCredentials, faceErrorsWithoutCredentials))
+                                string doorName = commandSplit[0].ToString();
+                                int timeout = Convert.ToInt32(commandSplit[1]);
+                                int relay = Convert.ToInt32(commandSplit[2]);
+                                int doorPort = commandSplit.Length > 3 ? Convert.ToInt32(commandSplit[3]) : 0;
+                                int doorSwitchType = commandSplit.Length > 4 ? Convert.ToInt32(commandSplit[4]) : 0;
+                                if (_deviceManager.SupremaSetDoor(idDevices, doorName, timeout, relay, doorPort, doorSwitchType))
 								{
                                     lExecuted = 1;
 								}
@@ -919,11 +919,11 @@ namespace AccessTrackControlManager
 							{
                                 //SupremaAuthConfig
                                 string[] commandSplit = command.Split('|');
-                                string idDevice = commandSplit[0].ToString();
-                                bool separateidpw = Convert.ToBoolean(commandSplit[1]);
-                                bool ignorePWCardRead = Convert.ToBoolean(commandSplit[2]);
-                                int matchingTimeout = Convert.ToInt32(commandSplit[3]);
-                                if (_deviceManager.SupremaAuthConfig(idDevices, idDevice, separateidpw, ignorePWCardRead, matchingTimeout))
+                                string authMode = commandSplit[0].ToString();
+                                bool useServerMatching = Convert.ToBoolean(commandSplit[1]);
+                                bool useFullAccess = Convert.ToBoolean(commandSplit[2]);
+                                int authTimeout = Convert.ToInt32(commandSplit[3]);
+                                if (_deviceManager.SupremaAuthConfig(idDevices, authMode, useServerMatching, useFullAccess, authTimeout))
                                 {
                                     lExecuted = 1;
                                 }
@@ -932,16 +932,16 @@ namespace AccessTrackControlManager
 							{
                                 //SupremaSystemConfig
                                 string[] commandSplit = command.Split('|');
-                                int soundLevel = Convert.ToInt32(commandSplit[0]);
-                                bool voiceEcho = Convert.ToBoolean(commandSplit[1]);
-                                bool voiceMessage = Convert.ToBoolean(commandSplit[2]);
-                                bool ethernet = Convert.ToBoolean(commandSplit[3]);
-                                bool reboot = Convert.ToBoolean(commandSplit[4]);
-                                bool factoryReset = Convert.ToBoolean(commandSplit[5]);
-                                int securityLevel = Convert.ToInt32(commandSplit[6]);
-                                bool hash = Convert.ToBoolean(commandSplit[7]);
+                                int timezone = Convert.ToInt32(commandSplit[0]);
+                                bool syncTime = Convert.ToBoolean(commandSplit[1]);
+                                bool useInterphone = Convert.ToBoolean(commandSplit[2]);
+                                bool keyEncrypted = Convert.ToBoolean(commandSplit[3]);
+                                bool useJobCode = Convert.ToBoolean(commandSplit[4]);
+                                bool useAlphanumericID = Convert.ToBoolean(commandSplit[5]);
+                                int cameraFrequency = Convert.ToInt32(commandSplit[6]);
+                                bool secureTamper = Convert.ToBoolean(commandSplit[7]);
 
-                                if (_deviceManager.SupremSystemConfig(idDevices, soundLevel, voiceEcho, voiceMessage, ethernet, reboot, factoryReset, securityLevel, hash))
+                                if (_deviceManager.SupremSystemConfig(idDevices, timezone, syncTime, useInterphone, keyEncrypted, useJobCode, useAlphanumericID, cameraFrequency, secureTamper))
 								{
                                     lExecuted = 1;
 								}
@@ -1492,9 +1492,9 @@ namespace AccessTrackControlManager
                             string idCommandsDevices = dtCmd.Rows[r]["idCommandsDevices"].ToString();
                             string idDevices = dtCmd.Rows[r]["idDevices"].ToString();
                             string command = dtCmd.Rows[r]["command"].ToString();
-                            int result = Convert.ToInt32(command);
+                            int relayNumber = Convert.ToInt32(command);
 
-                            _deviceManager.GrantAccessDevice(idDevices, result);
+                            _deviceManager.GrantAccessDevice(idDevices, relayNumber);
 
                             _acTrack.Param.AllAuxTab.UpdateCommand(idCommandsDevices, 1, "", "");
                         }

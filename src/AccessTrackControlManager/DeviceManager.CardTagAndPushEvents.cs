@@ -69,11 +69,11 @@ namespace AccessTrackControlManager
                             // Employee found
                             int employeeNumber = Convert.ToInt32(employees.Rows[0]["number"]);
 
-                            Hashtable aDevOcc = new Hashtable();
-                            aDevOcc = _acTrack.Doors.GetDeviceDoors(aDevOcc, e.IdDevice);
+                            Hashtable deviceDoors = new Hashtable();
+                            deviceDoors = _acTrack.Doors.GetDeviceDoors(deviceDoors, e.IdDevice);
 
                             AccessLogic.AccessEntities.Employees anEmployee = new Employees(_acTrack.DataLayer);
-                            bool allowed = anEmployee.HasEmployeeAccess(employeeNumber, e.IdDevice, DateTime.Now, 1, (Doors)((Hashtable)aDevOcc[e.IdDevice])[-1], _acTrack.Param.AllowAccessOnHolidays, _acTrack.Param.AllowAccessOnVacations, _acTrack.Param.AllowAccessOnAbsences, false, _acTrack.Param.ToleranceEntry, _acTrack.Param.ToleranceOut, true, true, -1, -1, -1, -1, "-1", _acTrack.DataLayer.VerifyQualeno, false);
+                            bool allowed = anEmployee.HasEmployeeAccess(employeeNumber, e.IdDevice, DateTime.Now, 1, (Doors)((Hashtable)deviceDoors[e.IdDevice])[-1], _acTrack.Param.AllowAccessOnHolidays, _acTrack.Param.AllowAccessOnVacations, _acTrack.Param.AllowAccessOnAbsences, false, _acTrack.Param.ToleranceEntry, _acTrack.Param.ToleranceOut, true, true, -1, -1, -1, -1, "-1", _acTrack.DataLayer.VerifyQualeno, false);
                             if (allowed)
                             {
                                 _acTrack.Gates.UpdateGatesLastOpen(gate["idGates"].ToString(), DateTime.Now);
@@ -515,9 +515,9 @@ namespace AccessTrackControlManager
                     aDoor.DoorMovimentType = "0f123128-449c-4c6a-b401-43aa66ba91ae";
                 }
 
-                int id1 = aVisitor.HasVisitorAccess(number, e.IdDevice, e.MovementDate, 1, aDoor, parameters.AllowAccessOnHolidays, false, false, parameters.ToleranceEntry, parameters.ToleranceOut, true, e.Cardno, parameters.IsAntiPassback, -1, false, "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2", true, true);
-                AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnPushEvent :  has visitor access: {0}", id1));
-                if (id1 >= 0)
+                int visitorAccess = aVisitor.HasVisitorAccess(number, e.IdDevice, e.MovementDate, 1, aDoor, parameters.AllowAccessOnHolidays, false, false, parameters.ToleranceEntry, parameters.ToleranceOut, true, e.Cardno, parameters.IsAntiPassback, -1, false, "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2", true, true);
+                AccessUtils.AccessUtils.Log.Debug(string.Format("_device_OnPushEvent :  has visitor access: {0}", visitorAccess));
+                if (visitorAccess >= 0)
                 {
                     Devices aDevice = new Devices(aDataLayerAccess);
                     DataTable devicesById = aDevice.GetDevicesById(e.IdDevice);

@@ -795,11 +795,11 @@ namespace AccessTrackControlManager
 
             if (_acTrack.Param.AntiPassbackEmployees)
             {
-                var dt1 = _acTrack.Employees.GetAllEmployees("4a4ba34f-3395-4544-843c-db227dd9c1fb"); // ACTIVOS
+                var dtEmployees = _acTrack.Employees.GetAllEmployees("4a4ba34f-3395-4544-843c-db227dd9c1fb"); // ACTIVOS
 
                 var door = new AccessLogic.AccessDevices.Doors(_acTrack.DataLayer);
                 door.DoorMovimentType = "0f123128-449c-4c6a-b401-43aa66ba91ae";
-                foreach (DataRow x in dt1.Rows)
+                foreach (DataRow x in dtEmployees.Rows)
                 {
                     var idEmployee = x["id"].ToString();
                     var dtM = _acTrack.EmployeeMoviments.GetLastMovimentFromDateTime(1, idEmployee, dt);
@@ -824,8 +824,8 @@ namespace AccessTrackControlManager
             {
                 var door = new AccessLogic.AccessDevices.Doors(_acTrack.DataLayer);
                 door.DoorMovimentType = "0f123128-449c-4c6a-b401-43aa66ba91ae";
-                var dt2 = _acTrack.Visitors.GetVisitors("-3", false, "-3", false, false);
-                foreach (DataRow x in dt2.Rows)
+                var dtVisitors = _acTrack.Visitors.GetVisitors("-3", false, "-3", false, false);
+                foreach (DataRow x in dtVisitors.Rows)
                 {
                     var idVisitor = x["idVisitors"].ToString();
                     var dtM = _acTrack.VisitorMoviments.GetLastMovimentVisitors(1, idVisitor, dt);

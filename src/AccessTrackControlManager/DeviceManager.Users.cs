@@ -859,8 +859,7 @@ namespace AccessTrackControlManager
                 return (Doors)doors[key];
             }
             AccessUtils.AccessUtils.Log.Warn("Get first device door - Device id :" + idDevice + " don't have any door! ");
-            Doors returnd = new Doors(_acTrack.DataLayer);
-            return returnd;
+            return new Doors(_acTrack.DataLayer);
         }
 
         /// <summary>

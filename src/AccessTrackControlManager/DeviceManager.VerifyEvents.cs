@@ -390,10 +390,10 @@ namespace AccessTrackControlManager
                             }
                         }
 
-                        VisitorMoviments emp = new VisitorMoviments(_acTrack.DataLayer, dtVisitor.Rows[0]["idVisitors"].ToString(), e.MovementDate.Day, e.MovementDate.Month, e.MovementDate.Year, e.MovementDate, "36fed3ea-aede-4fa4-b826-b2e647d372b4", idDevice, string.Empty, false, "", dbDoor, "9e2bd17b-a423-48be-b412-8d1b898cd3df", "", -1);
-                        emp.AddMovimentsVisitorLogs(dtVisitor.Rows[0]["idVisitors"].ToString(), e.MovementDate, e.MovementDate.Day, e.MovementDate.Month, e.MovementDate.Year, 0, idDevice, "f1bf845e-6b3b-4dfc-a383-1c2ed984b8fb", "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b", "");
+                        VisitorMoviments vis = new VisitorMoviments(_acTrack.DataLayer, dtVisitor.Rows[0]["idVisitors"].ToString(), e.MovementDate.Day, e.MovementDate.Month, e.MovementDate.Year, e.MovementDate, "36fed3ea-aede-4fa4-b826-b2e647d372b4", idDevice, string.Empty, false, "", dbDoor, "9e2bd17b-a423-48be-b412-8d1b898cd3df", "", -1);
+                        vis.AddMovimentsVisitorLogs(dtVisitor.Rows[0]["idVisitors"].ToString(), e.MovementDate, e.MovementDate.Day, e.MovementDate.Month, e.MovementDate.Year, 0, idDevice, "f1bf845e-6b3b-4dfc-a383-1c2ed984b8fb", "f7d54d48-65c3-4f13-8bb9-90cc9e27f57b", "");
 
-                        emp.AddMoveDB(false, "");
+                        vis.AddMoveDB(false, "");
                     }
                 }
             }

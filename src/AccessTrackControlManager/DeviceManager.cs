@@ -388,8 +388,8 @@ namespace AccessTrackControlManager
                             if (dtGatesDetails != null && dtGatesDetails.Rows.Count > 0)
                             {
                                 // Inicializa thread para envio dos horários dos leitores
-                                TimerCallback timerCollectionMidnight = new TimerCallback(_device_OnInbioReaderSchedule);
-                                timerTagInbioSchedule = new System.Threading.Timer(timerCollectionMidnight, null, 5000, 30000);
+                                TimerCallback timerCallback = new TimerCallback(_device_OnInbioReaderSchedule);
+                                timerTagInbioSchedule = new System.Threading.Timer(timerCallback, null, 5000, 30000);
                             }
                         }
                         break;
@@ -445,8 +445,8 @@ namespace AccessTrackControlManager
                             if (dtGatesDetails != null && dtGatesDetails.Rows.Count > 0)
                             {
                                 // Inicializa thread para envio dos horários dos leitores
-                                TimerCallback timerCollectionMidnight = new TimerCallback(_device_OnInbioReaderSchedule);
-                                timerTagInbioSchedule = new System.Threading.Timer(timerCollectionMidnight, null, 5000, 30000);
+                                TimerCallback timerCallback = new TimerCallback(_device_OnInbioReaderSchedule);
+                                timerTagInbioSchedule = new System.Threading.Timer(timerCallback, null, 5000, 30000);
                             }
                         }
                         break;
@@ -456,12 +456,12 @@ namespace AccessTrackControlManager
                         if (dtDeviceControl != null && dtDeviceControl.Rows.Count > 0)
                         {
                             // Inicializa thread para envio da caixa de TV e play list dinamico
-                            TimerCallback timerCollectionMidnight;
+                            TimerCallback timerCallback;
 
-                            timerCollectionMidnight = new TimerCallback(_device_OnPCBoxTV);
+                            timerCallback = new TimerCallback(_device_OnPCBoxTV);
 
                             timerPCBoxTV.Add(_device.IdDevice,
-                                new System.Threading.Timer(timerCollectionMidnight, _device.IdDevice,
+                                new System.Threading.Timer(timerCallback, _device.IdDevice,
                                 5000,
                                 Convert.ToInt32(dtDeviceControl.Rows[0]["secondsLinesSwitchTemplateDynamic"]) * 1000));
                         }
@@ -497,10 +497,10 @@ namespace AccessTrackControlManager
             {
                 string idDevice = e.IdDevice;
 
-                DataTable dtCpea = _acTrack.Devs.GetDevicesByIp(e.Ip);
-                if (dtCpea != null && dtCpea.Rows.Count > 0)
+                DataTable dtDevices = _acTrack.Devs.GetDevicesByIp(e.Ip);
+                if (dtDevices != null && dtDevices.Rows.Count > 0)
                 {                 
-                    idDevice = dtCpea.Rows[0]["idDevices"].ToString();                    
+                    idDevice = dtDevices.Rows[0]["idDevices"].ToString();                    
                 }
 
                 string idSentDevice = "";
@@ -533,12 +533,12 @@ namespace AccessTrackControlManager
                 string idDevice = e.IdDevice;
                 string deviceTypeNumberEntriesExits = "ef7d0dac-8a14-409a-9ea6-55cbafc80aa2";
 
-                DataTable dtCpea = _acTrack.Devs.GetDevicesByIp(e.Ip);
+                DataTable dtDevices = _acTrack.Devs.GetDevicesByIp(e.Ip);
 
-                if (dtCpea != null && dtCpea.Rows.Count > 0)
+                if (dtDevices != null && dtDevices.Rows.Count > 0)
                 {
-                    idDevice = dtCpea.Rows[0]["idDevices"].ToString();
-                    deviceTypeNumberEntriesExits = dtCpea.Rows[0]["type"].ToString();
+                    idDevice = dtDevices.Rows[0]["idDevices"].ToString();
+                    deviceTypeNumberEntriesExits = dtDevices.Rows[0]["type"].ToString();
                 }
 
                 UpdateDeviceLastCommunication(idDevice);
