@@ -554,9 +554,9 @@ namespace DeviceConnections
             return Send("Restart");
         }
 
-        public bool UnlockDoor(int p1, int doorNumber)
+        public bool UnlockDoor(int releaseTime, int doorNumber)
         {
-            return Send("UnlockDoor", p1, doorNumber);
+            return Send("UnlockDoor", releaseTime, doorNumber);
         }
 
         public void SwitchRelay(string idDevice, int relayNumber, bool state)
@@ -882,9 +882,9 @@ namespace DeviceConnections
             return table;
         }
 
-        public byte[] StartEnrollWithReturn(int p1, int p2)
+        public byte[] StartEnrollWithReturn(int enrollNumber, int fingerIndex)
         {
-            string value = WaitFor("ENROLL", "StartEnrollWithReturn", p1, p2);
+            string value = WaitFor("ENROLL", "StartEnrollWithReturn", enrollNumber, fingerIndex);
             if (value == null)
             {
                 return null;
@@ -892,11 +892,11 @@ namespace DeviceConnections
             try
             {
                 byte[] template = Convert.FromBase64String(value);
-                if (p1 >= 0 && p2 >= 0)
+                if (enrollNumber >= 0 && fingerIndex >= 0)
                 {
                     lock (_memoryLock)
                     {
-                        FingersOf(p1)[p2] = new Template { Data = value, Length = template.Length, Flag = 1 };
+                        FingersOf(enrollNumber)[fingerIndex] = new Template { Data = value, Length = template.Length, Flag = 1 };
                     }
                 }
                 return template;
@@ -917,7 +917,7 @@ namespace DeviceConnections
 
         #region Log
 
-        public DataTable GetGeneralLogData(bool p1, DateTime start, DateTime end)
+        public DataTable GetGeneralLogData(bool byDates, DateTime start, DateTime end)
         {
             lock (_memoryLock)
             {
@@ -925,7 +925,7 @@ namespace DeviceConnections
                 foreach (DataRow row in _log.Rows)
                 {
                     DateTime date = (DateTime)row["dwDate"];
-                    if (!p1 || (date >= start && date <= end))
+                    if (!byDates || (date >= start && date <= end))
                     {
                         table.ImportRow(row);
                     }
@@ -934,9 +934,9 @@ namespace DeviceConnections
             }
         }
 
-        public bool ClearLog(bool p1, DateTime start, DateTime end)
+        public bool ClearLog(bool byDates, DateTime start, DateTime end)
         {
-            if (!(p1 ? Send("ClearLog", start, end) : Send("ClearLog")))
+            if (!(byDates ? Send("ClearLog", start, end) : Send("ClearLog")))
             {
                 return false;
             }
@@ -945,7 +945,7 @@ namespace DeviceConnections
                 for (int i = _log.Rows.Count - 1; i >= 0; i--)
                 {
                     DateTime date = (DateTime)_log.Rows[i]["dwDate"];
-                    if (!p1 || (date >= start && date <= end))
+                    if (!byDates || (date >= start && date <= end))
                     {
                         _log.Rows.RemoveAt(i);
                     }

@@ -19,9 +19,9 @@ namespace ThermalDotNet
 
         #region Constructor
 
-        public PrintObject(int p1)
+        public PrintObject(int printerIndex)
         {
-            _printerIndex = p1;
+            _printerIndex = printerIndex;
         }
 
         #endregion
