@@ -87,7 +87,7 @@ namespace AccessTrackControlManager
                         DeviceConnection dc = ((DeviceConnection)_deviceManager.DeviceList[device]);
                         if(dc.Enable)
                         { 
-                            bool result = _deviceManager.DeleteUsers(device, Convert.ToInt32(userNumber), out code);
+                            bool result = _deviceManager.DeleteUsers(device, userNumber, out code);
                             AccessUtils.AccessUtils.Log.Debug(string.Format("Result of delete number {0} From device {1}: {2}", userNumber, dc.Name, result));
                         }
                     }
@@ -118,7 +118,7 @@ namespace AccessTrackControlManager
                                 }
                             }
 
-                            bool result = _deviceManager.SetUserDevice(device, Convert.ToInt32(userNumberReactive), true, true, true, false, true, 0, 15, false, true, true, true, true, true, true, true);
+                            bool result = _deviceManager.SetUserDevice(device, userNumberReactive, true, true, true, false, true, 0, 15, false, true, true, true, true, true, true, true);
                             AccessUtils.AccessUtils.Log.Debug(string.Format("Result of reactivate number {0} From device {1}: {2}", userNumberReactive, dc.Name, result));
                         }
                     }
@@ -796,11 +796,11 @@ namespace AccessTrackControlManager
                                 //Adicionar utilizador do equipamento InBio
                                 string[] commandSplit = command.Split('|');
                                 int pin = Convert.ToInt32(commandSplit[0]);
-                                string card = commandSplit[1].ToString();
-                                string name = commandSplit[2].ToString();
-                                string userName = commandSplit[3].ToString();
-                                string password = commandSplit[4].ToString();
-                                string privilege = commandSplit[5].ToString();
+                                string card = commandSplit[1];
+                                string name = commandSplit[2];
+                                string userName = commandSplit[3];
+                                string password = commandSplit[4];
+                                string privilege = commandSplit[5];
 
                                 if (card != "")
                                 {
@@ -817,13 +817,13 @@ namespace AccessTrackControlManager
 							{
                                 //Adicionar ao equipamento o multicartao InBio
                                 string[] commandSplit = command.Split('|');
-                                string index = commandSplit[0].ToString();
-                                string doorId = commandSplit[1].ToString();
-                                string group1 = commandSplit[2].ToString();
-                                string group2 = commandSplit[3].ToString();
-                                string group3 = commandSplit[4].ToString();
-                                string group4 = commandSplit[5].ToString();
-                                string group5 = commandSplit[6].ToString();
+                                string index = commandSplit[0];
+                                string doorId = commandSplit[1];
+                                string group1 = commandSplit[2];
+                                string group2 = commandSplit[3];
+                                string group3 = commandSplit[4];
+                                string group4 = commandSplit[5];
+                                string group5 = commandSplit[6];
 
                                 if (_deviceManager.AddInbioMultiCard(idDevices, index, doorId, group1, group2, group3, group4, group5, out lErrorMessage))
 								{
@@ -858,8 +858,8 @@ namespace AccessTrackControlManager
 							{
                                 //SetPhoto
                                 string[] commandSplit = command.Split('|');
-                                string pin = commandSplit[0].ToString();
-                                string name = commandSplit[1].ToString();
+                                string pin = commandSplit[0];
+                                string name = commandSplit[1];
                                 lExecuted = 1;
                             }
                             else if (idCommandsDevicesType == "9ce0f001-2c14-4790-8dcf-e6831de47aa1")
@@ -905,7 +905,7 @@ namespace AccessTrackControlManager
                             {
                                 //SupremaSetDoor
                                 string[] commandSplit = command.Split('|');
-                                string doorName = commandSplit[0].ToString();
+                                string doorName = commandSplit[0];
                                 int timeout = Convert.ToInt32(commandSplit[1]);
                                 int relay = Convert.ToInt32(commandSplit[2]);
                                 int doorPort = commandSplit.Length > 3 ? Convert.ToInt32(commandSplit[3]) : 0;
@@ -919,7 +919,7 @@ namespace AccessTrackControlManager
 							{
                                 //SupremaAuthConfig
                                 string[] commandSplit = command.Split('|');
-                                string authMode = commandSplit[0].ToString();
+                                string authMode = commandSplit[0];
                                 bool useServerMatching = Convert.ToBoolean(commandSplit[1]);
                                 bool useFullAccess = Convert.ToBoolean(commandSplit[2]);
                                 int authTimeout = Convert.ToInt32(commandSplit[3]);
@@ -1277,7 +1277,7 @@ namespace AccessTrackControlManager
                 string cardRequisitionID = _acTrack.CardRequisition.AddVisitorRFIDcardRequisition(cardData, DateTime.Now, idVisitor, lIdDeviceType, cardData, 0, DateTime.Now.AddYears(5));
                 if (cardRequisitionID != "-1")
                 {
-                    _acTrack.CardRequisition.UpdateVisitorRfidCardRequisiton(cardRequisitionID.ToString(), idVisitor);
+                    _acTrack.CardRequisition.UpdateVisitorRfidCardRequisiton(cardRequisitionID, idVisitor);
                     if (_acTrack.CardRequisition.ChargeVisitorCard(_acTrack.Acounts.Credit, _acTrack.Acounts.Debit, cardRequisitionID))
                         if (_acTrack.Acounts.CloseCurrentAcount(idVisitor))
                             _acTrack.Acounts.AddAcount(idVisitor, 0, 0, string.Empty, DateTime.Now);

@@ -435,7 +435,7 @@ namespace AccessTrackControlManager
                             int number = Convert.ToInt32(dtSelectedEmployee.Rows[0]["number"]);
                             string name = dtSelectedEmployee.Rows[0]["name"].ToString();
                             string password = dtSelectedEmployee.Rows[0]["password"].ToString();
-                            int privilege = Convert.ToInt32(0);
+                            int privilege = 0;
                             uint rfCardNumber = 0;
                             int customID = 0;
                             bool enable = Convert.ToBoolean(dtSelectedEmployee.Rows[0]["enable"]);
@@ -597,7 +597,7 @@ namespace AccessTrackControlManager
                             int number = Convert.ToInt32(dtSelectedEmployee.Rows[0]["number"]);
                             string name = dtSelectedEmployee.Rows[0]["name"].ToString();
                             string password = dtSelectedEmployee.Rows[0]["password"].ToString();
-                            int privilege = Convert.ToInt32(0);
+                            int privilege = 0;
                             uint rfCardNumber = 0;
                             int customID = 0;
                             bool enable = Convert.ToBoolean(dtSelectedEmployee.Rows[0]["enable"]);

@@ -590,7 +590,7 @@ namespace AccessTrackControlManager
                 _acTrack.Holidays.LoadAllHolidays();
                 if (_acTrack.Holidays.AllHolidays.ContainsKey(DateTime.Now.Date))
                 {
-                    DayScheduleBlockCollection col = (DayScheduleBlockCollection)tbSchedule[7];
+                    DayScheduleBlockCollection col = (DayScheduleBlockCollection)tbSchedule[AccessTimeZone.HolidaysDay];
                     DayScheduleBlock dsb = new DayScheduleBlock();
                     for (int i = 0; i < col.Count; i++)
                     {

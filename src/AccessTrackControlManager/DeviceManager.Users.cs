@@ -458,7 +458,7 @@ namespace AccessTrackControlManager
                         int passw = -1;
                         try
                         {
-                            passw = Convert.ToInt32(password);
+                            passw = password;
                         }
                         catch
                         {

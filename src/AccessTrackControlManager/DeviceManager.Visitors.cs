@@ -308,7 +308,7 @@ namespace AccessTrackControlManager
                 
                 try
                 {
-                    inbioPassword = Convert.ToInt32(password);
+                    inbioPassword = password;
                 }catch { }
 
                 int tz = 255;
@@ -350,12 +350,12 @@ namespace AccessTrackControlManager
                     if (device.DeviceType == DeviceConnection.DevicesType.INBIO835CM)
                     {
                         success = device.SetCompleteUserInfo(enrollNumber, name, inbioPassword, hasAccess, privilege, strCardNumberInbio,
-                    (int)filteredFingerCount, FingerprintsToBytes(list, maxlen), cardStatus, tz, new DataTable());
+                    filteredFingerCount, FingerprintsToBytes(list, maxlen), cardStatus, tz, new DataTable());
                     }
                     else
                     {
                         success = device.SetCompleteUserInfo(enrollNumber, name, inbioPassword, hasAccess, privilege, cardNumber,
-                        (int)filteredFingerCount, FingerprintsToBytes(list, maxlen), cardStatus, tz, new byte[0]);
+                        filteredFingerCount, FingerprintsToBytes(list, maxlen), cardStatus, tz, new byte[0]);
                     }
                     
                 }
