@@ -1556,7 +1556,6 @@ namespace DeviceConnections
                 IpAddressDevice = Ip, MovementDate = date, NameDevice = Name, TnaEvent = attState, VerifyMethod = verifyMethod, WorkCode = "0"
             };
 
-            // Only the device type: ANVIZ_M2 is also the default (first) TimeTrackDevicesType value.
             if (DeviceType == DevicesType.ANVIZ_M2)
             {
                 UserVerifyAnvizEventHandler anviz = OnVerifyUserAnviz;

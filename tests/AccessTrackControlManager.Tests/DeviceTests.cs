@@ -14,7 +14,6 @@ namespace AccessTrackControlManager.Tests
     /// </summary>
     public class DeviceTests
     {
-        private const string InBioType = "57da021f-b2a9-4104-93c2-f4a38d73524b";
         private const string C3Type = "304014cd-fdd7-4996-ad41-fdcd0e1455f0";
         private readonly DataLayerAccess _db = TestDb.DataLayer();
 
